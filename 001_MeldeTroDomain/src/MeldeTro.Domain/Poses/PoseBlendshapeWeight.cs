@@ -1,0 +1,5 @@
+namespace MeldeTro.Domain.Poses;
+
+public sealed record PoseBlendshapeWeight(
+    string ShapeName,
+    float Weight);

@@ -1,0 +1,6 @@
+namespace MeldeTro.Application.Assets;
+
+public interface IAssetPackageInstaller
+{
+    Task<AssetPackageManifest> InstallAsync(string packagePath, CancellationToken cancellationToken = default);
+}

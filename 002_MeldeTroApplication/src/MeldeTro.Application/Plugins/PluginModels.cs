@@ -1,0 +1,3 @@
+namespace MeldeTro.Application.Plugins;
+
+public sealed record PluginDescriptor(string PluginId, string DisplayName, string Version, string Publisher, string Description);

@@ -1,0 +1,6 @@
+namespace MeldeTro.Application.Scenes;
+
+public interface ISceneValidationService
+{
+    Task<SceneValidationReport> ValidateAsync(SceneSnapshot scene, CancellationToken cancellationToken = default);
+}

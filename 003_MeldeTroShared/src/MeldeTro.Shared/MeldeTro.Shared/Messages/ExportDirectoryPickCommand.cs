@@ -1,0 +1,8 @@
+namespace MeldeTro.Shared.Messages;
+
+/// <summary>
+/// Fordert einen Folder-Picker aus der Blazor-WebView-Schicht an.
+/// </summary>
+public sealed record ExportDirectoryPickCommandDto(
+    string? InitialPath = null,
+    string? Description = null);

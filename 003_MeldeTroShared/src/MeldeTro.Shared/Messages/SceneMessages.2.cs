@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Numerics;
+
+namespace MeldeTro.Shared.Messages;
+
+public sealed record SceneInspectorNodeDto(
+    string NodeId,
+    string Name,
+    string NodeType,
+    TransformDto Transform,
+    string? AssetId,
+    string? AssetType,
+    string? PoseAssetId,
+    string? ExpressionKey,
+    string? AnimationAssetId,
+    float AnimationNormalizedTime,
+    int AnimationRepeatCount,
+    bool IsAnimationPlaying,
+    IReadOnlyList<PoseBoneAdjustmentDto> PoseBoneAdjustments,
+    SceneLightSettingsDto LightSettings,
+    SceneEmitterSettingsDto EmitterSettings,
+    SceneWaterSurfaceSettingsDto WaterSurfaceSettings,
+    ExplorationStarterPointSettingsDto ExplorationStarterPointSettings,
+    bool IsVisible,
+    bool IsLocked,
+    bool IsWireframe,
+    bool IsPhysicsEnabled,
+    PhysicsConfigDto PhysicsConfig,
+    bool IsSelected,
+    SceneNodeHighlightDto Highlight,
+    CutawaySettingsDto Cutaway,
+    ObjectPathDto? ObjectPath = null,
+    IReadOnlyList<ProximitySensorDto>? ProximitySensors = null,
+    SceneNodeMaterialDto? Material = null,
+    string? SubSceneSourceSceneId = null,
+    string? SubSceneSourcePanelId = null,
+    string? SubSceneSourceName = null,
+    SceneAudioEmitterSettingsDto? AudioEmitterSettings = null,
+    Sprite2DSettingsDto? Sprite2DSettings = null,
+    float ExpressionBlendWeight = 1f,
+    SceneVirtualCameraSettingsDto? VirtualCameraSettings = null,
+    IReadOnlyList<CustomExpressionDto>? CustomExpressions = null,
+    RalbetixPropsDto? RalbetixProps = null);

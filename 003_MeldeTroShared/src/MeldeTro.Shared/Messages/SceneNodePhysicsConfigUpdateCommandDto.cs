@@ -1,0 +1,10 @@
+using System.Text.Json.Serialization;
+
+namespace MeldeTro.Shared.Messages;
+
+public sealed record SceneNodePhysicsConfigUpdateCommandDto(
+    [property: JsonPropertyName("project_id")] string ProjectId,
+    [property: JsonPropertyName("page_id")] string PageId,
+    [property: JsonPropertyName("panel_id")] string PanelId,
+    [property: JsonPropertyName("node_id")] string NodeId,
+    [property: JsonPropertyName("physics_config")] PhysicsConfigDto PhysicsConfig);

@@ -1,0 +1,16 @@
+namespace MeldeTro.Shared.Messages;
+
+public enum BridgeMessageKind
+{
+    Command,
+    Event,
+    Query,
+    Response,
+    Error,
+}
+
+public enum BridgeEndpoint
+{
+    Host,
+    Web,
+}

@@ -1,0 +1,9 @@
+namespace MeldeTro.Shared.Messages;
+
+public sealed record PagePanelThumbnailGenerateCommandDto(
+    string ProjectId,
+    string PageId,
+    string PanelId,
+    string? SnapshotBase64Png = null,
+    int? SnapshotWidth = null,
+    int? SnapshotHeight = null);

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace MeldeTro.Shared.Messages;
+
+public sealed record SceneSelectionChangedEventDto(
+    string ProjectId,
+    string PageId,
+    string PanelId,
+    IReadOnlyList<string> NodeIds);

@@ -1,0 +1,3 @@
+namespace MeldeTro.Shared.Messages;
+
+public sealed record SceneTemplateExportZipCommandDto(string AssetId);

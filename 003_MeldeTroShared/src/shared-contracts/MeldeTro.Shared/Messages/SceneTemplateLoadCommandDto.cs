@@ -1,0 +1,5 @@
+namespace MeldeTro.Shared.Messages;
+
+public sealed record SceneTemplateLoadCommandDto(
+    string AssetId,
+    string TargetPageId);

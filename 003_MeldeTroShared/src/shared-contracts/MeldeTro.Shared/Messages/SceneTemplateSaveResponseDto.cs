@@ -1,0 +1,6 @@
+namespace MeldeTro.Shared.Messages;
+
+public sealed record SceneTemplateSaveResponseDto(
+    bool Success,
+    string? AssetId = null,
+    string? Message = null);

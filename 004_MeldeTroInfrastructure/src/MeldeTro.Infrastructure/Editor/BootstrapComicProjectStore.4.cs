@@ -1,0 +1,107 @@
+#nullable enable
+
+using System.Collections.Generic;
+using System.Text.Json;
+using MeldeTro.Application.Abstractions.Persistence;
+using MeldeTro.Domain.Entities;
+using MeldeTro.Domain.ValueObjects;
+using MeldeTro.Shared;
+
+namespace MeldeTro.Infrastructure.Editor;
+
+/// <summary>
+/// Stores authored editor projects as real portal-driven canvas graphs with named, reusable primitive assets.
+///
+/// The editor still rebuilds a Three.js scene from a serializable canvas DTO, so the store deliberately emits a
+/// real canvas document instead of stable leaf exports. This preserves parent-child authoring, keeps each canvas
+/// branch addressable by id, and makes imported/saved comics behave like the same structure the live editor uses.
+/// </summary>
+internal static partial class BootstrapComicProjectStore
+{
+    private sealed record SceneCompositionDto(
+        float Zoom,
+        float Rotation,
+        float Height,
+        float Distance,
+        float Perspective,
+        string? ProjectionMode,
+        string? BackgroundFitMode,
+        string? BackgroundAssetId,
+        string? BackgroundMusicAssetId,
+        float? BackgroundMusicVolume,
+        bool? BackgroundMusicLoop,
+        string? PresentationMode,
+        float? TargetX,
+        float? TargetY,
+        float? TargetZ,
+        string? MotionPreset,
+        string? MotionTargetNodeId,
+        float? MotionDurationSeconds,
+        float? PathTransitionSeconds,
+        IReadOnlyList<ScenePathKeyframeDto> PathKeyframes,
+        SceneTimelineDto Timeline,
+        IReadOnlyList<RuntimeVariableDto> RuntimeVariables,
+        IReadOnlyList<RuntimeScriptDto> RuntimeScripts,
+        bool? IsReusableTemplate,
+        string? ReusableTemplateName,
+        ExplorationSettingsDto ExplorationSettings,
+        SceneSkySettingsDto SkySettings,
+        SceneLightingSettingsDto LightingSettings,
+        string? ConstructionModeJson,
+        string? BrickModeJson);
+
+    private sealed record PlayerDefinitionDto(
+        bool? Enabled,
+        string? ControllerMode,
+        string? SpawnMode,
+        string? SpawnNodeId,
+        float? MoveSpeed,
+        float? TurnSpeed,
+        float? LookSensitivity,
+        bool? GravityEnabled,
+        bool? JumpEnabled,
+        string? VisualAssetId,
+        string? VisualNodeId);
+
+    private sealed record ExplorationSettingsDto(
+        bool? Enabled,
+        bool? LoopTimeline,
+        bool? AllowMouseLook,
+        bool? AllowArrowMovement,
+        bool? AllowPointerLock,
+        PlayerDefinitionDto Player);
+
+    private sealed record RuntimeVariableDto(
+        string Key,
+        string? Type,
+        double? NumberValue,
+        string? StringValue,
+        bool? BooleanValue,
+        string? Description);
+
+    private sealed record RuntimeScriptActionDto(
+        string? Type,
+        string? VariableKey,
+        double? NumberValue,
+        string? StringValue,
+        bool? BooleanValue,
+        string? TargetNodeId,
+        double? TimeSeconds,
+        string? Message,
+        string? OverlayId,
+        string? AssetId,
+        string? ColorHex,
+        double? Intensity,
+        double? Darkness,
+        double? Volume,
+        bool? Loop,
+        string? Space,
+        double? X,
+        double? Y,
+        double? Z,
+        string? ParentNodeId,
+        double? DurationSeconds,
+        string? Easing,
+        bool? LookAtContinuous,
+        string? LookAtAxisLock);
+}

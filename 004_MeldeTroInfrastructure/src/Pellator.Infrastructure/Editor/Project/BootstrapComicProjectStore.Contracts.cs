@@ -1,0 +1,51 @@
+namespace MeldeTro.Infrastructure.Editor;
+
+/// <summary>
+/// 生产 Bootstrap 工程存储实现。
+/// </summary>
+internal static partial class BootstrapComicProjectStore
+{
+    internal sealed record GlobalCustomExpressionDto(
+        string Name,
+        IReadOnlyDictionary<string, float> MorphTargetWeights);
+
+    private sealed record ProjectManifestDto(
+        string ProjectId,
+        string Name,
+        string Author,
+        string FormatVersion,
+        DateTimeOffset CreatedAtUtc,
+        DateTimeOffset UpdatedAtUtc,
+        IReadOnlyList<ProjectPageReferenceDto> Pages,
+        IReadOnlyList<GlobalCustomExpressionDto>? GlobalCustomExpressions = null,
+        MeldeTro.Shared.Messages.AvatarConfigDto? AvatarConfig = null);
+
+    private sealed record ObjectPathDto(
+        string PathId,
+        string Name,
+        IReadOnlyList<Vector3Dto> Waypoints,
+        bool IsClosed,
+        string Interpolation,
+        string AlignMode,
+        string AlignTargetNodeId,
+        float HeightOffset,
+        string SurfaceFollowMode,
+        IReadOnlyList<WaypointOrientationDto> WaypointOrientations);
+
+    private sealed record ProximitySensorActionDto(
+        string Type,
+        string? ScriptId = null);
+
+    private sealed record ProximitySensorDto(
+        string SensorId,
+        string Name,
+        bool Enabled,
+        string TargetType,
+        string TargetNodeId,
+        string ZoneShape,
+        float Radius,
+        Vector3Dto HalfExtents,
+        string TriggerMode,
+        float HysteresisFactor,
+        IReadOnlyList<ProximitySensorActionDto> Actions);
+}
