@@ -97,8 +97,7 @@ public static class SceneCloneExtensions
             source.AudioEmitterSettings,
             source.Sprite2DSettings,
             source.ExpressionBlendWeight,
-            source.VirtualCameraSettings,
-            interactivityState: null);
+            source.VirtualCameraSettings);
 
         if (source.CustomExpressions.Count > 0)
         {
@@ -219,9 +218,7 @@ public static class SceneCloneExtensions
                 source.LightingSettings.AmbientIntensity,
                 source.LightingSettings.HemisphereIntensity,
                 source.LightingSettings.DirectionalIntensity,
-                source.LightingSettings.Exposure),
-            generationStyleMetadata: null,
-            clipGeneratorParams: null);
+                source.LightingSettings.Exposure));
     }
 
     public static ScenePathKeyframe CloneWithIdRemap(
@@ -390,7 +387,7 @@ public static class SceneCloneExtensions
             source.CapturedPoseBlendshapeWeights,
             source.ExpressionIntensity,
             source.ExpressionTransitionSeconds,
-            source.FacialKeyframes.Select(kf => new FacialKeyframeData(kf.TimeOffset, new Dictionary<string, float>(kf.Weights))).ToList(),
+            source.FacialKeyframes.Select(kf => new FacialKeyframeData(kf.TimeOffset, kf.Weights.ToDictionary(w => w.Key, w => w.Value))).ToList(),
             source.CameraRigShots.Select(shot => new MeldeTro.Domain.Scenes.CameraRigShot(
                 shot.ShotId,
                 shot.Name,

@@ -91,7 +91,7 @@ public sealed class SceneComposition
         MotionDurationSeconds = motionDurationSeconds;
         PathTransitionSeconds = pathTransitionSeconds;
         PathKeyframes = pathKeyframes?.ToList() ?? [];
-        Timeline = timeline ?? new SceneTimeline();
+        Timeline = timeline ?? new SceneTimeline(6f);
         RuntimeVariables = runtimeVariables?.ToList() ?? [];
         RuntimeScripts = runtimeScripts?.ToList() ?? [];
         IsReusableTemplate = isReusableTemplate;

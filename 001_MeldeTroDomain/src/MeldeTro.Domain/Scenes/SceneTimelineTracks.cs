@@ -63,7 +63,7 @@ public sealed class FacialKeyframeData
         TimeOffset = timeOffset;
         Weights = weights is null
             ? new Dictionary<string, float>()
-            : new Dictionary<string, float>(weights);
+            : weights.ToDictionary(w => w.Key, w => w.Value);
     }
 
     public float TimeOffset { get; }

@@ -3,6 +3,8 @@ using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Scenes;
 
+using Vector3Value = MeldeTro.Domain.Common.Mathematics.Vector3Value;
+
 namespace MeldeTro.Application.Editor;
 
 public sealed record SceneTimelineClipDocument(

@@ -245,6 +245,6 @@ public sealed class GlobalLibraryScanner
     {
         var bytes = Encoding.UTF8.GetBytes(input.ToLowerInvariant());
         var hash = SHA256.HashData(bytes);
-        return new Guid(hash[..16]).ToString();
+        return new Guid(hash.Take(16).ToArray()).ToString();
     }
 }

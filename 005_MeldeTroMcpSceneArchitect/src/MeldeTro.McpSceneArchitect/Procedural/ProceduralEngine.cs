@@ -54,13 +54,13 @@ public sealed class ProceduralEngine
         return TowerGenerator.GenerateTower(
             centerX: (def.StartX + def.EndX) / 2,
             centerZ: (def.StartZ + def.EndZ) / 2,
-            diameter: radius * 2,
-            height: def.Height,
+            size: radius * 2,
+            floors: def.Height,
             wallStyle: def.WallStyle ?? "plaster",
             hasRoof: def.HasRoof,
             roofAsset: def.RoofAsset,
-            addInternalFloors: true,
-            prefix: def.Name);
+            hasDoor: true,
+            baseName: def.Name);
     }
 
     private List<ProceduralNode> ExpandScatter(StructureDefinition def)

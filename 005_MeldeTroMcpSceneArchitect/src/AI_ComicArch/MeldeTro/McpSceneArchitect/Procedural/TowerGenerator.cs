@@ -90,8 +90,8 @@ public static class TowerGenerator
                 bName + "_Roof",
                 roof,
                 centerX, topY + 1.0, centerZ,
-                rotationDegY: 0.0,
-                scaleX: size / 6.0, scaleY: 1.0, scaleZ: size / 6.0));
+                RotY: 0.0,
+                ScaleX: size / 6.0, ScaleY: 1.0, ScaleZ: size / 6.0));
 
             // Top piece (overhang) at the middle of each wall
             for (int c = 0; c < 4; c++)
