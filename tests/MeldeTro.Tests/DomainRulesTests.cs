@@ -1,4 +1,8 @@
 using MeldeTro.Domain.Common.Identifiers;
+using MeldeTro.Domain.Common.Mathematics;
+using MeldeTro.Domain.Scenes;
+using MeldeTro.McpSceneArchitect.Catalog;
+using MeldeTro.McpSceneArchitect.Procedural;
 
 namespace MeldeTro.Tests;
 
@@ -12,5 +16,43 @@ public sealed class DomainRulesTests
         var parsed = new SceneNodeId(Guid.Parse(id.ToString()));
 
         Assert.Equal(id, parsed);
+    }
+
+    [Fact]
+    public void CloneGivesNewNodeIdsAndRemapsSelectionAndPathTargets()
+    {
+        var scene = PanelScene.CreateDefault(PanelId.New(), SceneId.New(), "Escena");
+        var target = new SceneNode(SceneNodeId.New(), "Objetivo", SceneNodeKind.Prop, Transform3D.Identity);
+        var path = new ObjectPath("path-1", "Ruta", [Vector3Value.Zero, Vector3Value.One], alignTargetNodeId: target.Id.ToString());
+        var mover = new SceneNode(SceneNodeId.New(), "Movil", SceneNodeKind.Prop, Transform3D.Identity, objectPath: path);
+        scene.AddNode(target);
+        scene.AddNode(mover);
+        scene.SelectNodes([target.Id]);
+
+        var clone = scene.CloneWithNewIds(displayName: "Copia");
+
+        var clonedTarget = clone.Nodes.Single(n => n.Name == "Objetivo");
+        var clonedMover = clone.Nodes.Single(n => n.Name == "Movil");
+        Assert.Equal("Copia", clone.DisplayName);
+        Assert.NotEqual(scene.PanelId, clone.PanelId);
+        Assert.DoesNotContain(clone.Nodes, n => n.Id == target.Id || n.Id == mover.Id);
+        Assert.Equal([clonedTarget.Id], clone.SelectedNodeIds);
+        Assert.Equal(clonedTarget.Id.ToString(), clonedMover.ObjectPath!.AlignTargetNodeId);
+    }
+
+    [Fact]
+    public void TowerExpansionSizesTheRoofFromTheRadius()
+    {
+        var engine = new ProceduralEngine(new AssetCatalogCache(new GlobalLibraryScanner(Path.GetTempPath())));
+
+        var nodes = engine.ExpandStructures(
+        [
+            new StructureDefinition("tower", "Torre", 0, 0, 0, 0, Height: 2, Radius: 3),
+            new StructureDefinition("unknown", "Nada", 0, 0, 1, 1),
+        ]);
+
+        var roof = Assert.Single(nodes, n => n.Name == "Torre_Roof");
+        Assert.Equal(1.0, roof.ScaleX, 3);
+        Assert.All(nodes, n => Assert.StartsWith("Torre", n.Name));
     }
 }
