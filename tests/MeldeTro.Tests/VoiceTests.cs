@@ -1,0 +1,141 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using MeldeTro.Application.Voice;
+using MeldeTro.Infrastructure.Voice;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace MeldeTro.Tests;
+
+/// <summary>VoiceManager as AddVoiceProviders registers it, over the powershell.exe and Edge TTS stand-ins in stubs/.</summary>
+public sealed class VoiceTests : IDisposable
+{
+    private readonly List<Process> _servers = [];
+
+    public VoiceTests() => VoiceStandIns.PutPowerShellOnPath();
+
+    public void Dispose() => _servers.ForEach(server => server.Kill());
+
+    private static VoiceManager CreateVoiceManager(string defaultProvider, string edgeBaseUrl)
+    {
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["VoiceManager:DefaultProvider"] = defaultProvider,
+                ["EdgeTts:BaseUrl"] = edgeBaseUrl,
+            })
+            .Build();
+        return new ServiceCollection().AddLogging().AddVoiceProviders(config).BuildServiceProvider().GetRequiredService<VoiceManager>();
+    }
+
+    [Fact]
+    public async Task WindowsProviderWritesWavThroughPowerShell()
+    {
+        var manager = CreateVoiceManager("Windows", VoiceStandIns.UnusedBaseUrl());
+
+        var shortResult = await manager.GenerateAsync(new VoiceRequest { Text = "Hola.", Language = "es-MX" });
+        var longResult = await manager.GenerateAsync(new VoiceRequest { Text = "Hola, esta frase es bastante mas larga que la primera.", Language = "es-MX" });
+
+        Assert.True(longResult.Success, longResult.ErrorMessage);
+        Assert.Equal(VoiceProviderType.Windows, longResult.Provider);
+        Assert.Equal((new FileInfo(longResult.WavPath!).Length - 44) / (2.0 * longResult.SampleRate), longResult.DurationSeconds, 2);
+        Assert.True(longResult.DurationSeconds > 2 * shortResult.DurationSeconds);
+    }
+
+    [Fact]
+    public async Task DefaultProviderFromConfigurationIsUsed()
+    {
+        var manager = CreateVoiceManager("EdgeTts", VoiceStandIns.StartEdgeTtsServer(_servers));
+
+        var result = await manager.GenerateAsync(new VoiceRequest { Text = "Hola mundo", Speaker = "es-MX-DaliaNeural" });
+
+        Assert.Equal(VoiceProviderType.EdgeTts, manager.ActiveProvider);
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(VoiceProviderType.EdgeTts, result.Provider);
+        Assert.True(result.DurationSeconds > 0.3);
+    }
+
+    [Fact]
+    public async Task EdgeFailureFallsBackToWindows()
+    {
+        var manager = CreateVoiceManager("Windows", VoiceStandIns.UnusedBaseUrl());
+
+        var result = await manager.GenerateWithAsync(VoiceProviderType.EdgeTts, new VoiceRequest { Text = "Hola mundo", Speaker = "es-MX-DaliaNeural" });
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(VoiceProviderType.Windows, result.Provider);
+        Assert.Equal(VoiceProviderType.Windows, manager.ActiveProvider);
+    }
+
+    [Fact]
+    public async Task WindowsFailureHasNoFallback()
+    {
+        var manager = CreateVoiceManager("Windows", VoiceStandIns.UnusedBaseUrl());
+
+        var result = await manager.GenerateAsync(new VoiceRequest { Text = "Hola", OutputFile = Path.Combine(Path.GetTempPath(), "no-such-dir", "x.wav") });
+
+        Assert.False(result.Success);
+        Assert.Equal(VoiceProviderType.Windows, result.Provider);
+    }
+
+    [Theory]
+    [InlineData("es-MX-DaliaNeural", true)]
+    [InlineData("Spanish (Latin America)", false)]
+    [InlineData(null, false)]
+    public void EdgeVoicesAreRecognizedByName(string? voice, bool isEdge) => Assert.Equal(isEdge, EdgeTtsProvider.IsEdgeTtsVoice(voice));
+}
+
+/// <summary>Puts the stand-ins of stubs/ where the code finds them.</summary>
+internal static class VoiceStandIns
+{
+    public static readonly string RepoRoot = FindRepoRoot();
+
+    private static string FindRepoRoot()
+    {
+        var dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "MeldeTro.csproj")))
+            dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar))!;
+        return dir;
+    }
+
+    public static void PutPowerShellOnPath()
+    {
+        var stub = Path.Combine(RepoRoot, "stubs", "powershell");
+        var path = Environment.GetEnvironmentVariable("PATH") ?? "";
+        if (!path.StartsWith(stub))
+            Environment.SetEnvironmentVariable("PATH", stub + Path.PathSeparator + path);
+    }
+
+    public static string UnusedBaseUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return $"http://127.0.0.1:{port}";
+    }
+
+    /// <summary>Starts stubs/edge-tts/edge_tts_server.py with a voice-config.json naming a free port; returns the base URL.</summary>
+    public static string StartEdgeTtsServer(List<Process> servers)
+    {
+        var baseUrl = UnusedBaseUrl();
+        var config = Path.Combine(Path.GetTempPath(), $"voice-config-{Guid.NewGuid():N}.json");
+        File.WriteAllText(config, $"{{\"EdgeTts\":{{\"BaseUrl\":\"{baseUrl}\"}}}}");
+        servers.Add(Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(RepoRoot, "stubs", "edge-tts", "edge_tts_server.py")}\" \"{config}\"") { UseShellExecute = false })!);
+        for (var i = 0; i < 100; i++)
+        {
+            try
+            {
+                using var client = new TcpClient("127.0.0.1", new Uri(baseUrl).Port);
+                return baseUrl;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(50);
+            }
+        }
+
+        throw new InvalidOperationException("El servidor Edge TTS de prueba no arrancó.");
+    }
+}
