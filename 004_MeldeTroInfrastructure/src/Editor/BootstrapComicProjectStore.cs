@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using MeldeTro.Domain.Editor;
 
 namespace MeldeTro.Infrastructure.Editor;
 
@@ -16,13 +15,6 @@ internal static partial class BootstrapComicProjectStore
         IReadOnlyList<string>? SelectedNodeIds = null,
         IReadOnlyList<SceneGroupDocumentDto>? Groups = null,
         IReadOnlyList<FormSlotDto>? FormSlots = null);
-
-    private sealed record SceneGroupDocumentDto(
-        string GroupId,
-        string Name,
-        IReadOnlyList<string> MemberNodeIds,
-        Vector3Dto? Pivot = null,
-        ObjectPathDto? ObjectPath = null);
 
     private sealed record FormSlotDto(
         string Id,
@@ -46,10 +38,4 @@ internal static partial class BootstrapComicProjectStore
         string? SuggestedFormType,
         string? Category,
         int? Priority);
-
-    private sealed partial record CameraDto(
-        TransformDto Transform,
-        float FieldOfView,
-        float NearClipPlane,
-        float FarClipPlane);
 }

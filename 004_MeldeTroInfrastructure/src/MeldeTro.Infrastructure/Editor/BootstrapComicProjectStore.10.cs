@@ -7,16 +7,14 @@ namespace MeldeTro.Infrastructure.Editor;
 
 internal static partial class BootstrapComicProjectStore
 {
-    private sealed record QuaternionDto(float X, float Y, float Z, float W);
-
     private static BootstrapSceneNodeDefinition MapSceneNode(SceneNodeDto node)
     {
         return new BootstrapSceneNodeDefinition(
             NodeId: new SceneNodeId(Guid.Parse(node.NodeId)),
             Name: node.Name?.Trim() is { Length: > 0 } nodeName ? nodeName : "Node",
-            Kind: ParseNodeKind(node.NodeType),
+            Kind: ParseNodeKind(node.Kind),
             Transform: MapTransform(node.Transform),
-            Asset: MapAssetReference(node.Asset),
+            AssetReference: MapAssetReference(node.AssetReference),
             PoseAssetId: TryParseAssetId(node.PoseAssetId),
             ExpressionKey: string.IsNullOrWhiteSpace(node.ExpressionKey) ? null : node.ExpressionKey.Trim(),
             AnimationAssetId: TryParseAssetId(node.AnimationAssetId),
@@ -33,66 +31,66 @@ internal static partial class BootstrapComicProjectStore
             LightSettings: node.LightSettings is null
                 ? null
                 : new SceneLightSettings(
-                    ColorHex: string.IsNullOrWhiteSpace(node.LightSettings.ColorHex) ? "#ffd166" : node.LightSettings.ColorHex,
-                    Intensity: node.LightSettings.Intensity ?? 3f,
-                    Range: node.LightSettings.Range ?? 9f,
-                    CastShadows: node.LightSettings.CastShadows ?? true,
-                    EffectPreset: ParseSceneLightEffectPreset(node.LightSettings.EffectPreset),
-                    AnimationPreset: node.LightSettings.AnimationPreset,
-                    AnimationSpeed: node.LightSettings.AnimationSpeed ?? 1f,
-                    ShowBeam: node.LightSettings.ShowBeam ?? false,
-                    BeamOpacity: node.LightSettings.BeamOpacity ?? 0.25f),
+                    colorHex: string.IsNullOrWhiteSpace(node.LightSettings.ColorHex) ? "#ffd166" : node.LightSettings.ColorHex,
+                    intensity: node.LightSettings.Intensity ?? 3f,
+                    range: node.LightSettings.Range ?? 9f,
+                    castShadows: node.LightSettings.CastShadows ?? true,
+                    effectPreset: ParseSceneLightEffectPreset(node.LightSettings.EffectPreset),
+                    animationPreset: node.LightSettings.AnimationPreset,
+                    animationSpeed: node.LightSettings.AnimationSpeed ?? 1f,
+                    showBeam: node.LightSettings.ShowBeam ?? false,
+                    beamOpacity: node.LightSettings.BeamOpacity ?? 0.25f),
             EmitterSettings: node.EmitterSettings is null
                 ? null
                 : new SceneEmitterSettings(
-                    Enabled: node.EmitterSettings.Enabled ?? true,
-                    Mode: node.EmitterSettings.Mode ?? "Visual",
-                    Shape: node.EmitterSettings.Shape ?? "Point",
-                    Pattern: node.EmitterSettings.Pattern ?? "Continuous",
-                    PayloadType: node.EmitterSettings.PayloadType ?? "SpriteParticle",
-                    PayloadSourceId: node.EmitterSettings.PayloadSourceId,
-                    PayloadSourceName: node.EmitterSettings.PayloadSourceName,
-                    EmissionRate: node.EmitterSettings.EmissionRate ?? 16f,
-                    BurstCount: node.EmitterSettings.BurstCount ?? 12,
-                    MaxAliveCount: node.EmitterSettings.MaxAliveCount ?? 64,
-                    SpeedMin: node.EmitterSettings.SpeedMin ?? 1.2f,
-                    SpeedMax: node.EmitterSettings.SpeedMax ?? 2.4f,
-                    SpreadAngleDeg: node.EmitterSettings.SpreadAngleDeg ?? 18f,
-                    LifetimeMinSeconds: node.EmitterSettings.LifetimeMinSeconds ?? 0.8f,
-                    LifetimeMaxSeconds: node.EmitterSettings.LifetimeMaxSeconds ?? 1.6f,
-                    GravityMode: node.EmitterSettings.GravityMode ?? "None",
-                    GravityScale: node.EmitterSettings.GravityScale ?? 1f,
-                    CollisionMode: node.EmitterSettings.CollisionMode ?? "None",
-                    DebugDrawShape: node.EmitterSettings.DebugDrawShape ?? true),
+                    enabled: node.EmitterSettings.Enabled ?? true,
+                    mode: node.EmitterSettings.Mode ?? "Visual",
+                    shape: node.EmitterSettings.Shape ?? "Point",
+                    pattern: node.EmitterSettings.Pattern ?? "Continuous",
+                    payloadType: node.EmitterSettings.PayloadType ?? "SpriteParticle",
+                    payloadSourceId: node.EmitterSettings.PayloadSourceId,
+                    payloadSourceName: node.EmitterSettings.PayloadSourceName,
+                    emissionRate: node.EmitterSettings.EmissionRate ?? 16f,
+                    burstCount: node.EmitterSettings.BurstCount ?? 12,
+                    maxAliveCount: node.EmitterSettings.MaxAliveCount ?? 64,
+                    speedMin: node.EmitterSettings.SpeedMin ?? 1.2f,
+                    speedMax: node.EmitterSettings.SpeedMax ?? 2.4f,
+                    spreadAngleDeg: node.EmitterSettings.SpreadAngleDeg ?? 18f,
+                    lifetimeMinSeconds: node.EmitterSettings.LifetimeMinSeconds ?? 0.8f,
+                    lifetimeMaxSeconds: node.EmitterSettings.LifetimeMaxSeconds ?? 1.6f,
+                    gravityMode: node.EmitterSettings.GravityMode ?? "None",
+                    gravityScale: node.EmitterSettings.GravityScale ?? 1f,
+                    collisionMode: node.EmitterSettings.CollisionMode ?? "None",
+                    debugDrawShape: node.EmitterSettings.DebugDrawShape ?? true),
             WaterSurfaceSettings: node.WaterSurfaceSettings is null
                 ? null
                 : new SceneWaterSurfaceSettings(
-                    ColorHex: node.WaterSurfaceSettings.ColorHex ?? "#4eb6ff",
-                    Opacity: node.WaterSurfaceSettings.Opacity ?? 0.84f,
-                    Width: node.WaterSurfaceSettings.Width ?? 3.4f,
-                    Depth: node.WaterSurfaceSettings.Depth ?? 3.4f,
-                    WaveHeight: node.WaterSurfaceSettings.WaveHeight ?? 0.08f,
-                    WaveSpeed: node.WaterSurfaceSettings.WaveSpeed ?? 1.1f,
-                    FoamAmount: node.WaterSurfaceSettings.FoamAmount ?? 0.22f,
-                    DebugDrawBounds: node.WaterSurfaceSettings.DebugDrawBounds ?? true),
+                    colorHex: node.WaterSurfaceSettings.ColorHex ?? "#4eb6ff",
+                    opacity: node.WaterSurfaceSettings.Opacity ?? 0.84f,
+                    width: node.WaterSurfaceSettings.Width ?? 3.4f,
+                    depth: node.WaterSurfaceSettings.Depth ?? 3.4f,
+                    waveHeight: node.WaterSurfaceSettings.WaveHeight ?? 0.08f,
+                    waveSpeed: node.WaterSurfaceSettings.WaveSpeed ?? 1.1f,
+                    foamAmount: node.WaterSurfaceSettings.FoamAmount ?? 0.22f,
+                    debugDrawBounds: node.WaterSurfaceSettings.DebugDrawBounds ?? true),
             ExplorationStarterPointSettings: node.ExplorationStarterPointSettings is null
                 ? null
                 : new ExplorationStarterPointSettings(
-                    ControllerMode: (node.ExplorationStarterPointSettings.ControllerMode ?? "FreeCamera") == "WalkerFPS"
+                    controllerMode: (node.ExplorationStarterPointSettings.ControllerMode ?? "FreeCamera") == "WalkerFPS"
                         ? ExplorationControllerMode.WalkerFPS
                         : ExplorationControllerMode.FreeCamera,
-                    MoveSpeed: node.ExplorationStarterPointSettings.MoveSpeed ?? 6f,
-                    TurnSpeed: node.ExplorationStarterPointSettings.TurnSpeed ?? 3f,
-                    LookSensitivity: node.ExplorationStarterPointSettings.LookSensitivity ?? 0.002f,
-                    GravityEnabled: node.ExplorationStarterPointSettings.GravityEnabled ?? false,
-                    JumpEnabled: node.ExplorationStarterPointSettings.JumpEnabled ?? false,
-                    AllowMouseLook: node.ExplorationStarterPointSettings.AllowMouseLook ?? true,
-                    AllowArrowMovement: node.ExplorationStarterPointSettings.AllowArrowMovement ?? true,
-                    AllowPointerLock: node.ExplorationStarterPointSettings.AllowPointerLock ?? true,
-                    MoveForwardKey: node.ExplorationStarterPointSettings.MoveForwardKey,
-                    MoveBackwardKey: node.ExplorationStarterPointSettings.MoveBackwardKey,
-                    MoveLeftKey: node.ExplorationStarterPointSettings.MoveLeftKey,
-                    MoveRightKey: node.ExplorationStarterPointSettings.MoveRightKey),
+                    moveSpeed: node.ExplorationStarterPointSettings.MoveSpeed ?? 6f,
+                    turnSpeed: node.ExplorationStarterPointSettings.TurnSpeed ?? 3f,
+                    lookSensitivity: node.ExplorationStarterPointSettings.LookSensitivity ?? 0.002f,
+                    gravityEnabled: node.ExplorationStarterPointSettings.GravityEnabled ?? false,
+                    jumpEnabled: node.ExplorationStarterPointSettings.JumpEnabled ?? false,
+                    allowMouseLook: node.ExplorationStarterPointSettings.AllowMouseLook ?? true,
+                    allowArrowMovement: node.ExplorationStarterPointSettings.AllowArrowMovement ?? true,
+                    allowPointerLock: node.ExplorationStarterPointSettings.AllowPointerLock ?? true,
+                    moveForwardKey: node.ExplorationStarterPointSettings.MoveForwardKey,
+                    moveBackwardKey: node.ExplorationStarterPointSettings.MoveBackwardKey,
+                    moveLeftKey: node.ExplorationStarterPointSettings.MoveLeftKey,
+                    moveRightKey: node.ExplorationStarterPointSettings.MoveRightKey),
             IsLocked: node.IsLocked,
             IsVisible: node.IsVisible,
             IsWireframe: node.IsWireframe ?? false,
@@ -109,17 +107,17 @@ internal static partial class BootstrapComicProjectStore
             AudioEmitterSettings: node.AudioEmitterSettings is null
                 ? null
                 : new SceneAudioEmitterSettings(
-                    Enabled: node.AudioEmitterSettings.Enabled ?? true,
-                    AudioAssetId: node.AudioEmitterSettings.AudioAssetId,
-                    AudioAssetName: node.AudioEmitterSettings.AudioAssetName,
-                    Volume: node.AudioEmitterSettings.Volume ?? 0.8f,
-                    Loop: node.AudioEmitterSettings.Loop ?? true,
-                    MinDistance: node.AudioEmitterSettings.MinDistance ?? 1.5f,
-                    MaxDistance: node.AudioEmitterSettings.MaxDistance ?? 1000f,
-                    RolloffMode: node.AudioEmitterSettings.RolloffMode ?? "Linear",
-                    TargetMode: node.AudioEmitterSettings.TargetMode ?? "Camera",
-                    AutoPlay: node.AudioEmitterSettings.AutoPlay ?? true,
-                    DebugDrawRange: node.AudioEmitterSettings.DebugDrawRange ?? true),
+                    enabled: node.AudioEmitterSettings.Enabled ?? true,
+                    audioAssetId: node.AudioEmitterSettings.AudioAssetId,
+                    audioAssetName: node.AudioEmitterSettings.AudioAssetName,
+                    volume: node.AudioEmitterSettings.Volume ?? 0.8f,
+                    loop: node.AudioEmitterSettings.Loop ?? true,
+                    minDistance: node.AudioEmitterSettings.MinDistance ?? 1.5f,
+                    maxDistance: node.AudioEmitterSettings.MaxDistance ?? 1000f,
+                    rolloffMode: node.AudioEmitterSettings.RolloffMode ?? "Linear",
+                    targetMode: node.AudioEmitterSettings.TargetMode ?? "Camera",
+                    autoPlay: node.AudioEmitterSettings.AutoPlay ?? true,
+                    debugDrawRange: node.AudioEmitterSettings.DebugDrawRange ?? true),
             Sprite2DSettings: node.Sprite2DSettings is null
                 ? null
                 : new Sprite2DSettings(
@@ -136,13 +134,13 @@ internal static partial class BootstrapComicProjectStore
             VirtualCameraSettings: node.VirtualCameraSettings is null
                 ? null
                 : new SceneVirtualCameraSettings(
-                    FieldOfView: node.VirtualCameraSettings.FieldOfView ?? 50f,
-                    NearClipPlane: node.VirtualCameraSettings.NearClipPlane ?? 0.01f,
-                    FarClipPlane: node.VirtualCameraSettings.FarClipPlane ?? 500f,
-                    DepthOfFieldEnabled: node.VirtualCameraSettings.DepthOfFieldEnabled ?? false,
-                    FocusDistance: node.VirtualCameraSettings.FocusDistance ?? 5f,
-                    Aperture: node.VirtualCameraSettings.Aperture ?? 2.8f,
-                    BackgroundColorHex: node.VirtualCameraSettings.BackgroundColorHex),
+                    fieldOfView: node.VirtualCameraSettings.FieldOfView ?? 50f,
+                    nearClipPlane: node.VirtualCameraSettings.NearClipPlane ?? 0.01f,
+                    farClipPlane: node.VirtualCameraSettings.FarClipPlane ?? 500f,
+                    depthOfFieldEnabled: node.VirtualCameraSettings.DepthOfFieldEnabled ?? false,
+                    focusDistance: node.VirtualCameraSettings.FocusDistance ?? 5f,
+                    aperture: node.VirtualCameraSettings.Aperture ?? 2.8f,
+                    backgroundColorHex: node.VirtualCameraSettings.BackgroundColorHex),
             CustomExpressions: MapCustomExpressions(node.CustomExpressions),
             RalbetixProps: MapRalbetixProps(node.RalbetixProps));
     }
@@ -167,26 +165,26 @@ internal static partial class BootstrapComicProjectStore
     private static ScenePathKeyframe MapScenePathKeyframe(ScenePathKeyframeDto keyframe)
     {
         return new ScenePathKeyframe(
-            KeyframeId: string.IsNullOrWhiteSpace(keyframe.KeyframeId) ? Guid.NewGuid().ToString("N") : keyframe.KeyframeId.Trim(),
-            Name: string.IsNullOrWhiteSpace(keyframe.Name) ? "Punto" : keyframe.Name.Trim(),
-            Zoom: keyframe.Zoom,
-            Rotation: keyframe.Rotation,
-            Height: keyframe.Height,
-            Distance: keyframe.Distance,
-            Perspective: keyframe.Perspective,
-            CameraTarget: new Vector3Value(
+            keyframeId: string.IsNullOrWhiteSpace(keyframe.KeyframeId) ? Guid.NewGuid().ToString("N") : keyframe.KeyframeId.Trim(),
+            name: string.IsNullOrWhiteSpace(keyframe.Name) ? "Punto" : keyframe.Name.Trim(),
+            zoom: keyframe.Zoom,
+            rotation: keyframe.Rotation,
+            height: keyframe.Height,
+            distance: keyframe.Distance,
+            perspective: keyframe.Perspective,
+            target: new Vector3Value(
                 x: keyframe.TargetX ?? 0f,
                 y: keyframe.TargetY ?? 1.25f,
                 z: keyframe.TargetZ ?? 0f),
-            HoldDurationSeconds: keyframe.HoldDurationSeconds ?? 1f,
-            CaptionTitle: keyframe.CaptionTitle,
-            CaptionText: keyframe.CaptionText,
-            CaptionStyle: ParseScenePathTextStyle(keyframe.CaptionStyle),
-            CaptionTargetNodeId: TryParseSceneNodeId(keyframe.CaptionTargetNodeId),
-            CaptionSpeechEnabled: keyframe.CaptionSpeechEnabled ?? false,
-            CaptionSpeechRate: keyframe.CaptionSpeechRate ?? 2f,
-            CaptionSpeechPitch: keyframe.CaptionSpeechPitch ?? 1f,
-            CaptionSpeechVoiceName: keyframe.CaptionSpeechVoiceName);
+            holdDurationSeconds: keyframe.HoldDurationSeconds ?? 1f,
+            captionTitle: keyframe.CaptionTitle,
+            captionText: keyframe.CaptionText,
+            captionStyle: ParseScenePathTextStyle(keyframe.CaptionStyle),
+            captionTargetNodeId: TryParseSceneNodeId(keyframe.CaptionTargetNodeId),
+            captionSpeechEnabled: keyframe.CaptionSpeechEnabled ?? false,
+            captionSpeechRate: keyframe.CaptionSpeechRate ?? 2f,
+            captionSpeechPitch: keyframe.CaptionSpeechPitch ?? 1f,
+            captionSpeechVoiceName: keyframe.CaptionSpeechVoiceName);
     }
 
     private static bool IsRenderableTimelineClip(SceneTimelineClipDto clip)
@@ -198,18 +196,18 @@ internal static partial class BootstrapComicProjectStore
     private static FormSlotDefinition MapLayoutFormSlot(FormSlotDto slot)
     {
         return new FormSlotDefinition(
-            SlotId: slot.Id.Trim(),
-            DisplayName: string.IsNullOrWhiteSpace(slot.Name) ? slot.Id.Trim() : slot.Name.Trim(),
-            MeshName: slot.MeshName.Trim(),
-            BoundsMin: new Vector3Value(slot.BoundsMinX, slot.BoundsMinY, slot.BoundsMinZ ),
-            BoundsMax: new Vector3Value(slot.BoundsMaxX, slot.BoundsMaxY, slot.BoundsMaxZ),
-            Width: slot.Width ?? 800,
-            Height: slot.Height ?? 600,
-            InteractionMode: ParseFormSlotInteractionMode(slot.InteractionMode),
-            UpdateFrequencyHz: slot.UpdateFrequencyHz ?? 15,
-            Description: slot.Description,
-            BezelMesh: slot.BezelMesh,
-            Hints: slot.Hints is null
+            id: slot.Id.Trim(),
+            name: string.IsNullOrWhiteSpace(slot.Name) ? slot.Id.Trim() : slot.Name.Trim(),
+            meshName: slot.MeshName.Trim(),
+            boundsMin: new Vector3Value(slot.BoundsMinX, slot.BoundsMinY, slot.BoundsMinZ ),
+            boundsMax: new Vector3Value(slot.BoundsMaxX, slot.BoundsMaxY, slot.BoundsMaxZ),
+            width: slot.Width ?? 800,
+            height: slot.Height ?? 600,
+            interactionMode: ParseFormSlotInteractionMode(slot.InteractionMode),
+            updateFrequencyHz: slot.UpdateFrequencyHz ?? 15,
+            description: slot.Description,
+            bezelMesh: slot.BezelMesh,
+            hints: slot.Hints is null
                 ? null
                 : new FormSlotVsHints(slot.Hints.SuggestedFormType, slot.Hints.Category, slot.Hints.Priority ?? 0)
         );

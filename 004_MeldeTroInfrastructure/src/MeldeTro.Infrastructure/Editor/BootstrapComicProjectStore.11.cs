@@ -3,12 +3,6 @@ using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Poses;
 using MeldeTro.Domain.Scenes;
-using MeldeTro.Domain.Scripting;
-using MeldeTro.Domain.VerifyDiagnostics;
-using MeldeTro.Shared.Results;
-using MeldeTro.Application.Architecture;
-using MeldeTro.Infrastructure.Persistence;
-using MeldeTro.Infrastructure.Rendering;
 
 namespace MeldeTro.Infrastructure.Editor;
 

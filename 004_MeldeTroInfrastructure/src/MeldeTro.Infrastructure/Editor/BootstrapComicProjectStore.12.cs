@@ -3,8 +3,6 @@ using MeldeTro.Domain.Assets;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Projects;
-using MeldeTro.Application.Abstractions;
-using MeldeTro.Application.Comics;
 using MeldeTro.Domain.Scenes;
 using System.Text.Json;
 using MeldeTro.Shared;
@@ -50,17 +48,7 @@ internal static partial class BootstrapComicProjectStore
         float? ExpressionBlendWeight = null,
         SceneVirtualCameraSettingsDto? VirtualCameraSettings = null,
         IReadOnlyList<CustomExpressionDto>? CustomExpressions = null,
-        RalbetixPropsDto? RalbetixProps = null);
-
-    [Serializable]
-    private sealed record SceneVirtualCameraSettingsDto(
-        float? FieldOfView,
-        float? NearClipPlane,
-        float? FarClipPlane,
-        bool? DepthOfFieldEnabled,
-        float? FocusDistance,
-        float? Aperture,
-        string? BackgroundColorHex);
+        RalbetixNodePropsDto? RalbetixProps = null);
 
     [Serializable]
     private sealed record SceneAudioEmitterSettingsDto(
@@ -77,68 +65,12 @@ internal static partial class BootstrapComicProjectStore
         bool? DebugDrawRange);
 
     [Serializable]
-    private sealed record Sprite2DSettingsDto(
-        string? InitialAnimation,
-        bool? Billboard3D,
-        bool? FlipX,
-        bool? AutoFlipByDirection,
-        bool? StateMachineEnabled,
-        string? StateMachineInitialState,
-        IReadOnlyDictionary<string, SpriteStateValueDto>? StateMachineParams);
-
-    [Serializable]
-    private sealed record SpriteStateValueDto(
-        bool? BooleanValue,
-        float? NumberValue);
-
-    [Serializable]
     private sealed record SceneGroupDocumentDto(
         string? GroupId,
         string? Name,
         IReadOnlyList<string>? MemberNodeIds,
         Vector3Dto? Pivot = null,
         ObjectPathDto? ObjectPath = null);
-
-    [Serializable]
-    private sealed record PoseBoneAdjustmentDto(
-        string BoneName,
-        float RotationX,
-        float RotationY,
-        float RotationZ);
-
-    [Serializable]
-    private sealed record SceneLightSettingsDto(
-        string? ColorHex,
-        float? Intensity,
-        float? Range,
-        bool? CastShadows,
-        string? EffectPreset,
-        string? AnimationPreset,
-        float? AnimationSpeed,
-        bool? ShowBeam = null,
-        float? BeamOpacity = null);
-
-    [Serializable]
-    private sealed record SceneEmitterSettingsDto(
-        bool? Enabled,
-        string? Mode,
-        string? Shape,
-        string? Pattern,
-        string? PayloadType,
-        string? PayloadSourceId,
-        string? PayloadSourceName,
-        float? EmissionRate,
-        int? BurstCount,
-        int? MaxAliveCount,
-        float? SpeedMin,
-        float? SpeedMax,
-        float? SpreadAngleDeg,
-        float? LifetimeMinSeconds,
-        float? LifetimeMaxSeconds,
-        string? GravityMode,
-        float? GravityScale,
-        string? CollisionMode,
-        bool? DebugDrawShape);
 
     [Serializable]
     private sealed record SceneWaterSurfaceSettingsDto(
@@ -173,144 +105,25 @@ internal static partial class BootstrapComicProjectStore
         QuaternionDto? Rotation,
         Vector3Dto? Scale);
 
-    [Serializable]
-    private sealed record AssetReferenceDto(
-        string? AssetId,
-        string? AssetType,
-        string? SourcePackageId,
-        int? Version,
-        string? Variant);
-
-    [Serializable]
-    private sealed record Vector3Dto(
-        float X,
-        float Y,
-        float Z);
-
-    [Serializable]
-    private sealed record QuaternionDto(
-        float X,
-        float Y,
-        float Z,
-        float W);
-
-    [Serializable]
-    private sealed record FormSlotDto(
-        string? Id, string? Name, string? Description,
-        string? MeshName,
-        float MinX, float MinY, float MinZ,
-        float MaxX, float MaxY, float MaxZ,
-        int? Width, int? Height,
-        string? InteractionMode,
-        int? UpdateFrequencyHz,
-        string? BezelMesh,
-        FormSlotVsHintsDto? Hints);
-
-    [Serializable]
-    private sealed record FormSlotVsHintsDto(
-        string? SuggestedFormType,
-        string? Category,
-        int? Priority);
-
-    [Serializable]
-    private sealed record PhysicsConfigDto(
-        string? BodyType,
-        string? ColliderShape,
-        float? Radius,
-        float? Height,
-        float? Mass,
-        float? Friction,
-        float? Bounciness,
-        string? PhysicsMaterial);
-
-    [Serializable]
-    private sealed record ProximitySensorDto(
-        string? Id,
-        string? Name,
-        float? Radius,
-        string? Shape);
-
-    private static PhysicsConfigDto? MapPhysicsConfigDto(PhysicsConfig? config) =>
-        config is null ? null : new PhysicsConfigDto(
-            config.BodyType.ToString(), config.ColliderShape.ToString(),
-            config.Radius, config.Height, config.Mass,
-            config.Friction, config.Bounciness, config.PhysicsMaterial);
-
     private static IReadOnlyList<ProximitySensorDto>? MapProximitySensorsDto(
-        IReadOnlyList<ProximitySensorDefinition>? sensors) =>
+        IReadOnlyList<ProximitySensor>? sensors) =>
         sensors is null || sensors.Count == 0
             ? null
-            : sensors.Select(s => new ProximitySensorDto(s.Id, s.Name, s.Radius, s.Shape)).ToArray();
+            : sensors.Select(s => new ProximitySensorDto(
+                s.SensorId, s.Name, s.Enabled, s.TargetType.ToString(), s.TargetNodeId, s.ZoneShape.ToString(), s.Radius,
+                new Vector3Dto(s.HalfExtents.X, s.HalfExtents.Y, s.HalfExtents.Z), s.TriggerMode.ToString(), s.HysteresisFactor,
+                s.Actions.Select(a => new ProximitySensorActionDto(a.Type.ToString(), a.ScriptId)).ToArray())).ToArray();
 
-    private static SceneNodeHighlightDto? MapHighlightDto(SceneNodeHighlight? h) =>
-        h is null ? null : new SceneNodeHighlightDto(
-            h.ColorHex, h.Opacity, h.EdgeThickness, h.Animation,
-            h.AnimationSpeed, h.Pulsing, h.EnabledInEditor, h.EnabledInRuntime);
-
-    private static CutawaySettingsDto? MapCutawayDto(CutawaySettings? c) =>
-        c is null ? null : new CutawaySettingsDto(
-            c.Mode.ToString(), c.Radius, c.Density, c.Threshold,
-            c.Feather, c.MinOpacity, c.AnimateRadius, c.FollowPath,
-            c.ShowEdges, c.DebugDrawVolume);
-
-    private static ObjectPathDto? MapObjectPathDto(ObjectPathConfig? p) =>
-        p is null ? null : new ObjectPathDto(
-            (int)p.Mode, p.Speed, p.Loop,
-            p.Waypoints.Select(w => new Vector3Dto(w.X, w.Y, w.Z)).ToArray());
-
-    private static SceneNodeMaterialDto? MapNodeMaterialDto(SceneNodeMaterial? m) =>
-        m is null ? null : new SceneNodeMaterialDto(
-            m.Color?.ColorHex, m.Color?.Opacity,
-            m.Texture?.Type.ToString(),
-            m.Texture?.TextureAssetId,
-            m.Texture?.TextureAssetName,
-            m.Texture?.SourceSceneId,
-            m.Texture?.SourcePanelId,
-            m.Texture?.SourceName,
-            m.Texture?.Strength,
-            m.Texture?.Scale);
-
-    private static RalbetixPropsDto? MapRalbetixPropsDto(RalbetixPropsDefinition? definition) =>
-        definition is null ? null : new RalbetixPropsDto(
-            definition.Version,
-            definition.Properties.Select(property => new RalbetixPropertyDto(property.Key, property.Type)).ToArray());
-
-    private static CustomExpressionDto? MapCustomExpressionDto(CustomExpressionDefinition? expression) =>
+    private static CustomExpressionDto? MapCustomExpressionDto(CustomExpression? expression) =>
         expression is null ? null : new CustomExpressionDto(
-            expression.Key,
-            expression.Label,
-            expression.Category.ToString(),
-            expression.Description,
-            expression.ClipName,
-            BuildDefaultValues(expression.Values));
+            expression.Name,
+            expression.MorphTargetWeights);
 
     private static IReadOnlyList<CustomExpressionDto>? MapCustomExpressionsDto(
-        IReadOnlyList<CustomExpressionDefinition>? expressions) =>
+        IReadOnlyList<CustomExpression>? expressions) =>
         expressions is null || expressions.Count == 0
             ? null
             : expressions.Select(MapCustomExpressionDto).OfType<CustomExpressionDto>().ToArray();
-
-    private static IReadOnlyDictionary<string, string>? BuildDefaultValues(
-        IReadOnlyDictionary<string, ExpressionValue>? values)
-    {
-        if (values is null || values.Count == 0)
-        {
-            return null;
-        }
-
-        var result = new Dictionary<string, string>(values.Count, StringComparer.Ordinal);
-        foreach (var entry in values)
-        {
-            result[entry.Key] = string.Format(
-                CultureInfo.InvariantCulture,
-                "{0}|{1}|{2}",
-                entry.Value.Kind,
-                entry.Value.NormalizedTime,
-                entry.Value.WeightMultiplier);
-        }
-
-        return result;
-    }
 
     private static SceneNodeDto MapSceneNodeDto(BootstrapSceneNodeDefinition node) =>
         new SceneNodeDto(

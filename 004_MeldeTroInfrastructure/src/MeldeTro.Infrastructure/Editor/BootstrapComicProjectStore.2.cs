@@ -1,14 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MeldeTro.Application.Editor;
-using MeldeTro.Application.Editor.Export;
-using MeldeTro.Application.Storyboard;
-using MeldeTro.Domain.AI;
-using MeldeTro.Resources.Editor;
-using MeldeTro.Resources.Project;
-using MeldeTro.Resources.Storyboard;
-using MeldeTro.Shared.Errors;
-using MeldeTro.Shared.Result;
 
 namespace MeldeTro.Infrastructure.Editor;
 
@@ -48,16 +40,6 @@ internal static partial class BootstrapComicProjectStore
         float Zoom,
         float FocusX,
         float FocusY);
-
-    private sealed record SceneDocumentDto(
-        string SceneId,
-        string DisplayName,
-        CameraDto Camera,
-        SceneCompositionDto Composition,
-        IReadOnlyList<SceneNodeDto> Nodes,
-        IReadOnlyList<string> SelectedNodeIds,
-        IReadOnlyList<SceneGroupDocumentDto>? Groups = null,
-        IReadOnlyList<FormSlotDto>? FormSlots = null);
 
     internal sealed record GlobalCustomExpressionDto(
         string Name,

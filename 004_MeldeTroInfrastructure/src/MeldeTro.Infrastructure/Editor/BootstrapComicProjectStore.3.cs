@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using MeldeTro.Application.Editor;
 using MeldeTro.Domain.Projects;
-using MeldeTro.Shared.Common;
 
 namespace MeldeTro.Infrastructure.Editor;
 

@@ -2,9 +2,6 @@
 
 using System.Collections.Generic;
 using System.Text.Json;
-using MeldeTro.Application.Abstractions.Persistence;
-using MeldeTro.Domain.Entities;
-using MeldeTro.Domain.ValueObjects;
 using MeldeTro.Shared;
 
 namespace MeldeTro.Infrastructure.Editor;
@@ -18,38 +15,6 @@ namespace MeldeTro.Infrastructure.Editor;
 /// </summary>
 internal static partial class BootstrapComicProjectStore
 {
-    private sealed record SceneCompositionDto(
-        float Zoom,
-        float Rotation,
-        float Height,
-        float Distance,
-        float Perspective,
-        string? ProjectionMode,
-        string? BackgroundFitMode,
-        string? BackgroundAssetId,
-        string? BackgroundMusicAssetId,
-        float? BackgroundMusicVolume,
-        bool? BackgroundMusicLoop,
-        string? PresentationMode,
-        float? TargetX,
-        float? TargetY,
-        float? TargetZ,
-        string? MotionPreset,
-        string? MotionTargetNodeId,
-        float? MotionDurationSeconds,
-        float? PathTransitionSeconds,
-        IReadOnlyList<ScenePathKeyframeDto> PathKeyframes,
-        SceneTimelineDto Timeline,
-        IReadOnlyList<RuntimeVariableDto> RuntimeVariables,
-        IReadOnlyList<RuntimeScriptDto> RuntimeScripts,
-        bool? IsReusableTemplate,
-        string? ReusableTemplateName,
-        ExplorationSettingsDto ExplorationSettings,
-        SceneSkySettingsDto SkySettings,
-        SceneLightingSettingsDto LightingSettings,
-        string? ConstructionModeJson,
-        string? BrickModeJson);
-
     private sealed record PlayerDefinitionDto(
         bool? Enabled,
         string? ControllerMode,

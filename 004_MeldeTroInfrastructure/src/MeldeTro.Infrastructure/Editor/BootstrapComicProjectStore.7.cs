@@ -4,19 +4,12 @@ using System.Security.Cryptography;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using MeldeTro.Application.Abstractions;
-using MeldeTro.Application.Abstractions.Exporting;
-using MeldeTro.Application.Abstractions.Projects;
 using MeldeTro.Domain.Projects;
-using MeldeTro.Shared.Contracts;
-using MeldeTro.Shared.Results;
 
 namespace MeldeTro.Infrastructure.Editor;
 
 internal static partial class BootstrapComicProjectStore
 {
-    private sealed partial record SceneNodeDto;
-
     private sealed record RalbetixNodePropsDto(
         string Tipo,
         bool? Colision,

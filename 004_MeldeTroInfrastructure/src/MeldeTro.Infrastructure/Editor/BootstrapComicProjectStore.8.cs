@@ -1,24 +1,10 @@
 using System.Text.Json;
-using MeldeTro.Application.Abstractions.Editor;
-using MeldeTro.Application.DTOs.Editor;
-using MeldeTro.Domain.Editor;
 using Microsoft.Extensions.Configuration;
 
 namespace MeldeTro.Infrastructure.Editor;
 
 internal static partial class BootstrapComicProjectStore
 {
-    private sealed record SceneLightSettingsDto(
-        string? ColorHex,
-        float? Intensity,
-        float? Range,
-        bool? CastShadows,
-        string? EffectPreset,
-        string? AnimationPreset,
-        float? AnimationSpeed,
-        bool? ShowBeam,
-        float? BeamOpacity);
-
     private sealed record SceneVirtualCameraSettingsDto(
         float? FieldOfView = null,
         float? NearClipPlane = null,

@@ -1,12 +1,10 @@
 using System.Security.Cryptography;
 using System.Text.Json;
 using MeldeTro.Application.Assets;
-using MeldeTro.Application.Persistence;
 using MeldeTro.Application.Editor;
 using MeldeTro.Domain.Assets;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
-using MeldeTro.Domain.Audio;
 using MeldeTro.Domain.Poses;
 using MeldeTro.Domain.Projects;
 using MeldeTro.Domain.Scenes;
@@ -317,7 +315,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
                 Console.WriteLine($"[EW-141] ApplyExpressionAsync storage verification — NodeId: {nodeId}");
                 Console.WriteLine($"[EW-141]   Requested ExpressionKey: '{expressionKey ?? "<null>"}'");
                 Console.WriteLine($"[EW-141]   ExpressionKey in session scene: '{appliedNode?.ExpressionKey ?? "<null>"}'");
-                Console.WriteLine($"[EW-141]   Asset path assigned: '{appliedNode?.AssetPath ?? "<null>"}'");
+                Console.WriteLine($"[EW-141]   Asset path assigned: '{appliedNode?.AssetReference?.AssetId.ToString() ?? "<null>"}'");
                 Console.WriteLine($"[EW-141]   ExpressionBlendWeight: {appliedNode?.ExpressionBlendWeight}");
             }
             catch (Exception ex)

@@ -291,7 +291,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
             session.Project.UpdatedAtUtc,
             pages,
             session.GlobalCustomExpressions.Count > 0 ? session.GlobalCustomExpressions.ToList() : null,
-            null);
+            session.AvatarConfigJson);
     }
 
     private static BootstrapComicProjectStore.BootstrapSceneDefinition CreateSceneDefinition(PanelScene scene)

@@ -115,7 +115,7 @@ public sealed partial class BootstrapEditorSessionFacade
         return Task.FromResult<IReadOnlyList<CustomExpression>>(
             session.GlobalCustomExpressions
                 .Where(e => !string.IsNullOrWhiteSpace(e.Name))
-                .Select(e => new CustomExpression(e.Name, e.MorphTargetWeights != null ? new System.Collections.Generic.Dictionary<string, float>(e.MorphTargetWeights) : new())).ToList());
+                .Select(e => new CustomExpression(e.Name, e.MorphTargetWeights != null ? e.MorphTargetWeights.ToDictionary(w => w.Key, w => w.Value) : new())).ToList());
     }
 
     public Task UpdateGlobalCustomExpressionsAsync(ProjectId projectId, IReadOnlyList<CustomExpression> customExpressions, CancellationToken cancellationToken = default)
@@ -130,7 +130,7 @@ public sealed partial class BootstrapEditorSessionFacade
                 if (string.IsNullOrWhiteSpace(expr.Name)) continue;
                 session.GlobalCustomExpressions.Add(new BootstrapComicProjectStore.GlobalCustomExpressionDto(
                     expr.Name,
-                    new System.Collections.Generic.Dictionary<string, float>(expr.MorphTargetWeights)));
+                    expr.MorphTargetWeights.ToDictionary(w => w.Key, w => w.Value)));
             }
         }
         TouchProject(projectId);

@@ -323,9 +323,9 @@ namespace MeldeTro.Infrastructure.Editor
                 nodeName,
                 SceneNodeKind.SubSceneInstance,
                 MapTransform(document.Transform),
-                sourceSceneId: sourceSceneId.ToString(),
-                sourcePanelId: sourcePanelId.ToString(),
-                sourceName: sourceName);
+                subSceneSourceSceneId: sourceSceneId.ToString(),
+                subSceneSourcePanelId: sourcePanelId.ToString(),
+                subSceneSourceName: sourceName);
             scene.AddNode(node);
             scene.SelectNodes([nodeId]);
             TouchProject(projectId);

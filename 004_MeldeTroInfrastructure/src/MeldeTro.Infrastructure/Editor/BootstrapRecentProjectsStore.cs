@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace MeldeTro.Infrastructure.Editor;
 
-internal sealed class BootstrapRecentProjectsStore
+internal sealed class BootstrapRecentProjectsStore : IRecentProjectsService
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web)
     {

@@ -23,12 +23,12 @@ public static class InteractiveChoiceDtoMapping
                 continue;
 
             result.Add(new InteractiveChoiceOption(
-                OptionId: dto.OptionId,
-                Label: dto.Label,
-                TargetPanelId: TryParsePanelId(dto.TargetPanelId),
-                TargetPageId: TryParsePageId(dto.TargetPageId),
-                Icon: dto.Icon,
-                TargetTimeSeconds: dto.TargetTimeSeconds));
+                optionId: dto.OptionId,
+                label: dto.Label,
+                targetPanelId: TryParsePanelId(dto.TargetPanelId),
+                targetPageId: TryParsePageId(dto.TargetPageId),
+                icon: dto.Icon,
+                targetTimeSeconds: dto.TargetTimeSeconds));
         }
 
         return result;
@@ -61,36 +61,36 @@ public static class InteractiveChoiceDtoMapping
             return null;
 
         return new InteractiveChoiceStyle(
-            TitleFontFamily: dto.TitleFontFamily,
-            TitleFontSize: dto.TitleFontSize,
-            TitleColor: dto.TitleColor,
-            OptionFontFamily: dto.OptionFontFamily,
-            OptionFontSize: dto.OptionFontSize,
-            OptionColor: dto.OptionColor,
-            OptionHoverColor: dto.OptionHoverColor,
-            OptionBackgroundColor: dto.OptionBackgroundColor,
-            OptionHoverBackgroundColor: dto.OptionHoverBackgroundColor,
-            BackgroundColor: dto.BackgroundColor,
-            BackgroundOpacity: dto.BackgroundOpacity,
-            BorderRadius: dto.BorderRadius,
-            OptionBorderRadius: dto.OptionBorderRadius,
-            Padding: dto.Padding,
-            OptionPadding: dto.OptionPadding,
-            Layout: Enum.TryParse<InteractiveChoiceLayout>(dto.Layout, ignoreCase: true, out var parsed)
+            titleFontFamily: dto.TitleFontFamily,
+            titleFontSize: dto.TitleFontSize,
+            titleColor: dto.TitleColor,
+            optionFontFamily: dto.OptionFontFamily,
+            optionFontSize: dto.OptionFontSize,
+            optionColor: dto.OptionColor,
+            optionHoverColor: dto.OptionHoverColor,
+            optionBackgroundColor: dto.OptionBackgroundColor,
+            optionHoverBackgroundColor: dto.OptionHoverBackgroundColor,
+            backgroundColor: dto.BackgroundColor,
+            backgroundOpacity: dto.BackgroundOpacity,
+            borderRadius: dto.BorderRadius,
+            optionBorderRadius: dto.OptionBorderRadius,
+            padding: dto.Padding,
+            optionPadding: dto.OptionPadding,
+            layout: Enum.TryParse<InteractiveChoiceLayout>(dto.Layout, ignoreCase: true, out var parsed)
                 ? parsed
                 : default,
-            Gap: dto.Gap,
-            Presentation: ToDomainPresentation(dto.Presentation),
-            Animation: ToDomainAnimation(dto.Animation),
-            BackdropBlurPx: dto.BackdropBlurPx ?? 8f,
-            BackdropEnabled: dto.BackdropEnabled ?? true,
-            HeaderImageUrl: dto.HeaderImageUrl,
-            HeaderImageHeight: dto.HeaderImageHeight ?? 120f,
-            HeaderImageFit: dto.HeaderImageFit,
-            BorderColor: dto.BorderColor,
-            BorderWidth: dto.BorderWidth ?? 0f,
-            ShadowColor: dto.ShadowColor,
-            ShadowBlurPx: dto.ShadowBlurPx ?? 0f);
+            gap: dto.Gap,
+            presentation: ToDomainPresentation(dto.Presentation),
+            animation: ToDomainAnimation(dto.Animation),
+            backdropBlurPx: dto.BackdropBlurPx ?? 8f,
+            backdropEnabled: dto.BackdropEnabled ?? true,
+            headerImageUrl: dto.HeaderImageUrl,
+            headerImageHeight: dto.HeaderImageHeight ?? 120f,
+            headerImageFit: dto.HeaderImageFit,
+            borderColor: dto.BorderColor,
+            borderWidth: dto.BorderWidth ?? 0f,
+            shadowColor: dto.ShadowColor,
+            shadowBlurPx: dto.ShadowBlurPx ?? 0f);
     }
 
     public static InteractiveChoiceStyleDto? ToDto(InteractiveChoiceStyle? style)

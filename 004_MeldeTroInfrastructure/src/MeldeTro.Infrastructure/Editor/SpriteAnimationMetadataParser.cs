@@ -1,5 +1,4 @@
 using System.Text.Json;
-using MeldeTro.Shared.Models;
 
 namespace MeldeTro.Infrastructure.Editor;
 

@@ -2,8 +2,6 @@ namespace MeldeTro.Infrastructure.Editor;
 
 internal static partial class BootstrapComicProjectStore
 {
-    private sealed partial record SceneAudioEmitterSettingsDto;
-
     private sealed record Sprite2DSettingsDto(
         string? InitialAnimation,
         bool? Billboard3D,

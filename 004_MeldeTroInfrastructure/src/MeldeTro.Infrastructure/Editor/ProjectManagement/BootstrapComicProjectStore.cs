@@ -3,18 +3,12 @@ using System.Text.Json.Nodes;
 using System.Net.Http.Json;
 using System.Net.Http;
 using System.Text.Json.Serialization;
-using MeldeTro.Application.Editor.ProjectManagement;
 using MeldeTro.Domain.Scenes;
-using MeldeTro.Domain.Comics;
-using MeldeTro.Domain.Comics.ValueObjects;
-using MeldeTro.Application.Bridges;
 using MeldeTro.Domain.Assets;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Poses;
-using MeldeTro.Infrastructure.Configuration;
 using MeldeTro.Shared.Messages;
-using MeldeTro.Infrastructure.Serialization;
 using Microsoft.Extensions.Options;
 
 namespace MeldeTro.Infrastructure.Editor;

@@ -1,26 +1,14 @@
 using System.Security.Cryptography;
 using System.Text.Json;
 using MeldeTro.Application.Assets;
-using MeldeTro.Application.Collaboration;
-using MeldeTro.Application.Files;
 using MeldeTro.Application.Projects;
-using MeldeTro.Application.Runtime;
-using MeldeTro.Application.Settings;
 using MeldeTro.Domain.Assets;
-using MeldeTro.Domain.Characters;
-using MeldeTro.Domain.Collaboration;
-using MeldeTro.Domain.Collaboration.Synchronization;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
-using MeldeTro.Domain.Common.Time;
-using MeldeTro.Domain.Episodes;
-using MeldeTro.Domain.Localization;
-using MeldeTro.Domain.Panels;
 using MeldeTro.Domain.Poses;
 using MeldeTro.Domain.Projects;
 using MeldeTro.Domain.Scenes;
 using LegacyDomain = MeldeTro.Domain;
-using MeldeTro.Domain.Scripting;
 using MeldeTro.Shared.Messages;
 
 namespace MeldeTro.Infrastructure.Editor;

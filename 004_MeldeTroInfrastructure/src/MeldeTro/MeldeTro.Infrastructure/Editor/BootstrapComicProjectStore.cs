@@ -15,7 +15,7 @@ internal static partial class BootstrapComicProjectStore
         string Name,
         SceneNodeKind Kind,
         Transform3D Transform,
-        AssetReference AssetReference,
+        AssetReference? AssetReference,
         AssetId? PoseAssetId = null,
         string? ExpressionKey = null,
         AssetId? AnimationAssetId = null,

@@ -5,10 +5,6 @@ namespace MeldeTro.Infrastructure.Editor;
 /// </summary>
 internal static partial class BootstrapComicProjectStore
 {
-    internal sealed record GlobalCustomExpressionDto(
-        string Name,
-        IReadOnlyDictionary<string, float> MorphTargetWeights);
-
     private sealed record ProjectManifestDto(
         string ProjectId,
         string Name,
@@ -19,18 +15,6 @@ internal static partial class BootstrapComicProjectStore
         IReadOnlyList<ProjectPageReferenceDto> Pages,
         IReadOnlyList<GlobalCustomExpressionDto>? GlobalCustomExpressions = null,
         MeldeTro.Shared.Messages.AvatarConfigDto? AvatarConfig = null);
-
-    private sealed record ObjectPathDto(
-        string PathId,
-        string Name,
-        IReadOnlyList<Vector3Dto> Waypoints,
-        bool IsClosed,
-        string Interpolation,
-        string AlignMode,
-        string AlignTargetNodeId,
-        float HeightOffset,
-        string SurfaceFollowMode,
-        IReadOnlyList<WaypointOrientationDto> WaypointOrientations);
 
     private sealed record ProximitySensorActionDto(
         string Type,

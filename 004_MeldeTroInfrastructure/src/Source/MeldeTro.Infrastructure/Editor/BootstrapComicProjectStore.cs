@@ -1,14 +1,10 @@
 using System.Text.Json;
-using MeldeTro.Application.Abstractions.Persistence;
 using MeldeTro.Application.Editor;
 using MeldeTro.Domain.Assets;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Projects;
 using MeldeTro.Domain.Scenes;
-using MeldeTro.Infrastructure.Caching;
-using MeldeTro.Shared.Extensions;
-using MeldeTro.Shared.Results;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using SystemPath = System.IO.Path;
@@ -27,6 +23,7 @@ internal static partial class BootstrapComicProjectStore
             50f,
             "Perspective",
             "Cover",
+            BackgroundAssetId: null, BackgroundMusicAssetId: null, TargetX: null, TargetY: null, TargetZ: null, MotionTargetNodeId: null,
             BackgroundMusicVolume: 0.28f,
             BackgroundMusicLoop: true,
             PresentationMode: "Static",
@@ -54,9 +51,9 @@ internal static partial class BootstrapComicProjectStore
                 var nodeId = new SceneNodeId(Guid.Parse(node.NodeId));
                 var name = node.Name?.Trim();
                 var nodeName = string.IsNullOrWhiteSpace(name) ? "Node" : name;
-                var nodeKind = ParseNodeKind(node.NodeType);
+                var nodeKind = ParseNodeKind(node.Kind);
                 var transform = MapTransform(node.Transform);
-                var assetRef = MapAssetReference(node.Asset);
+                var assetRef = MapAssetReference(node.AssetReference);
                 var poseAssetId = TryParseAssetId(node.PoseAssetId);
                 var expressionKey = string.IsNullOrWhiteSpace(node.ExpressionKey) ? null : node.ExpressionKey.Trim();
                 var animationAssetId = TryParseAssetId(node.AnimationAssetId);

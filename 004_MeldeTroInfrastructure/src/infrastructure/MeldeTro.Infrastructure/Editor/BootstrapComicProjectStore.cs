@@ -1,8 +1,5 @@
 using System.Security.Cryptography;
 using System.Text.Json;
-using MeldeTro.Application.Abstractions;
-using MeldeTro.Domain.Missions;
-using MeldeTro.Shared.Contracts.Projects;
 using MeldeTro.Shared.Messages;
 
 namespace MeldeTro.Infrastructure.Editor;
@@ -133,14 +130,4 @@ internal static partial class BootstrapComicProjectStore
     private sealed record FacialKeyframeDto(float? TimeOffset, IReadOnlyDictionary<string, float>? Weights);
     private sealed record PoseBoneRotationDto(string BoneName, float QuaternionX, float QuaternionY, float QuaternionZ, float QuaternionW);
     private sealed record PoseBlendshapeWeightDto(string ShapeName, float Weight);
-
-    private sealed record SceneTimelineCameraFrameDto(
-        float? Zoom,
-        float? Rotation,
-        float? Height,
-        float? Distance,
-        float? Perspective,
-        float? TargetX,
-        float? TargetY,
-        float? TargetZ);
 }

@@ -10,7 +10,6 @@ using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Projects;
 using MeldeTro.Domain.Scenes;
-using MeldeTro.Infrastructure.Persistence;
 
 namespace MeldeTro.Infrastructure.Editor;
 
@@ -44,7 +43,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
         ComicProject project,
         string rootDirectory) =>
         new(
-            Id: project.Id,
+            ProjectId: project.Id,
             Name: project.Name,
             Author: project.Author,
             RootDirectory: rootDirectory,
@@ -54,13 +53,13 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
             Pages: project.Pages
                 .OrderBy(page => page.Order)
                 .Select(page => new ProjectPageDocument(
-                    Id: page.Id,
+                    PageId: page.Id,
                     Title: page.Title,
                     Order: page.Order,
                     Panels: page.Panels
                         .OrderBy(panel => panel.Order)
                         .Select(panel => new ProjectPanelDocument(
-                            Id: panel.Id,
+                            PanelId: panel.Id,
                             SceneId: panel.SceneId,
                             Title: panel.Title,
                             Order: panel.Order,
@@ -73,7 +72,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
                                 panel.Framing.Zoom,
                                 panel.Framing.FocusX,
                                 panel.Framing.FocusY),
-                            RelativeScenePath: $"Pages/page{page.Order + 1:000}/scene{panel.Order + 1:000}.scene.json",
+                            SceneDocumentPath: $"Pages/page{page.Order + 1:000}/scene{panel.Order + 1:000}.scene.json",
                             ThumbnailPath: panel.ThumbnailPath,
                             PresentationMode: panel.Scene.Composition.PresentationMode.ToString(),
                             IsReusableTemplate: panel.Scene.Composition.IsReusableTemplate,
@@ -150,11 +149,11 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
     }
 
     private static string EscapeSvg(string value) =>
-        value.Replace("&", "&amp;", StringComparison.Ordinal)
-            .Replace("<", "&lt;", StringComparison.Ordinal)
-            .Replace(">", "&gt;", StringComparison.Ordinal)
-            .Replace("\"", "&quot;", StringComparison.Ordinal)
-            .Replace("'", "&apos;", StringComparison.Ordinal);
+        value.Replace("&", "&amp;")
+            .Replace("<", "&lt;")
+            .Replace(">", "&gt;")
+            .Replace("\"", "&quot;")
+            .Replace("'", "&apos;");
 
     private static string? FindAssetUsage(ComicProject project, AssetId assetId)
     {

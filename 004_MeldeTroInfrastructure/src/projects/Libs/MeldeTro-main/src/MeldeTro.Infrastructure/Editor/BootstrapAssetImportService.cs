@@ -43,7 +43,7 @@ internal static class BootstrapAssetImportService
         return new BootstrapImportedAsset(relativePath, definition.Category, definition.AssetType);
     }
 
-    private static ImportDefinition ResolveDefinition(string importCategory)
+    internal static ImportDefinition ResolveDefinition(string importCategory)
     {
         return importCategory.Trim().ToLowerInvariant() switch
         {
@@ -359,13 +359,13 @@ internal static class BootstrapAssetImportService
     {
         var extension = Path.GetExtension(destinationPath);
         var metadata = new BootstrapAssetMetadataStore.BootstrapAssetMetadata(
-            Name: displayName,
-            AssetType: definition.Category,
-            Kind: definition.AssetType.ToString(),
+            DisplayName: displayName,
+            Category: definition.Category,
+            AssetType: definition.AssetType.ToString(),
             Tags: [$"imported:{definition.Category.ToLowerInvariant()}"],
-            PreviewPath: IsImageExtension(extension) ? Path.GetFileName(destinationPath) : null,
+            ThumbnailPath: IsImageExtension(extension) ? Path.GetFileName(destinationPath) : null,
             LibraryType: GetDefaultLibraryType(definition.Category),
-            ModelVariant: definition.Category == "Characters" ? "Importado" : null);
+            SourceName: definition.Category == "Characters" ? "Importado" : null);
 
         BootstrapAssetMetadataStore.Write(destinationPath, metadata);
     }
@@ -391,7 +391,7 @@ internal static class BootstrapAssetImportService
         };
     }
 
-    private sealed record ImportDefinition(
+    internal sealed record ImportDefinition(
         string FolderName,
         string Category,
         MeldeTro.Domain.Assets.AssetType AssetType,
