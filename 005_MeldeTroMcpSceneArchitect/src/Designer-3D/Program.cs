@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using MeldeTro.Application.Voice;
-using MeldeTro.Domain.Voice;
 using MeldeTro.Infrastructure.Settings;
 using MeldeTro.Infrastructure.Voice;
 using Microsoft.Extensions.Configuration;

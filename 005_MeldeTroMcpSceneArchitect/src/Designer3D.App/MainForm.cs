@@ -43,7 +43,7 @@ public partial class MainForm : Form
                     try
                     {
                         var project = await OpenProjectCoreAsync(entry.ProjectRootPath);
-                        await PublishProjectOpenedEventAsync(project, requestId: null);
+                        await PublishProjectOpenedEventAsync(project, correlationId: null);
                     }
                     catch (Exception exception)
                     {
@@ -325,7 +325,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "project.open.dialog.response",
-                new ProjectOpenDialogResponseDto(false, ErrorMessage: "Operacion cancelada."),
+                new ProjectOpenDialogResponseDto(false, null, Message: "Operacion cancelada."),
                 envelope.MessageId);
             return;
         }
@@ -333,7 +333,7 @@ public partial class MainForm : Form
         await _bridge.SendAsync(
             BridgeMessageKind.Response,
             "project.open.dialog.response",
-            new ProjectOpenDialogResponseDto(true, ProjectPath: project.RootDirectory),
+            new ProjectOpenDialogResponseDto(true, SelectedPath: project.RootDirectory),
             envelope.MessageId);
 
         await PublishProjectOpenedEventAsync(project, envelope.MessageId);
@@ -352,7 +352,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "project.create.dialog.response",
-                new ProjectCreateDialogResponseDto(false, ErrorMessage: exception.Message),
+                new ProjectCreateDialogResponseDto(false, null, Message: exception.Message),
                 envelope.MessageId);
             return;
         }
@@ -362,7 +362,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "project.create.dialog.response",
-                new ProjectCreateDialogResponseDto(false, ErrorMessage: "Operacion cancelada."),
+                new ProjectCreateDialogResponseDto(false, null, Message: "Operacion cancelada."),
                 envelope.MessageId);
             return;
         }
@@ -440,7 +440,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "project.examples.list.response",
-                new ProjectExamplesListResponseDto(false, Array.Empty<ExampleProjectEntryDto>(), ExamplesFolder: examplesRoot),
+                new ProjectExamplesListResponseDto(false, Array.Empty<ExampleProjectEntryDto>(), ExamplesFolderPath: examplesRoot),
                 envelope.MessageId);
             return;
         }
@@ -530,7 +530,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "export.directory.pick.response",
-                new ExportDirectoryPickResponseDto(false, ErrorMessage: "Operacion cancelada."),
+                new ExportDirectoryPickResponseDto(false, null, Message: "Operacion cancelada."),
                 envelope.MessageId);
             return;
         }
@@ -555,7 +555,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "export.file.save.response",
-                new ExportFileSaveResponseDto(false, ErrorMessage: "Operacion cancelada."),
+                new ExportFileSaveResponseDto(false, null, Message: "Operacion cancelada."),
                 envelope.MessageId);
             return;
         }
@@ -587,7 +587,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "export.file.write.response",
-                new ExportFileWriteResponseDto(false, ErrorMessage: exception.Message),
+                new ExportFileWriteResponseDto(false, Message: exception.Message),
                 envelope.MessageId);
         }
     }
@@ -620,7 +620,7 @@ public partial class MainForm : Form
             await _bridge.SendAsync(
                 BridgeMessageKind.Response,
                 "screensaver.video.save.response",
-                new ScreensaverVideoSaveResponseDto(false, ErrorMessage: exception.Message),
+                new ScreensaverVideoSaveResponseDto(false, Message: exception.Message),
                 envelope.MessageId);
         }
     }

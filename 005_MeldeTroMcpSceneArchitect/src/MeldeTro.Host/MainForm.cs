@@ -2,15 +2,10 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 using MeldeTro.Application.Editor;
-using MeldeTro.Application.Export;
-using MeldeTro.Application.Layout;
-using MeldeTro.Application.Preview;
 using MeldeTro.Application.Projects;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Projects;
-using MeldeTro.Infrastructure.Audio;
 using MeldeTro.Infrastructure.Editor;
-using MeldeTro.Infrastructure.Export;
 using MeldeTro.Shared.Messages;
 using MeldeTro.WebView;
 
@@ -397,9 +392,9 @@ public partial class MainForm : Form
                 BridgeMessageKind.Response,
                 "project.create.direct.response",
                 new ProjectCreateDialogResponseDto(
-                    Confirmed: false,
-                    SelectedPath: null,
-                    ErrorMessage: ex.Message),
+                    Success: false,
+                    ProjectPath: null,
+                    Message: ex.Message),
                 correlationId: envelope.MessageId);
             return;
         }
@@ -408,9 +403,9 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.create.direct.response",
             new ProjectCreateDialogResponseDto(
-                Confirmed: true,
-                SelectedPath: project.RootDirectory,
-                ErrorMessage: null,
+                Success: true,
+                ProjectPath: project.RootDirectory,
+                Message: null,
                 ProjectId: project.ProjectId.ToString(),
                 ProjectName: project.Name,
                 PageCount: project.Pages.Count,

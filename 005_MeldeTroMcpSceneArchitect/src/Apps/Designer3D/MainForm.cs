@@ -1,24 +1,15 @@
 using System.IO;
 using Microsoft.Extensions.DependencyInjection;
 using MeldeTro.Application.Assets;
-using MeldeTro.Application.Composition;
 using MeldeTro.Application.Editor;
-using MeldeTro.Application.Editor.Requests;
 using MeldeTro.Application.Projects;
-using MeldeTro.Application.Scripting;
 using MeldeTro.Application.Scenes;
-using MeldeTro.Application.Templates;
-using MeldeTro.Domain.Common.Errors;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Common.Mathematics;
-using MeldeTro.Domain.Comics;
+using Vector3Value = MeldeTro.Domain.Common.Mathematics.Vector3Value;
 using MeldeTro.Domain.Scenes;
-using MeldeTro.Domain.Scenes.Snapshots;
 using MeldeTro.Shared.Messages;
 using MeldeTro.WebView;
-using SceneCameraType = MeldeTro.Domain.Scenes.CameraType;
-using SceneLightType = MeldeTro.Domain.Scenes.LightType;
-using SceneTransform = MeldeTro.Domain.Scenes.Transform;
 
 namespace MeldeTro;
 
@@ -139,7 +130,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.save.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
 
         await PublishProjectSavedAsync(result, envelope.MessageId);
     }
@@ -159,7 +150,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.rename.response",
             new ProjectRenameResponseDto(command.ProjectId, newName),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandleProjectPageAddAsync(BridgeMessageEnvelope envelope)
@@ -173,7 +164,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.page.add.response",
             new ProjectPageAddResponseDto(Success: true, PageId: pageId.ToString()),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandleProjectPageRemoveAsync(BridgeMessageEnvelope envelope)
@@ -188,7 +179,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.page.remove.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandleProjectPageCloneAsync(BridgeMessageEnvelope envelope)
@@ -203,7 +194,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.page.clone.response",
             new ProjectPageCloneResponseDto(Success: true, PageId: clonedPageId.ToString()),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandleProjectPageRenameAsync(BridgeMessageEnvelope envelope)
@@ -218,7 +209,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "project.page.rename.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePageLayoutApplyAsync(BridgeMessageEnvelope envelope)
@@ -233,7 +224,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.layout.apply.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelAddAsync(BridgeMessageEnvelope envelope)
@@ -248,7 +239,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.add.response",
             new PagePanelAddResponseDto(Success: true, PanelId: panelId.ToString()),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelRenameAsync(BridgeMessageEnvelope envelope)
@@ -266,7 +257,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.rename.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelRemoveAsync(BridgeMessageEnvelope envelope)
@@ -281,7 +272,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.remove.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelCloneAsync(BridgeMessageEnvelope envelope)
@@ -296,7 +287,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.clone.response",
             new PagePanelCloneResponseDto(Success: true, PanelId: clonedPanelId.ToString()),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelMoveAsync(BridgeMessageEnvelope envelope)
@@ -312,7 +303,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.move.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelBoundsUpdateAsync(BridgeMessageEnvelope envelope)
@@ -331,7 +322,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.bounds.update.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelFramingUpdateAsync(BridgeMessageEnvelope envelope)
@@ -349,7 +340,7 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "page.panel.framing.update.response",
             new OperationResponseDto(true),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 
     private async Task HandlePagePanelThumbnailGenerateAsync(BridgeMessageEnvelope envelope)
@@ -382,10 +373,10 @@ public partial class MainForm : Form
             "page.panel.thumbnail.generate.response",
             new PagePanelThumbnailGenerateResponseDto(
                 Success: true,
-                RelativePath: descriptor.RelativePath,
+                ThumbnailPath: descriptor.RelativePath,
                 Width: descriptor.Width,
                 Height: descriptor.Height),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
 
         await PublishThumbnailGeneratedAsync(command.ProjectId, command.PageId, command.PanelId, descriptor, envelope.MessageId);
     }
@@ -399,6 +390,6 @@ public partial class MainForm : Form
             BridgeMessageKind.Response,
             "assets.catalog.get.response",
             new AssetsCatalogResponseDto(items.Select(MapAssetCatalogItem).ToList()),
-            requestId: envelope.MessageId);
+            correlationId: envelope.MessageId);
     }
 }

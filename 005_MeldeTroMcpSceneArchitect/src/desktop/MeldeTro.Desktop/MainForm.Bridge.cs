@@ -358,8 +358,7 @@ try {{
         using var dialog = new FolderBrowserDialog
         {
             Description = "Selecciona la carpeta del proyecto Designer 3D",
-            ShowNewFolderButton = false,
-            UseDescriptionForTitle = true
+            ShowNewFolderButton = false
         };
 
         if (!string.IsNullOrWhiteSpace(initialPath) && Directory.Exists(initialPath))
