@@ -1,0 +1,84 @@
+using MeldeTro.Application.Editor;
+using MeldeTro.Application.Scenes;
+using MeldeTro.Domain.Scenes;
+using MeldeTro.Infrastructure.Editor;
+
+namespace MeldeTro.Tests;
+
+public sealed class InfrastructureTests : IDisposable
+{
+    private readonly string _root = Path.Combine(Path.GetTempPath(), "meldetro-infra-tests-" + Guid.NewGuid().ToString("N"));
+
+    public InfrastructureTests()
+    {
+        Directory.CreateDirectory(_root);
+        Environment.SetEnvironmentVariable("MELDETRO_APP_DATA_DIRECTORY", Path.Combine(_root, "appdata"));
+    }
+
+    public void Dispose() => Directory.Delete(_root, recursive: true);
+
+    [Fact]
+    public async Task ProjectSavedInAFolderOpensWithItsPagesPanelAndMovedNode()
+    {
+        IEditorSessionFacade facade = new BootstrapEditorSessionFacade();
+        var project = await facade.CreateProjectAsync("Comic Uno", "Ana", _root);
+        var pageId = await facade.AddPageAsync(project.ProjectId, "Segunda");
+        var panelId = await facade.AddPanelAsync(project.ProjectId, pageId, "Puerto");
+        var nodeId = await facade.InsertNodeAsync(project.ProjectId, pageId, panelId,
+            new SceneNodeInsertDocument("Light", "Farol", Transform(0f, 0f, 0f)));
+        await facade.UpdateNodeTransformAsync(project.ProjectId, pageId, panelId, nodeId, Transform(1.5f, 2f, -3f));
+        await facade.UpdateAvatarConfigJsonAsync(project.ProjectId, "{\"version\":2,\"sections\":[]}");
+        await facade.SaveProjectAsync(project.ProjectId);
+
+        IEditorSessionFacade reopened = new BootstrapEditorSessionFacade();
+        var opened = await reopened.OpenProjectAsync(Path.Combine(_root, "Comic Uno"));
+        Assert.Equal(project.ProjectId, opened.ProjectId);
+        Assert.Equal(["Pagina 1", "Segunda"], opened.Pages.Select(page => page.Title));
+        Assert.Equal("Puerto", Assert.Single(opened.Pages[1].Panels).Title);
+        var inspector = await reopened.GetSceneInspectorAsync(project.ProjectId, pageId, panelId, [nodeId]);
+        var node = Assert.Single(inspector.Nodes, candidate => candidate.NodeId == nodeId);
+        Assert.Equal("Farol", node.Name);
+        Assert.Equal((1.5f, 2f, -3f), (node.Transform.Position.X, node.Transform.Position.Y, node.Transform.Position.Z));
+        Assert.Contains("\"version\": 2", await reopened.GetAvatarConfigJsonAsync(project.ProjectId));
+
+        Assert.Contains(await reopened.GetRecentProjectsAsync(), entry => entry.ProjectId == project.ProjectId && entry.Name == "Comic Uno");
+        await reopened.RemoveRecentProjectAsync(project.ProjectId);
+        Assert.DoesNotContain(await reopened.GetRecentProjectsAsync(), entry => entry.ProjectId == project.ProjectId);
+    }
+
+    [Fact]
+    public void RenameWritesTheTrimmedNameIntoTheManifest()
+    {
+        var created = BootstrapComicProjectStore.Create("Viejo", "Ana", _root);
+
+        Assert.Equal("Nuevo", BootstrapComicProjectStore.Rename(created.RootDirectory, "  Nuevo "));
+        Assert.Equal("Nuevo", BootstrapComicProjectStore.Open(created.RootDirectory).Name);
+    }
+
+    [Fact]
+    public void FolderWithoutManifestIsRefused()
+    {
+        var error = Assert.Throws<FileNotFoundException>(() => BootstrapComicProjectStore.Open(_root));
+        Assert.Contains("no contiene un proyecto MeldeTro (meldetro.json)", error.Message);
+    }
+
+    [Fact]
+    public void UnknownNodeKindAndInvalidOptionalIdsFallBackWhenReadingAScene()
+    {
+        var scene = BootstrapComicProjectStore.DeserializeSceneDefinition(
+            "{\"sceneId\":\"" + Guid.NewGuid() + "\",\"displayName\":\" \",\"nodes\":[{\"nodeId\":\"" + Guid.NewGuid()
+            + "\",\"name\":\"X\",\"kind\":\"Dragon\",\"poseAssetId\":\"no-guid\",\"assetReference\":{\"assetId\":\"" + Guid.NewGuid()
+            + "\",\"assetType\":\"Nave\"}}]}",
+            "Titulo");
+
+        Assert.Equal("Titulo", scene.DisplayName);
+        var node = Assert.Single(scene.Nodes);
+        Assert.Equal(SceneNodeKind.Generic, node.Kind);
+        Assert.Null(node.PoseAssetId);
+        Assert.Equal(MeldeTro.Domain.Assets.AssetType.Unknown, node.AssetReference!.AssetType);
+        Assert.Equal("project.local", node.AssetReference.SourcePackageId);
+    }
+
+    private static TransformSnapshot Transform(float x, float y, float z) =>
+        new(new Vector3Value(x, y, z), new QuaternionValue(0f, 0f, 0f, 1f), new Vector3Value(1f, 1f, 1f));
+}
