@@ -47,6 +47,26 @@ public sealed class InfrastructureTests : IDisposable
     }
 
     [Fact]
+    public async Task ImportedGltfPropIsOptimizedByGltfpackAndListedInTheCatalog()
+    {
+        IEditorSessionFacade facade = new BootstrapEditorSessionFacade();
+        var project = await facade.CreateProjectAsync("Props", "Ana", _root);
+        var source = Path.Combine(_root, "tri.gltf");
+        File.WriteAllText(source, "{\"asset\":{\"version\":\"2.0\"},\"scenes\":[{\"nodes\":[0]}],\"scene\":0,\"nodes\":[{\"mesh\":0}],"
+            + "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0}}]}],\"buffers\":[{\"byteLength\":36,"
+            + "\"uri\":\"data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA\"}],"
+            + "\"bufferViews\":[{\"buffer\":0,\"byteLength\":36}],\"accessors\":[{\"bufferView\":0,\"componentType\":5126,"
+            + "\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}]}");
+
+        var imported = await facade.ImportAssetAsync(project.ProjectId, source, "props");
+
+        var item = Assert.Single(await facade.GetAssetsCatalogAsync(null!, null!, null!), asset => asset.AssetId == imported.AssetId);
+        Assert.Equal("Assets/Props/tri.gltf", item.PrimaryFilePath);
+        Assert.Equal("Assets/Props/tri.optimized.gltf", item.OptimizedFilePath);
+        Assert.True(File.Exists(Path.Combine(project.RootDirectory, "Assets", "Props", "tri.optimized.gltf")));
+    }
+
+    [Fact]
     public void RenameWritesTheTrimmedNameIntoTheManifest()
     {
         var created = BootstrapComicProjectStore.Create("Viejo", "Ana", _root);
