@@ -411,12 +411,12 @@ public partial class MainForm : Form
                 SceneTemplatePackageService.BuildPackage(
                     sceneJson,
                     asset.DisplayName,
-                    thumbnailPngBytes: null,
-                    globalModelLibraryRoot: _globalModelLibrary.RootDirectory,
-                    globalCharacters: Array.Empty<AssetCatalogItem>(),
-                    assetLibraryRoot: _globalModelLibrary.RootDirectory,
-                    assets: Array.Empty<AssetCatalogItem>(),
-                    destinationPath: destinationPath);
+                    thumbnailPng: null,
+                    globalLibraryRootDirectory: _globalModelLibrary.RootDirectory,
+                    globalCatalog: Array.Empty<AssetCatalogItem>(),
+                    projectRootDirectory: _globalModelLibrary.RootDirectory,
+                    projectCatalog: Array.Empty<AssetCatalogItem>(),
+                    outputZipPath: destinationPath);
             }
 
             await _bridge.SendAsync(

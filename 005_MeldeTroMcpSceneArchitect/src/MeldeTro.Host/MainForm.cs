@@ -432,7 +432,7 @@ public partial class MainForm : Form
 
         // Cargar catalogos una sola vez para resolver todos los AssetReferences.
         var globalCatalog = _globalModelLibrary.GetCatalog();
-        var projectCatalog = await _editorSessionFacade.GetAssetsCatalogAsync(cancellationToken: CancellationToken.None);
+        var projectCatalog = await _editorSessionFacade.GetAssetsCatalogAsync(null, null, null, cancellationToken: CancellationToken.None);
 
         var assetIdByName = new Dictionary<string, AssetId>(StringComparer.OrdinalIgnoreCase);
         var nodeIds = new List<string>();

@@ -5,7 +5,12 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using MeldeTro.Application.Editor;
 using MeldeTro.Application.Projects;
+using MeldeTro.Application.Scenes;
 using MeldeTro.Domain.Common.Identifiers;
+using MeldeTro.Domain.Common.Mathematics;
+using MeldeTro.Domain.Scenes;
+using Vector3Value = MeldeTro.Domain.Common.Mathematics.Vector3Value;
+using MeldeTro.Infrastructure.Assets;
 using MeldeTro.Infrastructure.Editor;
 using MeldeTro.Shared.Messages;
 using MeldeTro.WebView;
@@ -22,6 +27,8 @@ public partial class MainForm
     private readonly WebView2 _webView;
     private readonly WebViewMessageBridge _bridge;
     private readonly IEditorSessionFacade _editorSessionFacade = new BootstrapEditorSessionFacade();
+    private readonly GlobalModelLibrary _globalModelLibrary = new(Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Designer3D", "GlobalLibrary"));
     private readonly Dictionary<string, Func<BridgeMessageEnvelope, Task>> _requestHandlers;
     private readonly Dictionary<string, PendingExportSession> _pendingExportSessions = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, PendingAssetImportSession> _pendingAssetImports = new(StringComparer.OrdinalIgnoreCase);
@@ -90,6 +97,12 @@ public partial class MainForm
             WebEditorAppLocator.EditorHostName);
         _webView.CoreWebView2.DocumentTitleChanged += OnWebViewDocumentTitleChanged;
         _webView.CoreWebView2.ContainsFullScreenElementChanged += OnWebViewContainsFullScreenElementChanged;
+        _bridge.MapLocalFolder(WebEditorAppLocator.GlobalLibraryContentHostName, _globalModelLibrary.RootDirectory);
+        var editorResourcesFolder = WebEditorAppLocator.TryGetEditorResourcesFolderPath();
+        if (editorResourcesFolder is not null)
+        {
+            _bridge.MapLocalFolder(WebEditorAppLocator.EditorResourcesHostName, editorResourcesFolder);
+        }
 
         if (appUri is null)
         {
@@ -190,6 +203,165 @@ public partial class MainForm
         catch
         {
         }
+    }
+
+    private static IReadOnlyList<string> ShowAssetImportDialog(string importCategory) =>
+        ShowOpenFileDialogOnStaThread(
+            $"Importar assets ({importCategory})",
+            "Assets (*.glb;*.gltf;*.vrm;*.fbx;*.dae;*.png;*.jpg;*.jpeg;*.webp;*.json;*.vrma;*.mp3;*.wav;*.ogg)|*.glb;*.gltf;*.vrm;*.fbx;*.dae;*.png;*.jpg;*.jpeg;*.webp;*.json;*.vrma;*.mp3;*.wav;*.ogg|Todos los archivos (*.*)|*.*");
+
+    private static TransformSnapshot MapTransform(TransformDto transform)
+    {
+        return new TransformSnapshot(
+            new MeldeTro.Application.Scenes.Vector3Value(transform.Position.X, transform.Position.Y, transform.Position.Z),
+            new MeldeTro.Application.Scenes.QuaternionValue(transform.Rotation.X, transform.Rotation.Y, transform.Rotation.Z, transform.Rotation.W),
+            new MeldeTro.Application.Scenes.Vector3Value(transform.Scale.X, transform.Scale.Y, transform.Scale.Z));
+    }
+
+    private static Vector3Dto MapVector(Vector3Value value) => new(value.X, value.Y, value.Z);
+
+    private static ObjectPathDto? MapObjectPathPayload(ObjectPath? path)
+    {
+        if (path is null)
+        {
+            return null;
+        }
+
+        return new ObjectPathDto(
+            path.PathId,
+            path.Name,
+            path.Waypoints.Select(MapVector).ToList(),
+            path.IsClosed,
+            path.Interpolation.ToString(),
+            path.AlignMode.ToString(),
+            path.AlignTargetNodeId ?? string.Empty,
+            path.HeightOffset,
+            path.SurfaceFollowMode.ToString(),
+            path.WaypointOrientations?.Select(orientation => new WaypointOrientationDto(
+                orientation.Mode.ToString(),
+                orientation.FreeRotationEuler is { } euler ? MapVector(euler) : null,
+                orientation.LookAtTargetNodeId,
+                orientation.LookAtOffset is { } offset ? MapVector(offset) : null)).ToList());
+    }
+
+    private static SceneInspectorNodeDto MapInspectorNode(SceneInspectorNodeDocument node)
+    {
+        var light = node.LightSettings;
+        var emitter = node.EmitterSettings;
+        var water = node.WaterSurfaceSettings;
+        var starter = node.ExplorationStarterPointSettings;
+        var physics = node.PhysicsConfig ?? PhysicsConfig.Default;
+        var highlight = node.Highlight ?? SceneNodeHighlight.None;
+        var cutaway = node.Cutaway ?? CutawaySettings.None;
+        return new SceneInspectorNodeDto(
+            node.NodeId.ToString(),
+            node.Name,
+            node.NodeType,
+            new TransformDto(
+                new Vector3Dto(node.Transform.Position.X, node.Transform.Position.Y, node.Transform.Position.Z),
+                new QuaternionDto(node.Transform.Rotation.X, node.Transform.Rotation.Y, node.Transform.Rotation.Z, node.Transform.Rotation.W),
+                new Vector3Dto(node.Transform.Scale.X, node.Transform.Scale.Y, node.Transform.Scale.Z)),
+            node.Asset?.AssetId.ToString(),
+            node.Asset?.AssetType,
+            node.PoseAssetId?.ToString(),
+            node.ExpressionKey,
+            node.AnimationAssetId?.ToString(),
+            node.AnimationNormalizedTime,
+            node.AnimationRepeatCount,
+            node.IsAnimationPlaying,
+            node.PoseBoneAdjustments.Select(adjustment => new PoseBoneAdjustmentDto(adjustment.BoneName, adjustment.RotationX, adjustment.RotationY, adjustment.RotationZ)).ToList(),
+            light is null ? null! : new SceneLightSettingsDto(light.ColorHex, light.Intensity, light.Range, light.CastShadows, light.EffectPreset.ToString(), light.AnimationPreset, light.AnimationSpeed, light.ShowBeam, light.BeamOpacity),
+            emitter is null ? null! : new SceneEmitterSettingsDto(emitter.Enabled, emitter.Mode, emitter.Shape, emitter.Pattern, emitter.PayloadType, emitter.PayloadSourceId, emitter.PayloadSourceName, emitter.EmissionRate, emitter.BurstCount, emitter.MaxAliveCount, emitter.SpeedMin, emitter.SpeedMax, emitter.SpreadAngleDeg, emitter.LifetimeMinSeconds, emitter.LifetimeMaxSeconds, emitter.GravityMode, emitter.GravityScale, emitter.CollisionMode, emitter.DebugDrawShape),
+            water is null ? null! : new SceneWaterSurfaceSettingsDto(water.ColorHex, water.Opacity, water.Width, water.Depth, water.WaveHeight, water.WaveSpeed, water.FoamAmount, water.DebugDrawBounds),
+            starter is null ? null! : new ExplorationStarterPointSettingsDto(starter.ControllerMode, starter.MoveSpeed, starter.TurnSpeed, starter.LookSensitivity, starter.GravityEnabled, starter.JumpEnabled, starter.AllowMouseLook, starter.AllowArrowMovement, starter.AllowPointerLock, starter.MoveForwardKey, starter.MoveBackwardKey, starter.MoveLeftKey, starter.MoveRightKey),
+            node.IsVisible,
+            node.IsLocked,
+            node.IsWireframe,
+            node.IsPhysicsEnabled,
+            new PhysicsConfigDto(physics.Mass, physics.Restitution, physics.Friction, physics.LinearDamping, physics.AngularDamping, physics.LockRotation, physics.ColliderScaleX, physics.ColliderScaleY, physics.ColliderScaleZ, physics.ColliderOffsetX, physics.ColliderOffsetY, physics.ColliderOffsetZ, physics.ColliderShape),
+            node.IsSelected,
+            new SceneNodeHighlightDto(highlight.Mode.ToString(), highlight.ColorHex, highlight.Intensity),
+            new CutawaySettingsDto(cutaway.Mode.ToString(), MapVector(cutaway.ClipPlaneNormal), cutaway.ClipPlanePosition, cutaway.Opacity),
+            MapObjectPathPayload(node.ObjectPath),
+            node.ProximitySensors?.Select(sensor => new ProximitySensorDto(
+                sensor.SensorId,
+                sensor.Name,
+                sensor.Enabled,
+                sensor.TargetType.ToString(),
+                sensor.TargetNodeId ?? string.Empty,
+                sensor.ZoneShape.ToString(),
+                sensor.Radius,
+                MapVector(sensor.HalfExtents),
+                sensor.TriggerMode.ToString(),
+                sensor.HysteresisFactor,
+                sensor.Actions.Select(action => new ProximitySensorActionDto(action.Type.ToString(), action.ScriptId)).ToList())).ToList(),
+            node.Material is { } material
+                ? new SceneNodeMaterialDto(material.TexturePreset ?? string.Empty, material.TextureAssetId?.ToString() ?? string.Empty, material.ColorHex ?? string.Empty, material.CustomTextureDataUrl)
+                : null,
+            node.SubSceneSourceSceneId,
+            node.SubSceneSourcePanelId,
+            node.SubSceneSourceName,
+            node.AudioEmitterSettings is { } audio
+                ? new SceneAudioEmitterSettingsDto(audio.Enabled, audio.AudioAssetId, audio.AudioAssetName, audio.Volume, audio.Loop, audio.MinDistance, audio.MaxDistance, audio.RolloffMode, audio.TargetMode, audio.AutoPlay, audio.DebugDrawRange)
+                : null,
+            node.Sprite2DSettings is { } sprite
+                ? new Sprite2DSettingsDto(
+                    sprite.InitialAnimation,
+                    sprite.Billboard3D,
+                    sprite.FlipX,
+                    sprite.AutoFlipByDirection,
+                    sprite.StateMachineEnabled,
+                    sprite.StateMachineInitialState,
+                    sprite.StateMachineParams?.ToDictionary(entry => entry.Key, entry => MapSpriteStateValuePayload(entry.Value)!))
+                : null,
+            node.ExpressionBlendWeight,
+            node.VirtualCameraSettings is { } camera
+                ? new SceneVirtualCameraSettingsDto(camera.FieldOfView, camera.NearClipPlane, camera.FarClipPlane, camera.DepthOfFieldEnabled, camera.FocusDistance, camera.Aperture, camera.BackgroundColorHex)
+                : null,
+            node.CustomExpressions?.Select(expression => new CustomExpressionDto(expression.Name, expression.MorphTargetWeights)).ToList(),
+            node.RalbetixProps is { } props ? new RalbetixPropsDto(props.Tipo ?? string.Empty, props.Colision, props.Notas ?? string.Empty) : null);
+    }
+
+    private static string GetAssetContentType(string path) => WebViewMessageBridge.GetContentType(path);
+
+    private static string? ResolveAssetFilePath(string? projectRoot, string? relativePath)
+    {
+        if (string.IsNullOrWhiteSpace(projectRoot) || string.IsNullOrWhiteSpace(relativePath))
+        {
+            return null;
+        }
+
+        return Path.GetFullPath(Path.Combine(projectRoot, relativePath.Replace('/', Path.DirectorySeparatorChar)));
+    }
+
+    private static string NormalizeBase64Content(string content)
+    {
+        var trimmed = content.Trim();
+        var comma = trimmed.IndexOf(',');
+        return trimmed.StartsWith("data:", StringComparison.OrdinalIgnoreCase) && comma >= 0 ? trimmed.Substring(comma + 1) : trimmed;
+    }
+
+    private static string? NormalizeGeneratedMetadata(string? value) =>
+        string.IsNullOrWhiteSpace(value) ? null : value.Trim();
+
+    private static string ResolveGeneratedAssetExtension(string? contentType) =>
+        (contentType ?? string.Empty).Trim().ToLowerInvariant() switch
+        {
+            "image/jpeg" or "image/jpg" => ".jpg",
+            "image/webp" => ".webp",
+            "image/gif" => ".gif",
+            _ => ".png",
+        };
+
+    private static string SanitizeGeneratedAssetFileName(string displayName)
+    {
+        var fileName = displayName.Trim();
+        foreach (var invalidCharacter in Path.GetInvalidFileNameChars())
+        {
+            fileName = fileName.Replace(invalidCharacter, '-');
+        }
+
+        return string.IsNullOrWhiteSpace(fileName) ? "imagen" : fileName;
     }
 
     private static string GetUtcTimestampText() => DateTime.UtcNow.ToString("O");

@@ -92,7 +92,7 @@ public partial class MainForm : Form
         var project = EnsureActiveProject(projectId);
         var assetId = new AssetId(Guid.Parse(query.AssetId));
 
-        var asset = (await _editorSessionFacade.GetAssetsCatalogAsync()).FirstOrDefault(item => item.AssetId == assetId);
+        var asset = (await _editorSessionFacade.GetAssetsCatalogAsync(null, null, null)).FirstOrDefault(item => item.AssetId == assetId);
         var globalAsset = asset is null
             ? _globalModelLibrary.GetCatalog().FirstOrDefault(item => item.AssetId == assetId)
             : null;

@@ -143,7 +143,7 @@ public partial class MainForm : Form
             await PublishExportProgressAsync(jobId, "webplayer", 5, "prepare", "Preparando webplayer...", envelope.MessageId);
             var projectId = ParseProjectId(command.ProjectId);
             var project = EnsureActiveProject(projectId);
-            var assetsCatalog = await _editorSessionFacade.GetAssetsCatalogAsync();
+            var assetsCatalog = await _editorSessionFacade.GetAssetsCatalogAsync(null, null, null);
             var globalCatalog = _globalModelLibrary.GetCatalog();
 
             var assetFiles = new List<WebPlayerAssetFile>(command.Assets.Count);
@@ -275,7 +275,7 @@ public partial class MainForm : Form
                 ? $" Advertencia: {unresolvedAssets.Count} asset(s) no se pudieron incluir: {string.Join(", ", unresolvedAssets.Take(6))}{(unresolvedAssets.Count > 6 ? ", ..." : string.Empty)}."
                 : string.Empty;
             await PublishExportProgressAsync(jobId, "webplayer", 100, "completed", $"Webplayer exportado: {Path.GetFileName(outputPath)}", envelope.MessageId);
-            await PublishExportCompletedAsync(jobId, "webplayer", $"Webplayer guardado en {outputPath}.{warningSuffix}", new { path = outputPath }, envelope.MessageId);
+            await PublishExportCompletedAsync(jobId, "webplayer", $"Webplayer guardado en {outputPath}.{warningSuffix}", [outputPath], envelope.MessageId);
             TryRevealInExplorer(outputPath);
 
             await _bridge.SendAsync(BridgeMessageKind.Response,
@@ -545,13 +545,13 @@ public partial class MainForm : Form
             await _bridge.SendAsync(BridgeMessageKind.Response,
                 "asset.import.pick.response",
                 new AssetImportPickResponseDto(
-                    ImportSucceeded: false,
+                    Success: false,
                     PendingImportId: null,
                     DisplayName: null,
                     FileName: null,
                     Format: null,
                     PreviewContentUrl: null,
-                    ErrorMessage: "Operacion cancelada.",
+                    Message: "Operacion cancelada.",
                     ImportedCount: 0),
                 correlationId: envelope.MessageId);
             return;
@@ -565,13 +565,13 @@ public partial class MainForm : Form
             await _bridge.SendAsync(BridgeMessageKind.Response,
                 "asset.import.pick.response",
                 new AssetImportPickResponseDto(
-                    ImportSucceeded: true,
+                    Success: true,
                     PendingImportId: pending.PendingImportId,
                     DisplayName: pending.DisplayName,
                     FileName: pending.FileName,
                     Format: pending.Format,
                     PreviewContentUrl: pending.PreviewContentUrl,
-                    ErrorMessage: null,
+                    Message: null,
                     ImportedCount: 0),
                 correlationId: envelope.MessageId);
             return;
@@ -581,13 +581,13 @@ public partial class MainForm : Form
         await _bridge.SendAsync(BridgeMessageKind.Response,
             "asset.import.pick.response",
             new AssetImportPickResponseDto(
-                ImportSucceeded: imported.Count > 0,
+                Success: imported.Count > 0,
                 PendingImportId: null,
                 DisplayName: null,
                 FileName: null,
                 Format: null,
                 PreviewContentUrl: null,
-                ErrorMessage: BuildBatchImportMessage(imported.Count, command.ImportCategory),
+                Message: BuildBatchImportMessage(imported.Count, command.ImportCategory, false),
                 ImportedCount: imported.Count),
             correlationId: envelope.MessageId);
     }
@@ -603,12 +603,12 @@ public partial class MainForm : Form
             await _bridge.SendAsync(BridgeMessageKind.Response,
                 "asset.import.confirm.response",
                 new AssetImportDialogResponseDto(
-                    ImportSucceeded: false,
+                    Success: false,
                     AssetId: null,
                     DisplayName: null,
                     Category: null,
                     RelativePath: null,
-                    ErrorMessage: "La previsualizacion ya no esta disponible. Vuelve a seleccionar el archivo.",
+                    Message: "La previsualizacion ya no esta disponible. Vuelve a seleccionar el archivo.",
                     ImportedCount: 0),
                 correlationId: envelope.MessageId);
             return;
@@ -620,12 +620,12 @@ public partial class MainForm : Form
         await _bridge.SendAsync(BridgeMessageKind.Response,
             "asset.import.confirm.response",
             new AssetImportDialogResponseDto(
-                ImportSucceeded: true,
+                Success: true,
                 AssetId: response.AssetId.ToString(),
                 DisplayName: response.DisplayName,
                 Category: response.Category,
                 RelativePath: response.RelativePath,
-                ErrorMessage: null,
+                Message: null,
                 ImportedCount: 1),
             correlationId: envelope.MessageId);
     }
@@ -640,13 +640,13 @@ public partial class MainForm : Form
             await _bridge.SendAsync(BridgeMessageKind.Response,
                 "global.asset.import.pick.response",
                 new AssetImportPickResponseDto(
-                    ImportSucceeded: false,
+                    Success: false,
                     PendingImportId: null,
                     DisplayName: null,
                     FileName: null,
                     Format: null,
                     PreviewContentUrl: null,
-                    ErrorMessage: "Operacion cancelada.",
+                    Message: "Operacion cancelada.",
                     ImportedCount: 0),
                 correlationId: envelope.MessageId);
             return;
@@ -660,13 +660,13 @@ public partial class MainForm : Form
             await _bridge.SendAsync(BridgeMessageKind.Response,
                 "global.asset.import.pick.response",
                 new AssetImportPickResponseDto(
-                    ImportSucceeded: true,
+                    Success: true,
                     PendingImportId: pending.PendingImportId,
                     DisplayName: pending.DisplayName,
                     FileName: pending.FileName,
                     Format: pending.Format,
                     PreviewContentUrl: pending.PreviewContentUrl,
-                    ErrorMessage: null,
+                    Message: null,
                     ImportedCount: 0),
                 correlationId: envelope.MessageId);
             return;
@@ -676,13 +676,13 @@ public partial class MainForm : Form
         await _bridge.SendAsync(BridgeMessageKind.Response,
             "global.asset.import.pick.response",
             new AssetImportPickResponseDto(
-                ImportSucceeded: imported.Count > 0,
+                Success: imported.Count > 0,
                 PendingImportId: null,
                 DisplayName: null,
                 FileName: null,
                 Format: null,
                 PreviewContentUrl: null,
-                ErrorMessage: BuildBatchImportMessage(imported.Count, command.ImportCategory, isGlobal: true),
+                Message: BuildBatchImportMessage(imported.Count, command.ImportCategory, isGlobalLibrary: true),
                 ImportedCount: imported.Count),
             correlationId: envelope.MessageId);
     }

@@ -396,7 +396,7 @@ internal sealed class WebViewMessageBridge
         return string.Join("\r\n", headers);
     }
 
-    private static string GetContentType(string filePath)
+    internal static string GetContentType(string filePath)
     {
         return Path.GetExtension(filePath).ToLowerInvariant() switch
         {

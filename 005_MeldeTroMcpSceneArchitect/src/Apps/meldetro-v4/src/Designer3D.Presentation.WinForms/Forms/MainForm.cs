@@ -317,7 +317,7 @@ public partial class MainForm : Form
                     InteractionMode: slot.InteractionMode.ToString(),
                     UpdateFrequencyHz: slot.UpdateFrequencyHz,
                     BezelMesh: slot.BezelMesh,
-                    VsHints: slot.Hints is null ? null : new FormSlotVsHintsDto(
+                    Hints: slot.Hints is null ? null : new FormSlotVsHintsDto(
                         SuggestedFormType: slot.Hints.SuggestedFormType,
                         Category: slot.Hints.Category,
                         Priority: slot.Hints.Priority))).ToList()
