@@ -34,7 +34,7 @@ public partial class MainForm : Form
                 command.ProjectId,
                 command.PageId,
                 command.PanelId,
-                SelectedNodeIds: selectedIds.Select(id => id.ToString()).ToList()),
+                NodeIds: selectedIds.Select(id => id.ToString()).ToList()),
             correlationId: envelope.MessageId);
 
         await PublishSceneChangedAsync(
@@ -460,7 +460,7 @@ public partial class MainForm : Form
                         dto.Name,
                         dto.MorphTargetWeights is null
                             ? new Dictionary<string, float>()
-                            : new Dictionary<string, float>(dto.MorphTargetWeights)));
+                            : dto.MorphTargetWeights.ToDictionary(w => w.Key, w => w.Value)));
                 }
             }
         }
@@ -496,7 +496,7 @@ public partial class MainForm : Form
             expressions.Count > 0
                 ? expressions.Select(e => new CustomExpressionDto(
                     e.Name,
-                    new Dictionary<string, float>(e.MorphTargetWeights))).ToList()
+                    e.MorphTargetWeights.ToDictionary(w => w.Key, w => w.Value))).ToList()
                 : null);
 
         await _bridge.SendAsync(
@@ -522,7 +522,7 @@ public partial class MainForm : Form
                         dto.Name,
                         dto.MorphTargetWeights is null
                             ? new Dictionary<string, float>()
-                            : new Dictionary<string, float>(dto.MorphTargetWeights)));
+                            : dto.MorphTargetWeights.ToDictionary(w => w.Key, w => w.Value)));
                 }
             }
         }

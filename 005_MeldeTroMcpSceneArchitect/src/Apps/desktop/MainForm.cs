@@ -12,23 +12,13 @@ using MeldeTro.Application.Assets;
 using MeldeTro.Application.Editor;
 using MeldeTro.Application.Projects;
 using MeldeTro.Application.Scenes;
+using Vector3Value = MeldeTro.Domain.Common.Mathematics.Vector3Value;
 using MeldeTro.Domain.Assets;
-using MeldeTro.Domain.Common.Enums;
 using MeldeTro.Domain.Common.Identifiers;
-using MeldeTro.Domain.Common.Utilities;
-using MeldeTro.Domain.Pages;
-using MeldeTro.Domain.Panels;
 using MeldeTro.Domain.Scenes;
 using MeldeTro.Infrastructure.Assets;
-using MeldeTro.Infrastructure.Compatibility;
-using MeldeTro.Infrastructure.Contracts.Projects;
 using MeldeTro.Infrastructure.Editor;
 using MeldeTro.Infrastructure.Exporting;
-using MeldeTro.Infrastructure.Project;
-using MeldeTro.Infrastructure.Persistence.LocalDatabase;
-using MeldeTro.Infrastructure.Persistence.ProjectFiles;
-using MeldeTro.Infrastructure.Preview;
-using MeldeTro.Infrastructure.Review;
 using MeldeTro.Shared.Messages;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -69,7 +59,7 @@ public partial class MainForm : Form
             var projectId = ParseProjectId(command.ProjectId);
             var project = EnsureActiveProject(projectId);
 
-            var catalog = await _editorSessionFacade.GetAssetsCatalogAsync();
+            var catalog = await _editorSessionFacade.GetAssetsCatalogAsync(null, null, null);
             var globalCatalog = _globalModelLibrary.GetCatalog();
 
             // find VRM binary path
@@ -83,11 +73,11 @@ public partial class MainForm : Form
                     : null;
                 if (projectAsset is not null)
                 {
-                    vrmPath = ResolveAssetBinaryPath(project.RootDirectory, projectAsset.PrimaryFilePath, projectAsset.OptimizedFilePath);
+                    vrmPath = ResolveAssetBinaryPath(project.RootDirectory, projectAsset.PrimaryFilePath, projectAsset.OptimizedFilePath, null);
                 }
                 else if (globalAsset is not null)
                 {
-                    vrmPath = ResolveGlobalAssetBinaryPath(globalAsset);
+                    vrmPath = ResolveGlobalAssetBinaryPath(globalAsset, null);
                 }
             }
             if (vrmPath is null || !File.Exists(vrmPath))
@@ -146,7 +136,7 @@ public partial class MainForm : Form
                 foreach (var item in catalog)
                 {
                     if (!nameSet.Contains(item.AssetId.ToString())) continue;
-                    var assetPath = ResolveAssetBinaryPath(project.RootDirectory, item.PrimaryFilePath, item.OptimizedFilePath);
+                    var assetPath = ResolveAssetBinaryPath(project.RootDirectory, item.PrimaryFilePath, item.OptimizedFilePath, null);
                     if (assetPath is { } && File.Exists(assetPath))
                     {
                         var destName = SanitizeFileName(item.AssetId.ToString()) + GetExtension(assetPath);
@@ -159,7 +149,7 @@ public partial class MainForm : Form
                 {
                     var guid = item.AssetId.ToString();
                     if (!nameSet.Contains(guid) || found.Contains(guid)) continue;
-                    var assetPath = ResolveGlobalAssetBinaryPath(item);
+                    var assetPath = ResolveGlobalAssetBinaryPath(item, null);
                     if (assetPath is { } && File.Exists(assetPath))
                     {
                         var destName = SanitizeFileName(guid) + GetExtension(assetPath);
@@ -511,13 +501,29 @@ public partial class MainForm : Form
                 ParseOptionalSceneNodeId(command.Composition.MotionTargetNodeId),
                 command.Composition.MotionDurationSeconds,
                 command.Composition.PathTransitionSeconds,
-                command.Composition.PathKeyframes.Select(kf => new ScenePathKeyframeDocument(kf.X, kf.Y, kf.Z)).ToList(),
+                command.Composition.PathKeyframes.Select(kf => new ScenePathKeyframeDocument(kf.KeyframeId, kf.Name, kf.Zoom, kf.Rotation, kf.Height, kf.Distance, kf.Perspective, kf.TargetX, kf.TargetY, kf.TargetZ, kf.HoldDurationSeconds, kf.CaptionTitle, kf.CaptionText, ParseScenePathTextStyle(kf.CaptionStyle), ParseOptionalSceneNodeId(kf.CaptionTargetNodeId), kf.CaptionSpeechEnabled, kf.CaptionSpeechRate, kf.CaptionSpeechPitch, kf.CaptionSpeechVoiceName)).ToList(),
                 new SceneTimelineDocument(
                     command.Composition.Timeline.DurationSeconds,
-                    command.Composition.Timeline.Clips.Select(c => new SceneTimelineClipDocument(c.ClipId, c.Type, c.TargetKind, c.TargetId, c.TargetName, c.StartSeconds, c.EndSeconds, c.Color, c.AssetId, c.SpeechBubbleType, c.BackgroundAssetId, c.BackgroundName, c.BackgroundAssetName, c.EffectTargetNodeId, c.TransitionType, c.EffectProperty, c.FromValue, c.ToValue, c.Easing, c.BlendMode, c.TemplateId, c.TemplateParameters?.ToDictionary(kvp => kvp.Key, kvp => (object)kvp.Value, StringComparer.OrdinalIgnoreCase) ?? new(StringComparer.OrdinalIgnoreCase), c.Channel, c.Intensity, c.IntensityChannels == null ? null : new SceneTimelineIntensityChannelsDocument(c.IntensityChannels.Light, c.IntensityChannels.Sound, c.IntensityChannels.Effect)) { TriggerStartType = c.TriggerStartType, TriggerDelaySeconds = c.TriggerDelaySeconds }).ToList(),
+                    command.Composition.Timeline.Clips.Select(c => new SceneTimelineClipDocument(c.ClipId, c.Name, ParseSceneTimelineClipType(c.ClipType), c.StartTimeSeconds, c.DurationSeconds, ParseSceneTimelineEasing(c.Easing), ParseOptionalSceneNodeId(c.TargetNodeId),
+                        c.CameraStart is { } cs ? new SceneTimelineCameraFrameDocument(cs.Zoom, cs.Rotation, cs.Height, cs.Distance, cs.Perspective, cs.TargetX, cs.TargetY, cs.TargetZ) : null,
+                        c.CameraEnd is { } ce ? new SceneTimelineCameraFrameDocument(ce.Zoom, ce.Rotation, ce.Height, ce.Distance, ce.Perspective, ce.TargetX, ce.TargetY, ce.TargetZ) : null,
+                        c.TransformStart is null ? null : MapTransform(c.TransformStart), c.TransformEnd is null ? null : MapTransform(c.TransformEnd), c.Visible, ParseOptionalAssetId(c.PoseAssetId), c.PoseBoneAdjustments.Select(a => new PoseBoneAdjustmentDocument(a.BoneName, a.RotationX, a.RotationY, a.RotationZ)).ToList(), c.ExpressionKey,
+                        ParseOptionalAssetId(c.AnimationAssetId), c.AnimationStartNormalizedTime, c.AnimationSpeed, c.AnimationRepeatCount, c.AnimationLoop, c.AnimationPlaying, ParseOptionalAssetId(c.AudioAssetId), c.AudioVolume, c.AudioLoop,
+                        ParseOptionalAssetId(c.ImageAssetId), c.ImageScreenX, c.ImageScreenY, c.ImageWidth, c.ImageOpacity, c.ImageLayerOrder, c.LightColorHex, c.LightIntensity, c.LightDarkness, c.LightEffect, c.LightEffectSpeed,
+                        c.TextTitle, c.TextBody, ParseScenePathTextStyle(c.TextStyle), c.TextFontFamily, c.TextFontSize, c.TextContainerWidth, c.TextBackgroundColor, c.TextColor, ParseOptionalSceneNodeId(c.TextTargetNodeId), c.TextScreenX, c.TextScreenY, c.TextTailX, c.TextAnchorOffsetX, c.TextAnchorOffsetY, c.TextAlign, c.TextVerticalAlign,
+                        c.TextSpeechEnabled, c.TextSpeechRate, c.TextSpeechPitch, c.TextSpeechVoiceName, c.TextSpeechAudioBase64, c.TextSpeechAudioContentType, c.TextSpeechAudioFileName, c.TextSpeechAudioDurationSeconds, c.TextSpeechAudioSignature, c.TextSpeechMouthCues?.Select(cue => new SceneTimelineMouthCueDocument(cue.StartSeconds, cue.EndSeconds, cue.Value)).ToList(),
+                        c.TextRevealMode, ParseSceneTimelineCameraCutMode(c.CameraCutMode), c.CameraCutTransitionSeconds ?? 0.8f, c.HighlightMode, c.HighlightColorHex, c.HighlightIntensity ?? 0f, c.CutawayMode, c.CutawayOpacityStart, c.CutawayOpacityEnd, c.CutawayClipPlaneNormal is { } normal ? new Vector3Value(normal.X, normal.Y, normal.Z) : null, c.CutawayClipPlanePositionStart, c.CutawayClipPlanePositionEnd,
+                        c.PathRepeatCount ?? 1, c.PathDirection, c.PathStartNormalized ?? 0f, c.PathAlignModeOverride, c.PathVisible, c.AutoTransformSpeedDeg ?? 90f, c.AutoTransformAxisTiltX ?? 0f, c.AutoTransformAxisTiltZ ?? 23.4f, c.AutoTransformRepeatCount ?? 1, c.AutoTransformPersistent ?? false, c.AutoTransformDriftX ?? 0f, c.AutoTransformDriftY ?? 0f, c.AutoTransformScaleAmplitude ?? 0f,
+                        c.CameraFollowSmoothing, c.CameraFollowOffset is { } offset ? new Vector3Value(offset.X, offset.Y, offset.Z) : null,
+                        c.ChoiceTitle, InteractiveChoiceDtoMapping.ToDomainOptions(c.ChoiceOptions), InteractiveChoiceDtoMapping.ToDomainStyle(c.ChoiceStyle), InteractiveChoiceDtoMapping.ToDomainInputMode(c.ChoiceInputMode), c.ChoiceTextInputPlaceholder, c.ChoiceTextInputValidationExpression, c.ChoiceTextInputResultVariableKey, c.ChoiceTextInputSubmitLabel,
+                        c.ScriptId, c.ScriptEventMode, ParseOptionalAssetId(c.VideoAssetId), c.VideoLoop ?? true, c.VideoMuted ?? false, c.VisibilityOpacityStart ?? 1f, c.VisibilityOpacityEnd ?? 0f, c.VisibilityPersistent ?? true,
+                        c.SpriteAnimationName, c.SpriteFlipX ?? false, c.SpriteAutoFlipByDirection, c.SpriteStateName, c.SpriteFacingPolicy,
+                        c.CapturedPoseId, c.CapturedPoseBoneRotations?.Select(r => new PoseBoneRotationDocument(r.BoneName, r.QuaternionX, r.QuaternionY, r.QuaternionZ, r.QuaternionW)).ToList(), c.CapturedPoseBlendshapeWeights?.Select(w => new PoseBlendshapeWeightDocument(w.ShapeName, w.Weight)).ToList(), c.ExpressionIntensity ?? 1f, c.ExpressionTransitionSeconds ?? 0.25f,
+                        c.CameraRigShots?.Select(shot => new CameraRigShot(shot.ShotId, shot.Name, shot.StartNormalized, shot.EndNormalized, shot.FieldOfViewOverride, shot.FocusDistanceOverride, shot.LookAtTargetNodeId, Enum.TryParse<CameraRigTransitionMode>(shot.TransitionMode, true, out var transition) ? transition : CameraRigTransitionMode.Cut, shot.TransitionSeconds)).ToList(), c.CameraRigPlaybackMode, c.CameraRigCrossfadeSeconds ?? 0.5f, c.BeatGroupId)).ToList(),
                     command.Composition.Timeline.EditorPixelsPerSecond),
-                command.Composition.RuntimeVariables?.Select(runtimeVariable => new RuntimeVariableDocument(runtimeVariable.Name, runtimeVariable.DefaultValue)).ToList() ?? [],
-                command.Composition.RuntimeScripts?.Select(script => new RuntimeScriptDocument(script.Name, script.Description, script.Source)).ToList() ?? [],
+                command.Composition.RuntimeVariables?.Select(runtimeVariable => new RuntimeVariableDocument(runtimeVariable.Key, Enum.TryParse<RuntimeVariableType>(runtimeVariable.Type, true, out var type) ? type : RuntimeVariableType.Number, runtimeVariable.NumberValue, runtimeVariable.StringValue, runtimeVariable.BooleanValue, runtimeVariable.Description)).ToList() ?? [],
+                command.Composition.RuntimeScripts?.Select(script => new RuntimeScriptDocument(script.ScriptId, script.Name, script.IsEnabled, Enum.TryParse<RuntimeScriptTrigger>(script.Trigger, true, out var trigger) ? trigger : default, script.TargetSensorId ?? string.Empty,
+                    (script.Actions ?? []).Select(a => new RuntimeScriptActionDocument(Enum.TryParse<RuntimeScriptActionType>(a.Type, true, out var actionType) ? actionType : default, a.VariableKey, a.NumberValue, a.StringValue, a.BooleanValue, a.TargetNodeId, a.TimeSeconds, a.Message, a.OverlayId, a.AssetId, a.ColorHex, a.Intensity, a.Darkness, a.Volume, a.Loop, a.Space, a.X, a.Y, a.Z, a.ParentNodeId, a.DurationSeconds, a.Easing, a.LookAtContinuous, a.LookAtAxisLock)).ToList(), script.OwnerNodeId)).ToList() ?? [],
                 command.Composition.IsReusableTemplate,
                 command.Composition.ReusableTemplateName,
                 null,
