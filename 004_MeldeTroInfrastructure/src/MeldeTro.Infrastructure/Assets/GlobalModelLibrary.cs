@@ -7,20 +7,21 @@ namespace MeldeTro.Infrastructure.Assets;
 
 /// <summary>
 /// The asset library shared by all projects: the same Assets/&lt;Category&gt;/ layout, *.asset.json sidecars and glTF
-/// optimisation as a project's assets, under a folder of its own.
+/// optimisation as a project's assets, under a folder of its own: by default "GlobalLibrary" in the app data folder
+/// (%LOCALAPPDATA%\MeldeTro, or MELDETRO_APP_DATA_DIRECTORY as for the recent projects).
 /// </summary>
 internal sealed class GlobalModelLibrary
 {
-    public GlobalModelLibrary(string rootDirectory)
+    public GlobalModelLibrary(string? rootDirectory = null)
     {
-        RootDirectory = Path.GetFullPath(rootDirectory);
+        RootDirectory = Path.GetFullPath(rootDirectory ?? Path.Combine(BootstrapRecentProjectsStore.ResolveAppDataDirectory(), "GlobalLibrary"));
         Directory.CreateDirectory(RootDirectory);
     }
 
     public string RootDirectory { get; }
 
     public IReadOnlyList<AssetCatalogItem> GetCatalog() =>
-        FilesystemAssetCatalogDiscovery.Discover(RootDirectory, "global.library", "https://global-library.meldetro.local");
+        FilesystemAssetCatalogDiscovery.Discover(RootDirectory, "global.model-library", "https://global-library.meldetro.local");
 
     public AssetCatalogItem GetRequiredAsset(AssetId assetId) =>
         GetCatalog().FirstOrDefault(item => item.AssetId == assetId)

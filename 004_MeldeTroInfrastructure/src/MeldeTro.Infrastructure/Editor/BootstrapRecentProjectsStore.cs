@@ -24,7 +24,7 @@ internal sealed class BootstrapRecentProjectsStore : IRecentProjectsService
         _storageFilePath = storageFilePath ?? Path.Combine(ResolveAppDataDirectory(), "recent-projects.json");
     }
 
-    private static string ResolveAppDataDirectory()
+    internal static string ResolveAppDataDirectory()
     {
         var overridePath = Environment.GetEnvironmentVariable("MELDETRO_APP_DATA_DIRECTORY");
         if (!string.IsNullOrWhiteSpace(overridePath))
