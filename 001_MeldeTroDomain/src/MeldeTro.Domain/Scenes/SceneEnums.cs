@@ -8,16 +8,16 @@ public enum SceneNodeKind
     Background2D,
     Light,
     Camera,
-    VirtualCamera,
+    VirtualCamera = Camera,
     Group,
     SubSceneInstance,
     Emitter,
     WaterSurface,
     StarterPoint,
     AudioEmitter,
-    Sound,
+    Sound = AudioEmitter,
     Sprite2D,
-    Sprite
+    Sprite = Sprite2D
 }
 
 public enum ExplorationControllerMode
