@@ -27,8 +27,7 @@ public partial class MainForm
     private readonly WebView2 _webView;
     private readonly WebViewMessageBridge _bridge;
     private readonly IEditorSessionFacade _editorSessionFacade = new BootstrapEditorSessionFacade();
-    private readonly GlobalModelLibrary _globalModelLibrary = new(Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Designer3D", "GlobalLibrary"));
+    private readonly GlobalModelLibrary _globalModelLibrary = new();
     private readonly Dictionary<string, Func<BridgeMessageEnvelope, Task>> _requestHandlers;
     private readonly Dictionary<string, PendingExportSession> _pendingExportSessions = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, PendingAssetImportSession> _pendingAssetImports = new(StringComparer.OrdinalIgnoreCase);
@@ -100,6 +99,23 @@ public partial class MainForm
             [BridgeMessageNames.GlobalAssetImportConfirm] = HandleGlobalAssetImportConfirmAsync,
             [BridgeMessageNames.AssetBinaryRead] = HandleAssetBinaryReadAsync,
             [BridgeMessageNames.ThumbnailBinaryRead] = HandleThumbnailBinaryReadAsync,
+            [BridgeMessageNames.AssetImportDialog] = HandleAssetImportDialogAsync,
+            [BridgeMessageNames.AssetDelete] = HandleAssetDeleteAsync,
+            [BridgeMessageNames.AssetMetadataUpdate] = HandleAssetMetadataUpdateAsync,
+            [BridgeMessageNames.AssetThumbnailGenerate] = HandleAssetThumbnailGenerateAsync,
+            [BridgeMessageNames.AssetOptimize] = HandleAssetOptimizeAsync,
+            [BridgeMessageNames.AssetsOptimize] = HandleAssetsOptimizeAsync,
+            [BridgeMessageNames.ProjectOptimizationStop] = HandleProjectOptimizationStopAsync,
+            [BridgeMessageNames.ProjectOptimizationStatus] = HandleProjectOptimizationStatusAsync,
+            [BridgeMessageNames.GeneratedImageAssetCreate] = HandleGeneratedImageAssetCreateAsync,
+            [BridgeMessageNames.GlobalAssetMetadataUpdate] = HandleGlobalAssetMetadataUpdateAsync,
+            [BridgeMessageNames.GlobalAssetDelete] = HandleGlobalAssetDeleteAsync,
+            [BridgeMessageNames.GlobalAssetOptimize] = HandleGlobalAssetOptimizeAsync,
+            [BridgeMessageNames.GlobalAssetsOptimize] = HandleGlobalAssetsOptimizeAsync,
+            [BridgeMessageNames.GlobalOptimizationStop] = HandleGlobalOptimizationStopAsync,
+            [BridgeMessageNames.GlobalOptimizationStatus] = HandleGlobalOptimizationStatusAsync,
+            [BridgeMessageNames.GlobalAssetAddToProject] = HandleGlobalAssetAddToProjectAsync,
+            [BridgeMessageNames.SceneSubSceneInsert] = HandleSceneSubSceneInsertAsync,
             [BridgeMessageNames.SceneInspectorGet] = HandleSceneInspectorGetAsync,
             [BridgeMessageNames.SceneNodeSelect] = HandleSceneNodeSelectAsync,
             [BridgeMessageNames.SceneGroupCreate] = HandleSceneGroupCreateAsync,

@@ -1,16 +1,9 @@
 using MeldeTro.Application.Editor;
-using MeldeTro.Application.Generation;
 using MeldeTro.Application.Projects;
-using MeldeTro.Domain.Common.Errors;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Domain.Projects;
 using MeldeTro.Domain.Scenes;
-using MeldeTro.Infrastructure.AI;
-using MeldeTro.Infrastructure.AI.Providers;
-using MeldeTro.Infrastructure.Ma;
-using MeldeTro.Infrastructure.Platform;
 using MeldeTro.Shared.Messages;
-using MeldeTro.Shared.Versioning;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Web.WebView2.Core;
