@@ -139,3 +139,123 @@ internal static class VoiceStandIns
         throw new InvalidOperationException("El servidor Edge TTS de prueba no arrancó.");
     }
 }
+
+/// <summary>The voice jobs through MainForm as Program creates it, with the page stand-in and the voice stand-ins.</summary>
+[Collection(PageSession.Collection)]
+public sealed class VoiceJobTests : IDisposable
+{
+    private readonly List<Process> _servers = [];
+    private readonly string _voiceConfig = Path.Combine(AppContext.BaseDirectory, "voice-config.json");
+
+    public VoiceJobTests() => VoiceStandIns.PutPowerShellOnPath();
+
+    public void Dispose()
+    {
+        File.Delete(_voiceConfig);
+        _servers.ForEach(server => server.Kill());
+    }
+
+    private PageSession StartWithEdgeService(string baseUrl)
+    {
+        File.WriteAllText(_voiceConfig, $"{{\"EdgeTts\":{{\"BaseUrl\":\"{baseUrl}\"}}}}");
+        return PageSession.Start();
+    }
+
+    [Fact]
+    public void VoicesOfBothProvidersAreListed()
+    {
+        using var page = StartWithEdgeService(VoiceStandIns.StartEdgeTtsServer(_servers));
+
+        var voices = page.Request("tts.voices.get", new { }).Payload.GetProperty("voices").EnumerateArray().ToList();
+
+        Assert.Contains(voices, v => v.GetProperty("name").GetString() == "es-MX-DaliaNeural" && v.GetProperty("provider").GetString() == "Edge TTS");
+        Assert.Contains(voices, v => v.GetProperty("provider").GetString() == "Windows" && v.GetProperty("locale").GetString()!.StartsWith("es-"));
+    }
+
+    [Fact]
+    public void PreviewPlaysAndStopEndsIt()
+    {
+        using var page = StartWithEdgeService(VoiceStandIns.StartEdgeTtsServer(_servers));
+
+        var preview = page.Request("tts.preview", new { text = "Hola, esto es una vista previa.", voiceName = "es-MX-DaliaNeural", rate = 1, pitch = 1 });
+        Assert.True(preview.Payload.GetProperty("success").GetBoolean());
+        var player = WaitForPreviewProcess(page);
+
+        Assert.True(page.Request("tts.stop", new { }).Payload.GetProperty("success").GetBoolean());
+        Assert.True(player.WaitForExit(1000));
+    }
+
+    [Fact]
+    public void RenderReturnsWavMatchingTheTextWithMouthCues()
+    {
+        using var page = StartWithEdgeService(VoiceStandIns.UnusedBaseUrl());
+
+        var shortRender = page.Request("tts.audio.render", new { text = "Hola.", voiceName = "", rate = 1, pitch = 1, language = "es-MX" }).Payload;
+        var render = page.Request("tts.audio.render", new { text = "Hola, esta frase es bastante mas larga que la primera.", voiceName = "", rate = 1, pitch = 1, language = "es-MX" }).Payload;
+
+        Assert.True(render.GetProperty("success").GetBoolean(), render.GetProperty("message").GetString());
+        var wav = Convert.FromBase64String(render.GetProperty("base64Content").GetString()!);
+        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
+        var duration = render.GetProperty("durationSeconds").GetDouble();
+        Assert.True(duration > 2 * shortRender.GetProperty("durationSeconds").GetDouble());
+        var cues = render.GetProperty("mouthCues").EnumerateArray().ToList();
+        Assert.Contains(cues, cue => cue.GetProperty("value").GetString() != "X");
+        Assert.Equal(duration, cues[cues.Count - 1].GetProperty("endSeconds").GetDouble(), 1);
+    }
+
+    [Fact]
+    public void EdgeVoiceRenderFallsBackToWindowsWhenServiceIsDown()
+    {
+        using var page = StartWithEdgeService(VoiceStandIns.UnusedBaseUrl());
+
+        var render = page.Request("tts.audio.render", new { text = "Hola mundo.", voiceName = "es-MX-DaliaNeural", rate = 1, pitch = 1 }).Payload;
+
+        Assert.True(render.GetProperty("success").GetBoolean(), render.GetProperty("message").GetString());
+        Assert.True(render.GetProperty("durationSeconds").GetDouble() > 0.3);
+    }
+
+    [Fact]
+    public void EdgeValidationProgressesAndCancelStopsIt()
+    {
+        using var page = StartWithEdgeService(VoiceStandIns.StartEdgeTtsServer(_servers));
+
+        Assert.True(page.Request("edge.tts.validate.start", new { }).Payload.GetProperty("success").GetBoolean());
+        Assert.True(page.Request("edge.tts.validate.cancel", new { }).Payload.GetProperty("success").GetBoolean());
+        var cancelled = WaitForValidationEnd(page);
+        Assert.Equal("cancelled", cancelled.GetProperty("status").GetString());
+        Assert.True(cancelled.GetProperty("processed").GetInt32() < cancelled.GetProperty("total").GetInt32());
+
+        page.Request("edge.tts.validate.start", new { });
+        var first = page.Request("edge.tts.validate.progress", new { }).Payload.GetProperty("processed").GetInt32();
+        var completed = WaitForValidationEnd(page);
+        Assert.Equal("completed", completed.GetProperty("status").GetString());
+        Assert.True(completed.GetProperty("processed").GetInt32() > first);
+        Assert.Equal(completed.GetProperty("total").GetInt32(), completed.GetProperty("valid").GetInt32());
+    }
+
+    private static System.Text.Json.JsonElement WaitForValidationEnd(PageSession page)
+    {
+        while (true)
+        {
+            var progress = page.Request("edge.tts.validate.progress", new { }).Payload;
+            if (!progress.GetProperty("running").GetBoolean())
+                return progress;
+            Thread.Sleep(50);
+        }
+    }
+
+    private static Process WaitForPreviewProcess(PageSession page)
+    {
+        var field = typeof(MeldeTro.WebView.WebViewMessageBridge).Assembly.GetType("MeldeTro.MainForm")!
+            .GetField("_ttsPreviewProcess", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        for (var i = 0; i < 100; i++)
+        {
+            var process = page.OnUi(form => (Process?)field.GetValue(form));
+            if (process is not null)
+                return Process.GetProcessById(process.Id);
+            Thread.Sleep(50);
+        }
+
+        throw new TimeoutException("No preview process started.");
+    }
+}

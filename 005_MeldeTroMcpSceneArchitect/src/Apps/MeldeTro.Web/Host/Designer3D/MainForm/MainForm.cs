@@ -6,23 +6,9 @@ using System.Runtime.InteropServices;
 using System.Net.Http;
 using Microsoft.Extensions.Options;
 using MeldeTro.Application.Assets;
-using MeldeTro.Application.Characters;
-using MeldeTro.Application.Dialogue;
-using MeldeTro.Application.Helpers;
 using MeldeTro.Application.Projects;
 using MeldeTro.Application.Scenes;
-using MeldeTro.Application.Timeline;
-using MeldeTro.Application.Video;
 using MeldeTro.Application.Voice;
-using MeldeTro.Infrastructure.Characters;
-using MeldeTro.Infrastructure.Editor.DataContracts;
-using MeldeTro.Infrastructure.Editor.StaticAssets;
-using MeldeTro.Infrastructure.Editor.DynamicAssets;
-using MeldeTro.Infrastructure.Editor.Base;
-using MeldeTro.Infrastructure.Media;
-using MeldeTro.Infrastructure.ProjectPackages;
-using MeldeTro.Infrastructure.Video;
-using MeldeTro.Infrastructure.VideoExport;
 using MeldeTro.Infrastructure.Voice;
 using MeldeTro.Shared.Messages;
 using MeldeTro.WebView;
@@ -128,7 +114,7 @@ public partial class MainForm : Form
     {
         try
         {
-            var voices = await Program.VoiceManager.GetVoicesAsync(VoiceProviderType.EdgeTTS);
+            var voices = await Program.VoiceManager.GetVoicesAsync(VoiceProviderType.EdgeTts);
             return voices.Select(v => new TtsVoiceOptionDto(
                 v.Id,
                 v.Language ?? "es-MX",
@@ -150,7 +136,7 @@ public partial class MainForm : Form
         StopTtsPreviewProcess();
 
         var provider = ResolveVoiceProvider(command.VoiceName);
-        if (provider == VoiceProviderType.EdgeTTS)
+        if (provider == VoiceProviderType.EdgeTts)
         {
             _ = PlayVoiceManagerPreviewAsync(command, provider);
         }
