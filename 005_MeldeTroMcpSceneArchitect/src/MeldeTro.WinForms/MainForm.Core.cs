@@ -100,6 +100,9 @@ public partial class MainForm
             [BridgeMessageNames.AssetBinaryRead] = HandleAssetBinaryReadAsync,
             [BridgeMessageNames.ThumbnailBinaryRead] = HandleThumbnailBinaryReadAsync,
             [BridgeMessageNames.AssetImportDialog] = HandleAssetImportDialogAsync,
+            [BridgeMessageNames.AssetImportPick] = HandleAssetImportPickAsync,
+            [BridgeMessageNames.AssetImportConfirm] = HandleAssetImportConfirmAsync,
+            [BridgeMessageNames.GlobalAssetImportPick] = HandleGlobalAssetImportPickAsync,
             [BridgeMessageNames.AssetDelete] = HandleAssetDeleteAsync,
             [BridgeMessageNames.AssetMetadataUpdate] = HandleAssetMetadataUpdateAsync,
             [BridgeMessageNames.AssetThumbnailGenerate] = HandleAssetThumbnailGenerateAsync,
@@ -153,13 +156,6 @@ public partial class MainForm
             [BridgeMessageNames.SceneNodeExplorationStarterPointUpdate] = HandleSceneNodeExplorationStarterPointUpdateAsync,
             [BridgeMessageNames.SceneCompositionUpdate] = HandleSceneCompositionUpdateAsync,
             [BridgeMessageNames.SceneCharacterPoseApply] = HandleSceneCharacterPoseApplyAsync,
-            [BridgeMessageNames.TtsVoicesGet] = HandleTtsVoicesGetAsync,
-            [BridgeMessageNames.TtsPreview] = HandleTtsPreviewAsync,
-            [BridgeMessageNames.TtsStop] = HandleTtsStopAsync,
-            [BridgeMessageNames.TtsAudioRender] = HandleTtsAudioRenderAsync,
-            [BridgeMessageNames.EdgeTtsValidateStart] = HandleEdgeTtsValidateStartAsync,
-            [BridgeMessageNames.EdgeTtsValidateProgress] = HandleEdgeTtsValidateProgressAsync,
-            [BridgeMessageNames.EdgeTtsValidateCancel] = HandleEdgeTtsValidateCancelAsync,
         };
 
         Load += async (_, _) => await InitializeWebViewAsync();
