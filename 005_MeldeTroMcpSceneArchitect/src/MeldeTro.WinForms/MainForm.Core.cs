@@ -156,6 +156,13 @@ public partial class MainForm
             [BridgeMessageNames.SceneNodeExplorationStarterPointUpdate] = HandleSceneNodeExplorationStarterPointUpdateAsync,
             [BridgeMessageNames.SceneCompositionUpdate] = HandleSceneCompositionUpdateAsync,
             [BridgeMessageNames.SceneCharacterPoseApply] = HandleSceneCharacterPoseApplyAsync,
+            [BridgeMessageNames.TtsVoicesGet] = HandleTtsVoicesGetAsync,
+            [BridgeMessageNames.TtsPreview] = HandleTtsPreviewAsync,
+            [BridgeMessageNames.TtsStop] = HandleTtsStopAsync,
+            [BridgeMessageNames.TtsAudioRender] = HandleTtsAudioRenderAsync,
+            [BridgeMessageNames.EdgeTtsValidateStart] = HandleEdgeTtsValidateStartAsync,
+            [BridgeMessageNames.EdgeTtsValidateProgress] = HandleEdgeTtsValidateProgressAsync,
+            [BridgeMessageNames.EdgeTtsValidateCancel] = HandleEdgeTtsValidateCancelAsync,
         };
 
         Load += async (_, _) => await InitializeWebViewAsync();
