@@ -103,6 +103,8 @@ public partial class MainForm
             [BridgeMessageNames.AssetImportPick] = HandleAssetImportPickAsync,
             [BridgeMessageNames.AssetImportConfirm] = HandleAssetImportConfirmAsync,
             [BridgeMessageNames.GlobalAssetImportPick] = HandleGlobalAssetImportPickAsync,
+            [BridgeMessageNames.GlobalAssetsCatalogGet] = HandleGlobalAssetsCatalogGetAsync,
+            [BridgeMessageNames.EditorResourcesTreeGet] = HandleEditorResourcesTreeGetAsync,
             [BridgeMessageNames.AssetDelete] = HandleAssetDeleteAsync,
             [BridgeMessageNames.AssetMetadataUpdate] = HandleAssetMetadataUpdateAsync,
             [BridgeMessageNames.AssetThumbnailGenerate] = HandleAssetThumbnailGenerateAsync,
