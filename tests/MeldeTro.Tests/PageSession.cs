@@ -1,5 +1,5 @@
 // PageSession: the shared harness for tests that drive MainForm as Program creates it, with the WebView2 stand-in as the page.
-// It runs Program.Main (services, MainForm, Application.Run) on an STA thread (the test run is under xvfb-run) and connects
+// It runs Program.Main (services, MainForm, Application.Run) on one shared STA thread (the test run is under xvfb-run) and connects
 // the stand-in's page lines (WebView2.PageInput / PageOutput) to itself instead of standard input/output.
 // Only one session runs at a time: put the test class in [Collection(PageSession.Collection)].
 //
@@ -31,9 +31,12 @@ public sealed class PageSession : IDisposable
     public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
+
+    // Mono's WinForms marshals through one control made on the first UI thread, so every session runs on this one STA thread.
+    private static readonly BlockingCollection<Action> UiThreadJobs = StartUiThread();
     private readonly LineReader _input = new();
     private readonly LineWriter _output = new();
-    private readonly Thread _mainThread;
+    private readonly ManualResetEventSlim _mainEnded = new();
     private Exception? _mainException;
 
     private PageSession()
@@ -42,7 +45,7 @@ public sealed class PageSession : IDisposable
         WebView2.PageOutput = _output;
         var main = typeof(MeldeTro.WebView.WebViewMessageBridge).Assembly.GetType("MeldeTro.Program", throwOnError: true)!
             .GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!;
-        _mainThread = new Thread(() =>
+        UiThreadJobs.Add(() =>
         {
             try
             {
@@ -52,9 +55,11 @@ public sealed class PageSession : IDisposable
             {
                 _mainException = exception;
             }
+            finally
+            {
+                _mainEnded.Set();
+            }
         });
-        _mainThread.SetApartmentState(ApartmentState.STA);
-        _mainThread.Start();
     }
 
     public static PageSession Start() => new();
@@ -108,19 +113,38 @@ public sealed class PageSession : IDisposable
         return 0;
     });
 
-    public bool WaitForExit() => _mainThread.Join(Timeout);
+    public bool WaitForExit() => _mainEnded.Wait(Timeout);
 
     public void Dispose()
     {
-        if (_mainThread.IsAlive)
+        if (!_mainEnded.IsSet)
         {
             SendLine("{\"messageId\":\"" + Guid.NewGuid() + "\",\"protocolVersion\":\"1.0\",\"source\":\"Web\",\"target\":\"Host\",\"kind\":\"Command\",\"name\":\"app.exit\",\"timestampUtc\":\"" + DateTimeOffset.UtcNow.ToString("O") + "\",\"payload\":{}}");
-            _mainThread.Join(Timeout);
+            _mainEnded.Wait(Timeout);
         }
 
         _input.Complete();
         WebView2.PageInput = Console.In;
         WebView2.PageOutput = Console.Out;
+    }
+
+    private static BlockingCollection<Action> StartUiThread()
+    {
+        var jobs = new BlockingCollection<Action>();
+        var thread = new Thread(() =>
+        {
+            foreach (var job in jobs.GetConsumingEnumerable())
+            {
+                job();
+            }
+        })
+        {
+            IsBackground = true,
+            Name = "PageSession UI"
+        };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return jobs;
     }
 
     private Form WaitForMainForm()
@@ -176,7 +200,7 @@ public sealed class PageSession : IDisposable
 
             if (!_output.WaitForMore(deadline, scanned))
             {
-                throw new TimeoutException($"No page line for {what}. Program.Main: {(_mainThread.IsAlive ? "running" : "ended " + _mainException)}. Lines:\n{string.Join("\n", lines)}");
+                throw new TimeoutException($"No page line for {what}. Program.Main: {(_mainEnded.IsSet ? "ended " + _mainException : "running")}. Lines:\n{string.Join("\n", lines)}");
             }
         }
     }
