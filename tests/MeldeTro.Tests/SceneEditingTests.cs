@@ -129,6 +129,27 @@ public sealed class SceneEditingTests : IDisposable
     }
 
     [Fact]
+    public void ProjectSaveAppliesThePagesObjectPathAndSensorOverrides()
+    {
+        using var page = PageSession.Start();
+        var p = CreateProject(page);
+        var node = Created(page, "scene.node.create", new { p.projectId, p.pageId, p.panelId, nodeType = "Light", name = "Ronda", transform = Identity });
+
+        Ok(page.Request("project.save", new
+        {
+            p.projectId,
+            objectPathOverrides = new[] { new { p.pageId, p.panelId, nodeId = node, objectPath = TwoPointPath } },
+            sensorOverrides = new[] { new { p.pageId, p.panelId, nodeId = node, sensors = new[] { new { sensorId = "z1", name = "Zona", enabled = true, targetType = "Player", targetNodeId = "", zoneShape = "Sphere", radius = 3, halfExtents = new { x = 1, y = 1, z = 1 }, triggerMode = "WhileInside", hysteresisFactor = 1, actions = new[] { new { type = "RevealAnnotation", scriptId = "" } } } } } },
+        }));
+
+        var saved = ReadJson(p.path, "Pages", "page001", "scene001.scene.json").GetProperty("nodes").EnumerateArray().Single(n => n.GetProperty("nodeId").GetString() == node);
+        Assert.Equal("path-" + node, saved.GetProperty("objectPath").GetProperty("pathId").GetString());
+        var sensor = Assert.Single(saved.GetProperty("proximitySensors").EnumerateArray());
+        Assert.Equal("z1", sensor.GetProperty("sensorId").GetString());
+        Assert.Empty(sensor.GetProperty("actions").EnumerateArray());
+    }
+
+    [Fact]
     public void NodeComponentsAreSavedAndReopened()
     {
         using var page = PageSession.Start();
