@@ -156,14 +156,16 @@ public sealed class ExportJobTests : IDisposable
     }
 
     [Fact]
-    public void UploadedMp4IsKeptAtTheOutputAndCancelRemovesThePartialFile()
+    public void UploadedMp4IsKeptAtTheChosenOutputAndCancelRemovesThePartialFile()
     {
         var upload = MakeVideo("subida.mp4");
         var output = Path.Combine(_root, "final.mp4");
         var cancelled = Path.Combine(_root, "cancelada.mp4");
         using var page = PageSession.Start();
 
-        var jobId = StartVideoExport(page, output, "video/mp4");
+        var answered = DialogAnswer.Next(output);
+        var jobId = StartVideoExport(page, string.Empty, "video/mp4");
+        answered.Wait(PageSession.Timeout);
         page.SendLine($"PUT https://meldetro.app/bridge-upload/export/{jobId} {upload}");
         var status = page.WaitForLine(line => line.StartsWith("HTTP ", StringComparison.Ordinal));
         page.WaitFor("export.completed");

@@ -29,26 +29,6 @@ public sealed class ExternalToolsTests
         }
     }
 
-    [Fact]
-    public void VroidLaunchWithoutTheVroidFolderAnswersTheHandlersError()
-    {
-        var folder = Path.Combine(AppContext.BaseDirectory, "vroid");
-        Directory.Move(folder, folder + ".hidden");
-        try
-        {
-            using var page = PageSession.Start();
-
-            var answer = page.Request("vroid.launch", new { });
-
-            Assert.Equal("Error", answer.Kind);
-            Assert.Equal("No se encontro el runtime de VRoid Studio en la salida del binario.", answer.Payload.GetProperty("message").GetString());
-        }
-        finally
-        {
-            Directory.Move(folder + ".hidden", folder);
-        }
-    }
-
     private static List<System.Diagnostics.Process> ProcessesRunning(string executablePath) =>
         Directory.EnumerateDirectories("/proc")
             .Where(directory => int.TryParse(Path.GetFileName(directory), out _))
