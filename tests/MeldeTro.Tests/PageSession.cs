@@ -120,7 +120,31 @@ public sealed class PageSession : IDisposable
         if (!_mainEnded.IsSet)
         {
             SendLine("{\"messageId\":\"" + Guid.NewGuid() + "\",\"protocolVersion\":\"1.0\",\"source\":\"Web\",\"target\":\"Host\",\"kind\":\"Command\",\"name\":\"app.exit\",\"timestampUtc\":\"" + DateTimeOffset.UtcNow.ToString("O") + "\",\"payload\":{}}");
-            _mainEnded.Wait(Timeout);
+            if (!_mainEnded.Wait(TimeSpan.FromSeconds(10)))
+            {
+                // A dialog or message box left open: cancel it, so that the handler answers and the page sends app.exit.
+                // (Application.Exit would also end the next sessions' message loops under Mono.)
+                var form = WaitForMainForm();
+                form.BeginInvoke(new Action(() =>
+                {
+                    foreach (var openForm in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != form).Reverse().ToList())
+                    {
+                        if (openForm.CancelButton is { } cancel)
+                        {
+                            cancel.PerformClick();
+                        }
+                        else
+                        {
+                            openForm.Close();
+                        }
+                    }
+                }));
+                if (!_mainEnded.Wait(TimeSpan.FromSeconds(10)))
+                {
+                    form.BeginInvoke(new Action(form.Close));
+                    _mainEnded.Wait(Timeout);
+                }
+            }
         }
 
         _input.Complete();
@@ -152,10 +176,17 @@ public sealed class PageSession : IDisposable
         var deadline = DateTime.UtcNow + Timeout;
         while (DateTime.UtcNow < deadline)
         {
-            var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "MainForm" && f.IsHandleCreated);
-            if (form is not null)
+            try
             {
-                return form;
+                var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "MainForm" && f.IsHandleCreated);
+                if (form is not null)
+                {
+                    return form;
+                }
+            }
+            catch (InvalidOperationException)
+            {
+                // OpenForms changed while it was read from this thread.
             }
 
             Thread.Sleep(50);
@@ -208,12 +239,24 @@ public sealed class PageSession : IDisposable
     private sealed class LineReader : TextReader
     {
         private readonly BlockingCollection<string> _lines = new();
+        private readonly CancellationTokenSource _closed = new();
 
         public void Add(string line) => _lines.Add(line);
 
-        public void Complete() => _lines.CompleteAdding();
+        // The page is closed: lines not yet read are dropped.
+        public void Complete() => _closed.Cancel();
 
-        public override string? ReadLine() => _lines.TryTake(out var line, System.Threading.Timeout.Infinite) ? line : null;
+        public override string? ReadLine()
+        {
+            try
+            {
+                return _lines.Take(_closed.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                return null;
+            }
+        }
     }
 
     private sealed class LineWriter : TextWriter
