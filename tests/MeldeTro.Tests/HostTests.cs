@@ -67,7 +67,9 @@ public sealed class HostTests : IDisposable
         {
             var recientes = (ToolStripMenuItem)form.MainMenuStrip.Items[0];
             recientes.ShowDropDown();
-            return recientes.DropDownItems.Cast<ToolStripItem>().Select(item => item.ToolTipText).ToList();
+            var texts = recientes.DropDownItems.Cast<ToolStripItem>().Select(item => item.ToolTipText).ToList();
+            recientes.HideDropDown();
+            return texts;
         });
         Assert.Contains(created.Payload.GetProperty("projectPath").GetString(), menuTexts);
 
