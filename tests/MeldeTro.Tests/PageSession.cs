@@ -122,12 +122,13 @@ public sealed class PageSession : IDisposable
             SendLine("{\"messageId\":\"" + Guid.NewGuid() + "\",\"protocolVersion\":\"1.0\",\"source\":\"Web\",\"target\":\"Host\",\"kind\":\"Command\",\"name\":\"app.exit\",\"timestampUtc\":\"" + DateTimeOffset.UtcNow.ToString("O") + "\",\"payload\":{}}");
             if (!_mainEnded.Wait(TimeSpan.FromSeconds(10)))
             {
-                // A dialog or message box left open: cancel it, so that the handler answers and the page sends app.exit.
-                // (Application.Exit would also end the next sessions' message loops under Mono.)
+                // A dialog or message box left open (on the UI thread or on a dialog's own STA thread): cancel it, so that
+                // the handler answers and the page sends app.exit. (Application.Exit would also end the next sessions'
+                // message loops under Mono.)
                 var form = WaitForMainForm();
-                form.BeginInvoke(new Action(() =>
+                foreach (var openForm in OpenForms().Where(f => f != form))
                 {
-                    foreach (var openForm in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != form).Reverse().ToList())
+                    openForm.BeginInvoke(new Action(() =>
                     {
                         if (openForm.CancelButton is { } cancel)
                         {
@@ -137,8 +138,9 @@ public sealed class PageSession : IDisposable
                         {
                             openForm.Close();
                         }
-                    }
-                }));
+                    }));
+                }
+
                 if (!_mainEnded.Wait(TimeSpan.FromSeconds(10)))
                 {
                     form.BeginInvoke(new Action(form.Close));
@@ -171,22 +173,30 @@ public sealed class PageSession : IDisposable
         return jobs;
     }
 
+    private static List<Form> OpenForms()
+    {
+        while (true)
+        {
+            try
+            {
+                return System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList();
+            }
+            catch (InvalidOperationException)
+            {
+                // OpenForms changed while it was read from this thread.
+            }
+        }
+    }
+
     private Form WaitForMainForm()
     {
         var deadline = DateTime.UtcNow + Timeout;
         while (DateTime.UtcNow < deadline)
         {
-            try
+            var form = OpenForms().FirstOrDefault(f => f.Name == "MainForm" && f.IsHandleCreated);
+            if (form is not null)
             {
-                var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "MainForm" && f.IsHandleCreated);
-                if (form is not null)
-                {
-                    return form;
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                // OpenForms changed while it was read from this thread.
+                return form;
             }
 
             Thread.Sleep(50);
