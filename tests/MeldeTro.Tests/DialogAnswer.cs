@@ -22,17 +22,23 @@ public static class DialogAnswer
             {
                 dialog.Invoke(new Action(() =>
                 {
-                    if (fileName is not null && dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(dialog) is FolderBrowserDialog folderDialog)
+                    var owner = dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(dialog);
+                    if (fileName is not null && owner is FolderBrowserDialog folderDialog)
                     {
                         folderDialog.SelectedPath = fileName;
                     }
                     else if (fileName is not null)
                     {
-                        AllControls(dialog).OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                        // Like typing the path, but also shows its folder: Mono refuses Save/Open while the folder the
+                        // dialog shows (its remembered last folder, or ~/Desktop) does not exist.
+                        typeof(FileDialog).GetMethod("SetFileAndDirectory", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(owner, [fileName]);
                     }
-
-                    ((Button)(cancel ? dialog.CancelButton : dialog.AcceptButton)).PerformClick();
                 }));
+
+                // Mono's file view makes image thumbnails on a thread of its own that invokes on the view: closing the
+                // dialog before it is done makes that thread throw, so give it the time a user would take to click.
+                Thread.Sleep(1500);
+                dialog.Invoke(new Action(() => ((Button)(cancel ? dialog.CancelButton : dialog.AcceptButton)).PerformClick()));
                 return;
             }
 
@@ -52,18 +58,6 @@ public static class DialogAnswer
         catch (InvalidOperationException)
         {
             return null;
-        }
-    }
-
-    private static IEnumerable<Control> AllControls(Control parent)
-    {
-        foreach (Control child in parent.Controls)
-        {
-            yield return child;
-            foreach (var grandChild in AllControls(child))
-            {
-                yield return grandChild;
-            }
         }
     }
 }
