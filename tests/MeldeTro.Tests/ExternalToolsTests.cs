@@ -11,7 +11,7 @@ public sealed class ExternalToolsTests
         try
         {
             Assert.True(page.Request("vroid.launch", new { }).Payload.GetProperty("success").GetBoolean());
-            Assert.NotEmpty(ProcessesRunning(vroid));
+            Assert.True(SpinWait.SpinUntil(() => ProcessesRunning(vroid).Count > 0, PageSession.Timeout));
 
             var started = page.Request("ai.service.start", new { }).Payload;
             Assert.True(started.GetProperty("isRunning").GetBoolean());
