@@ -90,44 +90,18 @@ internal sealed class GlobalModelLibrary
     public AssetOptimizationRunDocument StartOptimizeAsset(AssetId assetId)
     {
         var asset = GetRequiredAsset(assetId);
-        var result = BootstrapGltfOptimizationService.StartOptimizeAsset(
+        return BootstrapGltfOptimizationService.StartOptimizeAsset(
             ResolveFilePath(asset.PrimaryFilePath),
             asset.Category,
             asset.AssetId.ToString(),
             asset.DisplayName,
             "global");
-        return new AssetOptimizationRunDocument(result.Success, result.Message);
     }
 
-    public AssetOptimizationRunDocument StartOptimizeLibraryAssets()
-    {
-        var result = BootstrapGltfOptimizationService.StartOptimizeLibrary(RootDirectory, "global", "libreria global");
-        return new AssetOptimizationRunDocument(result.Success, result.Message);
-    }
+    public AssetOptimizationRunDocument StartOptimizeLibraryAssets() =>
+        BootstrapGltfOptimizationService.StartOptimizeLibrary(RootDirectory, "global", "libreria global");
 
-    public AssetOptimizationRunDocument CancelActiveOptimization()
-    {
-        var result = BootstrapGltfOptimizationService.CancelActiveOptimization();
-        return new AssetOptimizationRunDocument(result.Success, result.Message);
-    }
+    public AssetOptimizationRunDocument CancelActiveOptimization() => BootstrapGltfOptimizationService.CancelActiveOptimization();
 
-    public AssetOptimizationStatusDocument GetOptimizationStatus()
-    {
-        var status = BootstrapGltfOptimizationService.GetStatus();
-        return new AssetOptimizationStatusDocument(
-            status.Target,
-            status.IsRunning,
-            status.CanStop,
-            status.Scope,
-            status.StatusText,
-            status.AssetId,
-            status.AssetDisplayName,
-            status.ProcessedCount,
-            status.TotalCount,
-            status.OptimizedCount,
-            status.FailedCount,
-            status.IsCanceled,
-            status.IsCompleted,
-            status.IsFailed);
-    }
+    public AssetOptimizationStatusDocument GetOptimizationStatus() => BootstrapGltfOptimizationService.GetStatus();
 }
