@@ -259,6 +259,7 @@ public sealed class SceneEditingTests : IDisposable
         Assert.Equal("Érase una vez", clip.GetProperty("textBody").GetString());
         Assert.Equal(4f, clip.GetProperty("cameraStart").GetProperty("distance").GetSingle());
         Assert.Equal(0.8f, back.GetProperty("skySettings").GetProperty("cloudCoverage").GetSingle());
+        Assert.Equal(0.4f, back.GetProperty("lightingSettings").GetProperty("ambientIntensity").GetSingle());
         Assert.Equal(3, back.GetProperty("runtimeVariables")[0].GetProperty("numberValue").GetDouble());
     }
 

@@ -290,7 +290,11 @@ public partial class MainForm : Form
                     StarsEnabled: inspector.Composition.SkySettings.StarsEnabled,
                     StarDensity: inspector.Composition.SkySettings.StarDensity,
                     AffectLighting: inspector.Composition.SkySettings.AffectLighting),
-                LightingSettings: null,
+                LightingSettings: inspector.Composition.LightingSettings is null ? null : new SceneLightingSettingsDto(
+                    AmbientIntensity: inspector.Composition.LightingSettings.AmbientIntensity,
+                    HemisphereIntensity: inspector.Composition.LightingSettings.HemisphereIntensity,
+                    DirectionalIntensity: inspector.Composition.LightingSettings.DirectionalIntensity,
+                    Exposure: inspector.Composition.LightingSettings.Exposure),
                 ConstructionModeJson: inspector.Composition.ConstructionModeJson,
                 BrickModeJson: inspector.Composition.BrickModeJson),
             Nodes: inspector.Nodes.Select(MapInspectorNode).ToList(),
