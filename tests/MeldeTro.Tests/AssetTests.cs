@@ -95,6 +95,7 @@ public sealed class AssetPageTests : IDisposable
         var created = page.Request("project.create.direct", new { name = "Assets", destinationDirectory = _root });
         var projectId = created.Payload.GetProperty("projectId").GetString();
         var projectPath = created.Payload.GetProperty("projectPath").GetString()!;
+        var starters = CatalogIds(page, "assets.catalog.get", projectId);
         var source = Path.Combine(_root, "cubo.glb");
         File.WriteAllBytes(source, Glb);
 
@@ -116,8 +117,9 @@ public sealed class AssetPageTests : IDisposable
 
         Assert.Equal("Error", page.Request("asset.delete", new { projectId, assetId = Guid.NewGuid().ToString() }).Kind);
         Assert.Equal("Response", page.Request("asset.delete", new { projectId, assetId }).Kind);
-        Assert.DoesNotContain(assetId, CatalogIds(page, "assets.catalog.get", projectId));
+        Assert.Equal(starters, CatalogIds(page, "assets.catalog.get", projectId));
         Assert.False(File.Exists(Path.Combine(projectPath, "Assets", "Props", "cubo.glb")));
+        Assert.False(File.Exists(Path.Combine(projectPath, "Assets", "Props", "cubo.optimized.glb")));
     }
 
     [Fact]

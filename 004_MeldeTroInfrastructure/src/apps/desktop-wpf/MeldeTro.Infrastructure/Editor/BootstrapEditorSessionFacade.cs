@@ -216,6 +216,12 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
             yield return sidecarPath;
         }
 
+        var optimizedPath = ResolveProjectFilePath(projectRoot, asset.OptimizedFilePath ?? string.Empty);
+        if (optimizedPath is not null && IsWithinDirectory(projectRoot, optimizedPath) && yielded.Add(optimizedPath))
+        {
+            yield return optimizedPath;
+        }
+
         foreach (var companionPath in EnumerateCompanionAssetFiles(primaryPath))
         {
             if (IsWithinDirectory(projectRoot, companionPath) && yielded.Add(companionPath))
