@@ -108,6 +108,10 @@ public sealed class TemplateTests : IDisposable
     {
         using var page = StartWithGlobalLibrary("biblioteca", withFloorAsset: true);
         var project = CreateProject(page, "Procedural");
+        var textures = Directory.CreateDirectory(Path.Combine(LibraryRoot("biblioteca"), "Assets", "Backgrounds", "QuaterniusMedieval")).FullName;
+        File.WriteAllBytes(Path.Combine(textures, "T_Brick_Normal.png"), AssetTests.Png);
+        var global = page.Request("global.assets.catalog.get", new { }).Payload.GetProperty("items").EnumerateArray().Select(item => item.GetProperty("primaryFilePath").GetString());
+        Assert.Equal(new[] { $"Assets/Props/QuaterniusMedieval/{FloorAsset}.glb" }, global);
 
         var templates = page.Request("scene.procedural.list", new { }).Payload.GetProperty("templates").EnumerateArray().Select(t => t.GetProperty("id").GetString()).ToList();
         var preview = page.Request("scene.procedural.preview", new { templateId = "bridge_crossing" });
@@ -206,7 +210,7 @@ public sealed class TemplateTests : IDisposable
         Environment.SetEnvironmentVariable("MELDETRO_APP_DATA_DIRECTORY", Path.Combine(_root, name));
         if (withFloorAsset)
         {
-            WriteGlb(Path.Combine(LibraryRoot(name), "Assets", "Props", FloorAsset + ".glb"));
+            WriteGlb(Path.Combine(LibraryRoot(name), "Assets", "Props", "QuaterniusMedieval", FloorAsset + ".glb"));
         }
 
         return PageSession.Start();

@@ -4,6 +4,7 @@ using MeldeTro.Application.Assets;
 using MeldeTro.Domain.Assets;
 using MeldeTro.Domain.Common.Identifiers;
 using MeldeTro.Infrastructure.Editor;
+using MeldeTro.McpSceneArchitect.Catalog;
 
 namespace MeldeTro.Infrastructure.Assets;
 
@@ -14,7 +15,7 @@ internal static class FilesystemAssetCatalogDiscovery
         return Discover(rootDirectory, "project.local", "https://project-content.meldetro.local");
     }
 
-    public static IReadOnlyList<AssetCatalogItem> Discover(string? rootDirectory, string sourcePackageId, string contentBaseUrl)
+    public static IReadOnlyList<AssetCatalogItem> Discover(string? rootDirectory, string sourcePackageId, string contentBaseUrl, bool includeCollections = false)
     {
         var assetsDirectory = string.IsNullOrWhiteSpace(rootDirectory) ? null : Path.Combine(rootDirectory, "Assets");
         if (assetsDirectory is null || !Directory.Exists(assetsDirectory))
@@ -35,13 +36,16 @@ internal static class FilesystemAssetCatalogDiscovery
                 continue;
             }
 
-            foreach (var filePath in Directory.EnumerateFiles(categoryDirectory).OrderBy(path => path, StringComparer.OrdinalIgnoreCase))
+            foreach (var filePath in Directory.EnumerateFiles(categoryDirectory, "*", includeCollections ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).OrderBy(path => path, StringComparer.OrdinalIgnoreCase))
             {
                 var fileName = Path.GetFileName(filePath);
                 if (fileName.EndsWith(".asset.json", StringComparison.OrdinalIgnoreCase)
                     || fileName.EndsWith(".thumb.png", StringComparison.OrdinalIgnoreCase)
                     || !definition.AllowedExtensions.Contains(Path.GetExtension(fileName), StringComparer.OrdinalIgnoreCase)
-                    || IsOptimizedCopyOfExistingFile(filePath))
+                    || IsOptimizedCopyOfExistingFile(filePath)
+                    || (Path.GetDirectoryName(filePath) != categoryDirectory
+                        && GlobalLibraryScanner.EsNombreDeTexturaDeOrigen(Path.GetFileNameWithoutExtension(fileName))
+                        && !File.Exists(filePath + ".asset.json")))
                 {
                     continue;
                 }

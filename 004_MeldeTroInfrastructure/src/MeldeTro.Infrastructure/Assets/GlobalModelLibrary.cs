@@ -21,7 +21,7 @@ internal sealed class GlobalModelLibrary
     public string RootDirectory { get; }
 
     public IReadOnlyList<AssetCatalogItem> GetCatalog() =>
-        FilesystemAssetCatalogDiscovery.Discover(RootDirectory, "global.model-library", "https://global-library.meldetro.local");
+        FilesystemAssetCatalogDiscovery.Discover(RootDirectory, "global.model-library", "https://global-library.meldetro.local", includeCollections: true);
 
     public AssetCatalogItem GetRequiredAsset(AssetId assetId) =>
         GetCatalog().FirstOrDefault(item => item.AssetId == assetId)

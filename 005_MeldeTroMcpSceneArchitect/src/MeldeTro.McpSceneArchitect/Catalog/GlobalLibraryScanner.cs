@@ -36,7 +36,7 @@ public sealed class GlobalLibraryScanner
         "_ambientocclusion"
     };
 
-    private static bool EsNombreDeTexturaDeOrigen(string nombreSinExtension)
+    internal static bool EsNombreDeTexturaDeOrigen(string nombreSinExtension)
     {
         if (nombreSinExtension.StartsWith("T_", StringComparison.OrdinalIgnoreCase))
             return true;
