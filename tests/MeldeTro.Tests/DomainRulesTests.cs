@@ -19,7 +19,7 @@ public sealed class DomainRulesTests
     }
 
     [Fact]
-    public void CloneGivesNewNodeIdsAndRemapsSelectionAndPathTargets()
+    public void CloneGivesNewNodeIdsAndRemapsSelectionPathScriptAndPlayerTargets()
     {
         var scene = PanelScene.CreateDefault(PanelId.New(), SceneId.New(), "Escena");
         var target = new SceneNode(SceneNodeId.New(), "Objetivo", SceneNodeKind.Prop, Transform3D.Identity);
@@ -28,6 +28,10 @@ public sealed class DomainRulesTests
         scene.AddNode(target);
         scene.AddNode(mover);
         scene.SelectNodes([target.Id]);
+        var targetId = target.Id.ToString();
+        scene.UpdateComposition(new SceneComposition(1, 0, 1.6f, 5, 50,
+            runtimeScripts: [new RuntimeScriptDefinition("s1", "Guion", true, default, actions: [new RuntimeScriptAction(default, targetNodeId: targetId, parentNodeId: targetId)], ownerNodeId: targetId)],
+            explorationSettings: new ExplorationSettings(player: new PlayerDefinition(spawnNodeId: targetId, visualNodeId: targetId))));
 
         var clone = scene.CloneWithNewIds(displayName: "Copia");
 
@@ -38,6 +42,10 @@ public sealed class DomainRulesTests
         Assert.DoesNotContain(clone.Nodes, n => n.Id == target.Id || n.Id == mover.Id);
         Assert.Equal([clonedTarget.Id], clone.SelectedNodeIds);
         Assert.Equal(clonedTarget.Id.ToString(), clonedMover.ObjectPath!.AlignTargetNodeId);
+        var script = Assert.Single(clone.Composition.RuntimeScripts);
+        var action = Assert.Single(script.Actions);
+        var player = clone.Composition.ExplorationSettings.Player;
+        Assert.All(new[] { script.OwnerNodeId, action.TargetNodeId, action.ParentNodeId, player.SpawnNodeId, player.VisualNodeId }, id => Assert.Equal(clonedTarget.Id.ToString(), id));
     }
 
     [Fact]

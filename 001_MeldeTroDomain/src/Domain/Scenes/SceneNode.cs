@@ -168,35 +168,63 @@ public sealed class SceneNode
         {
             LightSettings = null;
         }
+        else
+        {
+            LightSettings ??= SceneLightSettings.CreateDefault();
+        }
 
         if (kind != SceneNodeKind.Emitter)
         {
             EmitterSettings = null;
+        }
+        else
+        {
+            EmitterSettings ??= SceneEmitterSettings.CreateDefault();
         }
 
         if (kind != SceneNodeKind.WaterSurface)
         {
             WaterSurfaceSettings = null;
         }
+        else
+        {
+            WaterSurfaceSettings ??= SceneWaterSurfaceSettings.CreateDefault();
+        }
 
         if (kind != SceneNodeKind.StarterPoint)
         {
             ExplorationStarterPointSettings = null;
+        }
+        else
+        {
+            ExplorationStarterPointSettings ??= ExplorationStarterPointSettings.CreateDefault();
         }
 
         if (kind != SceneNodeKind.AudioEmitter)
         {
             AudioEmitterSettings = null;
         }
+        else
+        {
+            AudioEmitterSettings ??= SceneAudioEmitterSettings.CreateDefault();
+        }
 
         if (kind != SceneNodeKind.Sprite2D)
         {
             Sprite2DSettings = null;
         }
+        else
+        {
+            Sprite2DSettings ??= Sprite2DSettings.CreateDefault();
+        }
 
         if (kind != SceneNodeKind.Camera)
         {
             VirtualCameraSettings = null;
+        }
+        else
+        {
+            VirtualCameraSettings ??= SceneVirtualCameraSettings.CreateDefault();
         }
     }
 
