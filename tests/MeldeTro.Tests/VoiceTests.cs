@@ -61,7 +61,9 @@ public sealed class VoiceTests : IDisposable
     {
         var manager = CreateVoiceManager("Windows", VoiceStandIns.UnusedBaseUrl());
 
-        var result = await manager.GenerateWithAsync(VoiceProviderType.EdgeTts, new VoiceRequest { Text = "Hola mundo", Speaker = "es-MX-DaliaNeural" });
+        var pending = manager.GenerateWithAsync(VoiceProviderType.EdgeTts, new VoiceRequest { Text = "Hola mundo", Speaker = "es-MX-DaliaNeural" });
+        Assert.Equal(VoiceProviderType.Windows, manager.ActiveProvider);
+        var result = await pending;
 
         Assert.True(result.Success, result.ErrorMessage);
         Assert.Equal(VoiceProviderType.Windows, result.Provider);

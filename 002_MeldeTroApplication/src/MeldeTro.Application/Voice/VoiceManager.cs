@@ -61,19 +61,20 @@ public sealed class VoiceManager
     }
 
     /// <summary>
-    /// Generates voice from the specified request using the active provider.
+    /// Generates voice from the specified request using the active provider, or <paramref name="providerType"/> when given.
     /// Falls back to <see cref="VoiceProviderType.Windows"/> if the active provider fails.
     /// </summary>
-    public async Task<VoiceResult> GenerateAsync(VoiceRequest request, CancellationToken cancellationToken = default)
+    public async Task<VoiceResult> GenerateAsync(VoiceRequest request, CancellationToken cancellationToken = default, VoiceProviderType? providerType = null)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(request.Text);
+        var activeProvider = providerType ?? _activeProvider;
 
-        if (!_providers.TryGetValue(_activeProvider, out var provider))
-            return VoiceResult.Fail($"El proveedor '{_activeProvider}' no está registrado.", _activeProvider);
+        if (!_providers.TryGetValue(activeProvider, out var provider))
+            return VoiceResult.Fail($"El proveedor '{activeProvider}' no está registrado.", activeProvider);
 
         _logger.LogDebug(
             "Generando voz con {Provider}: \"{Text}\" (lang={Lang}, speaker={Speaker}, speed={Speed})",
-            _activeProvider,
+            activeProvider,
             request.Text.Length > 80 ? request.Text[..80] + "…" : request.Text,
             request.Language,
             request.Speaker,
@@ -87,37 +88,37 @@ public sealed class VoiceManager
             {
                 _logger.LogInformation(
                     "Voz generada correctamente con {Provider}: {WavPath} ({Duration:F2}s, {SampleRate}Hz)",
-                    _activeProvider, result.WavPath, result.DurationSeconds, result.SampleRate);
+                    activeProvider, result.WavPath, result.DurationSeconds, result.SampleRate);
                 return result;
             }
 
             _logger.LogWarning(
                 "El proveedor {Provider} falló: {Error}. Intentando fallback...",
-                _activeProvider, result.ErrorMessage);
+                activeProvider, result.ErrorMessage);
 
-            return await TryFallbackAsync(request, cancellationToken).ConfigureAwait(false);
+            return await TryFallbackAsync(request, activeProvider, cancellationToken).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
         {
-            _logger.LogWarning("Generación de voz cancelada ({Provider}).", _activeProvider);
-            return VoiceResult.Fail("Operación cancelada.", _activeProvider);
+            _logger.LogWarning("Generación de voz cancelada ({Provider}).", activeProvider);
+            return VoiceResult.Fail("Operación cancelada.", activeProvider);
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, "Error inesperado al generar voz con {Provider}.", _activeProvider);
-            return await TryFallbackAsync(request, cancellationToken).ConfigureAwait(false);
+            _logger.LogError(ex, "Error inesperado al generar voz con {Provider}.", activeProvider);
+            return await TryFallbackAsync(request, activeProvider, cancellationToken).ConfigureAwait(false);
         }
     }
 
-    private async Task<VoiceResult> TryFallbackAsync(VoiceRequest request, CancellationToken cancellationToken)
+    private async Task<VoiceResult> TryFallbackAsync(VoiceRequest request, VoiceProviderType activeProvider, CancellationToken cancellationToken)
     {
-        if (_activeProvider == VoiceProviderType.Windows)
-            return VoiceResult.Fail($"El proveedor '{_activeProvider}' falló y no hay fallback disponible.", _activeProvider);
+        if (activeProvider == VoiceProviderType.Windows)
+            return VoiceResult.Fail($"El proveedor '{activeProvider}' falló y no hay fallback disponible.", activeProvider);
 
         if (!_providers.TryGetValue(VoiceProviderType.Windows, out var fallbackProvider))
             return VoiceResult.Fail(
-                $"El proveedor '{_activeProvider}' falló y el fallback '{VoiceProviderType.Windows}' no está registrado.",
-                _activeProvider);
+                $"El proveedor '{activeProvider}' falló y el fallback '{VoiceProviderType.Windows}' no está registrado.",
+                activeProvider);
 
         _logger.LogInformation("Usando fallback: {Fallback}", VoiceProviderType.Windows);
 
@@ -147,16 +148,7 @@ public sealed class VoiceManager
         if (!_providers.TryGetValue(providerType, out _))
             return VoiceResult.Fail($"El proveedor '{providerType}' no está registrado.", providerType);
 
-        var previous = _activeProvider;
-        _activeProvider = providerType;
-        try
-        {
-            return await GenerateAsync(request, cancellationToken).ConfigureAwait(false);
-        }
-        finally
-        {
-            _activeProvider = previous;
-        }
+        return await GenerateAsync(request, cancellationToken, providerType).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -30,8 +30,8 @@ public sealed record VoiceRequest
     public float Speed { get; init; } = 1.0f;
 
     /// <summary>
-    /// Pitch shift in semitones.
-    /// 0 = original, negative = lower, positive = higher.
+    /// Pitch multiplier (0 to 2).
+    /// 1.0 = original, &lt;1.0 = lower, &gt;1.0 = higher.
     /// </summary>
     public float Pitch { get; init; } = 1.0f;
 
