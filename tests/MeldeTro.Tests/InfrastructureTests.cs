@@ -52,11 +52,13 @@ public sealed class InfrastructureTests : IDisposable
         IEditorSessionFacade facade = new BootstrapEditorSessionFacade();
         var project = await facade.CreateProjectAsync("Props", "Ana", _root);
         var source = Path.Combine(_root, "tri.gltf");
-        File.WriteAllText(source, "{\"asset\":{\"version\":\"2.0\"},\"scenes\":[{\"nodes\":[0]}],\"scene\":0,\"nodes\":[{\"mesh\":0}],"
-            + "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0}}]}],\"buffers\":[{\"byteLength\":36,"
-            + "\"uri\":\"data:application/octet-stream;base64,AAAAAAAAAAAAAAAAAACAPwAAAAAAAAAAAAAAAAAAgD8AAAAA\"}],"
+        var gltf = "{\"asset\":{\"version\":\"2.0\"},\"scenes\":[{\"nodes\":[0]}],\"scene\":0,\"nodes\":[{\"mesh\":0}],"
+            + "\"meshes\":[{\"primitives\":[{\"attributes\":{\"POSITION\":0}}]}],\"buffers\":[{\"byteLength\":36,\"uri\":\"tri.bin\"}],"
             + "\"bufferViews\":[{\"buffer\":0,\"byteLength\":36}],\"accessors\":[{\"bufferView\":0,\"componentType\":5126,"
-            + "\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}]}");
+            + "\"count\":3,\"type\":\"VEC3\",\"min\":[0,0,0],\"max\":[1,1,0]}]}";
+        File.WriteAllText(source, gltf);
+        var firstBuffer = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
+        File.WriteAllBytes(Path.Combine(_root, "tri.bin"), firstBuffer);
 
         var imported = await facade.ImportAssetAsync(project.ProjectId, source, "props");
 
@@ -64,6 +66,40 @@ public sealed class InfrastructureTests : IDisposable
         Assert.Equal("Assets/Props/tri.gltf", item.PrimaryFilePath);
         Assert.Equal("Assets/Props/tri.optimized.gltf", item.OptimizedFilePath);
         Assert.True(File.Exists(Path.Combine(project.RootDirectory, "Assets", "Props", "tri.optimized.gltf")));
+
+        // Another model (a GLB) whose buffer file has the same name gets its own copy; the first one keeps its buffer.
+        var other = Path.Combine(_root, "otro");
+        Directory.CreateDirectory(Path.Combine(other, "textures"));
+        var secondBuffer = new float[] { 0, 0, 0, 0, 1, 0, 1, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
+        File.WriteAllBytes(Path.Combine(other, "tri.bin"), secondBuffer);
+        var json = System.Text.Encoding.ASCII.GetBytes(gltf.PadRight((gltf.Length + 3) / 4 * 4));
+        using (var writer = new BinaryWriter(File.Create(Path.Combine(other, "tri.glb"))))
+        {
+            writer.Write(0x46546C67);
+            writer.Write(2);
+            writer.Write(20 + json.Length);
+            writer.Write(json.Length);
+            writer.Write(0x4E4F534A);
+            writer.Write(json);
+        }
+
+        await facade.ImportAssetAsync(project.ProjectId, Path.Combine(other, "tri.glb"), "props");
+
+        var props = Path.Combine(project.RootDirectory, "Assets", "Props");
+        Assert.Equal(firstBuffer, File.ReadAllBytes(Path.Combine(props, "tri.bin")));
+        Assert.Equal(secondBuffer, File.ReadAllBytes(Path.Combine(props, "tri-2.bin")));
+        Assert.Equal(["tri-2.bin"], BootstrapAssetImportService.EnumerateGltfResourcePathsForTesting(Path.Combine(props, "tri.glb")));
+        Assert.True(File.Exists(Path.Combine(props, "tri.optimized.glb")));
+
+        // An FBX with a texture of the same name as an earlier one leaves the earlier texture as it was.
+        Directory.CreateDirectory(Path.Combine(_root, "textures"));
+        File.WriteAllText(Path.Combine(_root, "textures", "madera.png"), "primera");
+        File.WriteAllText(Path.Combine(other, "textures", "madera.png"), "segunda");
+        File.WriteAllText(Path.Combine(_root, "mesa.fbx"), "fbx");
+        File.WriteAllText(Path.Combine(other, "silla.fbx"), "fbx");
+        await facade.ImportAssetAsync(project.ProjectId, Path.Combine(_root, "mesa.fbx"), "props");
+        await facade.ImportAssetAsync(project.ProjectId, Path.Combine(other, "silla.fbx"), "props");
+        Assert.Equal("primera", File.ReadAllText(Path.Combine(props, "textures", "madera.png")));
     }
 
     [Fact]

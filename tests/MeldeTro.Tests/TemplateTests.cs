@@ -185,6 +185,20 @@ public sealed class TemplateTests : IDisposable
         Assert.True(File.Exists(Path.Combine(target, "Assets", "Props", FloorAsset + "-2.glb")));
         var remapped = FilesystemAssetCatalogDiscovery.CreateDeterministicAssetId(Path.Combine("Assets", "Props", FloorAsset + "-2.glb")).ToString();
         Assert.Contains(remapped, result.SceneJson);
+
+        // A glTF renamed beside another one gets its own buffer file, and points at it.
+        File.WriteAllText(Path.Combine(source, "Assets", "Props", "puente.gltf"), "{\"asset\":{\"version\":\"2.0\"},\"buffers\":[{\"byteLength\":4,\"uri\":\"puente.bin\"}]}");
+        File.WriteAllText(Path.Combine(source, "Assets", "Props", "puente.bin"), "nuev");
+        var bridge = Assert.Single(FilesystemAssetCatalogDiscovery.Discover(source), item => item.DisplayName == "puente");
+        SceneTemplatePackageService.BuildPackage($"{{\"assetId\":\"{bridge.AssetId}\"}}", "Puente", null, source, [bridge], source, [], zipPath);
+        File.WriteAllText(Path.Combine(target, "Assets", "Props", "puente.gltf"), "{\"asset\":{\"version\":\"2.0\"},\"buffers\":[{\"byteLength\":4,\"uri\":\"puente.bin\"}]}  ");
+        File.WriteAllText(Path.Combine(target, "Assets", "Props", "puente.bin"), "viej");
+
+        SceneTemplatePackageService.InstallPackage(zipPath, target, Path.Combine(_root, "global"));
+
+        Assert.Equal("viej", File.ReadAllText(Path.Combine(target, "Assets", "Props", "puente.bin")));
+        Assert.Equal("nuev", File.ReadAllText(Path.Combine(target, "Assets", "Props", "puente-2.bin")));
+        Assert.Equal(["puente-2.bin"], BootstrapAssetImportService.EnumerateGltfResourcePathsForTesting(Path.Combine(target, "Assets", "Props", "puente-2.gltf")));
     }
 
     [Fact]

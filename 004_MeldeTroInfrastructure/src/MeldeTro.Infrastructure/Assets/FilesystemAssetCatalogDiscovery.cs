@@ -44,6 +44,7 @@ internal static class FilesystemAssetCatalogDiscovery
                     || !definition.AllowedExtensions.Contains(Path.GetExtension(fileName), StringComparer.OrdinalIgnoreCase)
                     || IsOptimizedCopyOfExistingFile(filePath)
                     || (Path.GetDirectoryName(filePath) != categoryDirectory
+                        && IsImage(fileName)
                         && GlobalLibraryScanner.EsNombreDeTexturaDeOrigen(Path.GetFileNameWithoutExtension(fileName))
                         && !File.Exists(filePath + ".asset.json")))
                 {

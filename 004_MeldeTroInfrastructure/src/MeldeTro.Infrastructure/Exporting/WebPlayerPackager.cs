@@ -53,7 +53,7 @@ public sealed class WebPlayerPackager
             var html = File.ReadAllText(indexPath);
             var titleElement = $"<title>{System.Net.WebUtility.HtmlEncode(title)}</title>";
             html = TitlePattern.IsMatch(html)
-                ? TitlePattern.Replace(html, titleElement, 1)
+                ? TitlePattern.Replace(html, _ => titleElement, 1)
                 : html.Replace("</head>", titleElement + "</head>");
             File.WriteAllText(indexPath, html);
             return destination;

@@ -75,7 +75,7 @@ $synth.Dispose()";
                 $info = $_.VoiceInfo
                 [pscustomobject]@{ id = $info.Name; displayName = $info.Name; language = $info.Culture.Name; gender = [string]$info.Gender; description = $info.Description }
               }
-            @($voices) | ConvertTo-Json -Compress -Depth 4
+            ConvertTo-Json -InputObject @($voices) -Compress -Depth 4
             """;
 
         var (exitCode, output, error) = await RunPowerShellAsync(script, cancellationToken).ConfigureAwait(false);
@@ -105,6 +105,7 @@ $synth.Dispose()";
             ?? throw new InvalidOperationException("No se pudo iniciar PowerShell para el TTS de Windows.");
         var outputTask = process.StandardOutput.ReadToEndAsync();
         var errorTask = process.StandardError.ReadToEndAsync();
+        using var registration = cancellationToken.Register(() => { try { process.Kill(); } catch (InvalidOperationException) { } });
         await process.WaitForExitAsync(cancellationToken).ConfigureAwait(false);
         return (process.ExitCode, (await outputTask.ConfigureAwait(false)).Trim(), (await errorTask.ConfigureAwait(false)).Trim());
     }

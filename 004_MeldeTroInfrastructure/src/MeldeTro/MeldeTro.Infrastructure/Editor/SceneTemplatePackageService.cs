@@ -191,14 +191,16 @@ public static class SceneTemplatePackageService
             }
 
             var destinationPath = ResolveSafeDestinationPath(destinationRoot, asset.RelativePath);
+            var renamedUris = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             if (!File.Exists(destinationPath))
             {
                 foreach (var fileRelative in asset.Files)
                 {
-                    ExtractIfMissing(archive, archivePrefix + fileRelative, ResolveSafeDestinationPath(destinationRoot, fileRelative));
+                    ExtractCompanion(archive, archivePrefix + fileRelative, ResolveSafeDestinationPath(destinationRoot, fileRelative), destinationPath, renamedUris);
                 }
 
+                RewriteRenamedUris(destinationPath, renamedUris);
                 installedCount++;
                 continue;
             }
@@ -226,8 +228,10 @@ public static class SceneTemplatePackageService
                 var auxiliaryDestination = string.Equals(auxiliaryRelative, assetSidecarRelative, StringComparison.OrdinalIgnoreCase)
                     ? renamedDestination + ".asset.json"
                     : ResolveSafeDestinationPath(destinationRoot, auxiliaryRelative);
-                ExtractIfMissing(archive, archivePrefix + auxiliaryRelative, auxiliaryDestination);
+                ExtractCompanion(archive, archivePrefix + auxiliaryRelative, auxiliaryDestination, renamedDestination, renamedUris);
             }
+
+            RewriteRenamedUris(renamedDestination, renamedUris);
 
             var newRelativePath = Path.GetRelativePath(destinationRoot, renamedDestination);
             var newAssetId = FilesystemAssetCatalogDiscovery.CreateDeterministicAssetId(newRelativePath).ToString();
@@ -525,6 +529,40 @@ public static class SceneTemplatePackageService
         entry.ExtractToFile(destinationPath, overwrite: false);
     }
 
+    /// <summary>
+    /// Extrae un archivo del asset; si en destino hay otro distinto con el mismo nombre y el asset es un glTF,
+    /// lo extrae con un nombre nuevo y anota la uri a cambiar en el modelo.
+    /// </summary>
+    private static void ExtractCompanion(ZipArchive archive, string entryPath, string destinationPath, string primaryDestinationPath, IDictionary<string, string> renamedUris)
+    {
+        var entry = archive.GetEntry(entryPath);
+        if (entry is not null && IsGltfModel(primaryDestinationPath) && File.Exists(destinationPath)
+            && !string.Equals(ComputeSha256(destinationPath), ComputeSha256(entry), StringComparison.OrdinalIgnoreCase))
+        {
+            var primaryDirectory = Path.GetDirectoryName(primaryDestinationPath)!;
+            var originalUri = NormalizeRelativePath(Path.GetRelativePath(primaryDirectory, destinationPath));
+            destinationPath = EnsureUniqueDestinationPath(Path.GetDirectoryName(destinationPath)!, Path.GetFileName(destinationPath));
+            renamedUris[originalUri] = NormalizeRelativePath(Path.GetRelativePath(primaryDirectory, destinationPath));
+        }
+
+        ExtractIfMissing(archive, entryPath, destinationPath);
+    }
+
+    private static void RewriteRenamedUris(string modelPath, IReadOnlyDictionary<string, string> renamedUris)
+    {
+        if (renamedUris.Count > 0 && File.Exists(modelPath))
+        {
+            BootstrapAssetImportService.RewriteGltfResourceUris(modelPath, renamedUris);
+        }
+    }
+
+    private static bool IsGltfModel(string path)
+    {
+        var extension = Path.GetExtension(path);
+        return string.Equals(extension, ".gltf", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(extension, ".glb", StringComparison.OrdinalIgnoreCase);
+    }
+
     private static string EnsureUniqueDestinationPath(string directory, string fileName)
     {
         var stem = Path.GetFileNameWithoutExtension(fileName);
@@ -572,6 +610,12 @@ public static class SceneTemplatePackageService
         using var stream = File.OpenRead(filePath);
         var hash = SHA256.HashData(stream);
         return Convert.ToHexString(hash).ToLowerInvariant();
+    }
+
+    private static string ComputeSha256(ZipArchiveEntry entry)
+    {
+        using var stream = entry.Open();
+        return Convert.ToHexString(SHA256.HashData(stream)).ToLowerInvariant();
     }
 
     private static string NormalizeRelativePath(string relativePath)

@@ -163,6 +163,7 @@ internal static class BootstrapAssetImportService
             return;
         }
 
+        var renamedUris = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (var relativeResourcePath in EnumerateGltfResourcePaths(sourceFilePath))
         {
             var normalizedRelative = relativeResourcePath.Replace('/', Path.DirectorySeparatorChar);
@@ -178,6 +179,13 @@ internal static class BootstrapAssetImportService
                 continue;
             }
 
+            // Un archivo con el mismo nombre de otro asset no se pisa: se copia con otro nombre y el modelo apunta a el.
+            if (File.Exists(destinationResource) && !HaveSameContent(sourceResource, destinationResource))
+            {
+                destinationResource = EnsureUniqueDestinationPath(Path.GetDirectoryName(destinationResource)!, Path.GetFileName(destinationResource));
+                renamedUris[relativeResourcePath] = Path.GetRelativePath(destinationDirectory, destinationResource).Replace('\\', '/');
+            }
+
             var resourceDirectory = Path.GetDirectoryName(destinationResource);
             if (!string.IsNullOrWhiteSpace(resourceDirectory))
             {
@@ -185,6 +193,75 @@ internal static class BootstrapAssetImportService
             }
 
             File.Copy(sourceResource, destinationResource, overwrite: true);
+        }
+
+        if (renamedUris.Count > 0)
+        {
+            RewriteGltfResourceUris(destinationPath, renamedUris);
+        }
+    }
+
+    private static bool HaveSameContent(string firstPath, string secondPath)
+    {
+        return new FileInfo(firstPath).Length == new FileInfo(secondPath).Length
+            && File.ReadAllBytes(firstPath).SequenceEqual(File.ReadAllBytes(secondPath));
+    }
+
+    /// <summary>
+    /// Cambia en el JSON de un .gltf o .glb las uri de recursos renombrados al copiarlos.
+    /// </summary>
+    internal static void RewriteGltfResourceUris(string filePath, IReadOnlyDictionary<string, string> renamedUris)
+    {
+        var isGlb = string.Equals(Path.GetExtension(filePath), ".glb", StringComparison.OrdinalIgnoreCase);
+        var root = System.Text.Json.Nodes.JsonNode.Parse(isGlb ? ReadGlbJsonChunk(filePath)! : File.ReadAllText(filePath));
+        ReplaceUriValues(root, renamedUris);
+        var json = root!.ToJsonString();
+        if (!isGlb)
+        {
+            File.WriteAllText(filePath, json);
+            return;
+        }
+
+        // GLB: cabecera, chunk JSON (relleno con espacios a multiplo de 4) y el resto de chunks tal cual.
+        var bytes = File.ReadAllBytes(filePath);
+        var restStart = 20 + BitConverter.ToInt32(bytes, 12);
+        var jsonBytes = System.Text.Encoding.UTF8.GetBytes(json);
+        var paddedLength = (jsonBytes.Length + 3) / 4 * 4;
+        using var writer = new BinaryWriter(File.Create(filePath));
+        writer.Write(bytes, 0, 8);
+        writer.Write(20 + paddedLength + bytes.Length - restStart);
+        writer.Write(paddedLength);
+        writer.Write(bytes, 16, 4);
+        writer.Write(jsonBytes);
+        writer.Write(Enumerable.Repeat((byte)' ', paddedLength - jsonBytes.Length).ToArray());
+        writer.Write(bytes, restStart, bytes.Length - restStart);
+    }
+
+    private static void ReplaceUriValues(System.Text.Json.Nodes.JsonNode? node, IReadOnlyDictionary<string, string> renamedUris)
+    {
+        switch (node)
+        {
+            case System.Text.Json.Nodes.JsonObject obj:
+                foreach (var property in obj.ToList())
+                {
+                    if (string.Equals(property.Key, "uri", StringComparison.OrdinalIgnoreCase)
+                        && property.Value is System.Text.Json.Nodes.JsonValue value
+                        && value.TryGetValue<string>(out var uri)
+                        && renamedUris.TryGetValue(Uri.UnescapeDataString(uri), out var renamed))
+                    {
+                        obj[property.Key] = renamed;
+                        continue;
+                    }
+
+                    ReplaceUriValues(property.Value, renamedUris);
+                }
+                break;
+            case System.Text.Json.Nodes.JsonArray array:
+                foreach (var item in array)
+                {
+                    ReplaceUriValues(item, renamedUris);
+                }
+                break;
         }
     }
 
@@ -214,7 +291,10 @@ internal static class BootstrapAssetImportService
                 Directory.CreateDirectory(destinationFileDirectory);
             }
 
-            File.Copy(sourceFile, destinationFile, overwrite: true);
+            if (!File.Exists(destinationFile))
+            {
+                File.Copy(sourceFile, destinationFile);
+            }
         }
     }
 
@@ -233,7 +313,10 @@ internal static class BootstrapAssetImportService
                 continue;
             }
 
-            File.Copy(sourceFile, Path.Combine(destinationDirectory, fileName), overwrite: true);
+            if (!File.Exists(Path.Combine(destinationDirectory, fileName)))
+            {
+                File.Copy(sourceFile, Path.Combine(destinationDirectory, fileName));
+            }
         }
     }
 
