@@ -185,6 +185,11 @@ public sealed class VoiceJobTests : IDisposable
 
         Assert.True(page.Request("tts.stop", new { }).Payload.GetProperty("success").GetBoolean());
         Assert.True(player.WaitForExit(1000));
+
+        // Stopped while the Edge voice is still being generated: nothing plays afterwards.
+        page.Request("tts.preview", new { text = "Otra vista previa.", voiceName = "es-MX-DaliaNeural", rate = 1, pitch = 1 });
+        page.Request("tts.stop", new { });
+        Assert.Throws<TimeoutException>(() => WaitForPreviewProcess(page));
     }
 
     [Fact]

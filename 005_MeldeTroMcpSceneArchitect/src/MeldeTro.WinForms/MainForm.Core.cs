@@ -39,6 +39,7 @@ public partial class MainForm
     private IReadOnlyList<SceneComicDraftLibraryEntryDto>? _activeSceneComicDraftLibrary;
     private Process? _aiServiceProcess;
     private Process? _ttsPreviewProcess;
+    private int _ttsPreviewRequest;
     private bool _isNativePresentationFullscreen;
 
     public MainForm()

@@ -31,9 +31,10 @@ public partial class MainForm : Form
         }
 
         var importedAsset = _globalModelLibrary.ImportAsset(pendingImport.SourceFilePath, pendingImport.ImportCategory);
+        string? thumbnailWarning = null;
         if (!string.IsNullOrWhiteSpace(dto.SnapshotBase64Png))
         {
-            TryWriteGlobalAssetThumbnail(importedAsset.RelativePath, dto.SnapshotBase64Png);
+            thumbnailWarning = TryWriteGlobalAssetThumbnail(importedAsset.RelativePath, dto.SnapshotBase64Png);
         }
 
         _pendingGlobalAssetImports.Remove(dto.PendingImportId);
@@ -43,7 +44,7 @@ public partial class MainForm : Form
             importedAsset.DisplayName,
             importedAsset.Category,
             importedAsset.RelativePath,
-            "Modelo agregado a la libreria global.",
+            thumbnailWarning is null ? "Modelo agregado a la libreria global." : $"Modelo agregado a la libreria global. {thumbnailWarning}",
             1), envelope.MessageId);
     }
 

@@ -23,6 +23,8 @@ public partial class MainForm : Form
         var logPath = Path.Combine(AppContext.BaseDirectory, "save-overrides.log");
         void Log(string msg) { try { File.AppendAllText(logPath, GetUtcTimestampText() + " | " + msg + "\n"); } catch {} }
 
+        var overrideErrors = new List<string>();
+
         // Persist node object path overrides from the command DTO.
         var pathOverrideCount = command.ObjectPathOverrides?.Count ?? 0;
         Log($"SAVE: objectPathOverrides count={pathOverrideCount}");
@@ -60,6 +62,7 @@ public partial class MainForm : Form
                 catch (Exception pathEx)
                 {
                     Log($"  PATH OVERRIDE ERROR: nodeId={ovr.NodeId}, error={pathEx.Message}");
+                    overrideErrors.Add($"ruta del nodo {ovr.NodeId} ({pathEx.Message})");
                 }
             }
         }
@@ -113,6 +116,7 @@ public partial class MainForm : Form
                 catch (Exception sensorEx)
                 {
                     Log($"  SENSOR OVERRIDE ERROR: nodeId={ovr.NodeId}, error={sensorEx.Message}");
+                    overrideErrors.Add($"sensores del nodo {ovr.NodeId} ({sensorEx.Message})");
                 }
             }
         }
@@ -129,7 +133,9 @@ public partial class MainForm : Form
         await _bridge.SendAsync(
             BridgeMessageKind.Response,
             "project.save.response",
-            new OperationResponseDto(true),
+            overrideErrors.Count == 0
+                ? new OperationResponseDto(true)
+                : new OperationResponseDto(false, "Proyecto guardado, pero no se aplicaron: " + string.Join("; ", overrideErrors)),
             correlationId: envelope.MessageId);
 
         await PublishProjectSavedAsync(result, envelope.MessageId);

@@ -446,6 +446,7 @@ public partial class MainForm : Form
                 return;
             }
 
+            _aiServiceProcess?.Dispose();
             _aiServiceProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = executablePath,

@@ -9,8 +9,8 @@ namespace MeldeTro.McpSceneArchitect.Catalog;
 public sealed class AssetCatalogCache
 {
     private readonly GlobalLibraryScanner _scanner;
-    private readonly ConcurrentDictionary<string, AssetCatalogEntry> _byId = new();
-    private readonly ConcurrentDictionary<string, AssetCatalogEntry> _byDisplayName = new(StringComparer.OrdinalIgnoreCase);
+    private ConcurrentDictionary<string, AssetCatalogEntry> _byId = new();
+    private ConcurrentDictionary<string, AssetCatalogEntry> _byDisplayName = new(StringComparer.OrdinalIgnoreCase);
     private List<AssetCatalogEntry> _all = new();
     private DateTime _lastScanTime;
     private readonly object _scanLock = new();
@@ -95,15 +95,18 @@ public sealed class AssetCatalogCache
 
     private void RebuildIndex(IReadOnlyList<AssetCatalogEntry> entries)
     {
-        _byId.Clear();
-        _byDisplayName.Clear();
+        // Se llenan indices nuevos y se cambian de una vez, para que una busqueda concurrente no vea uno vacio.
+        var byId = new ConcurrentDictionary<string, AssetCatalogEntry>();
+        var byDisplayName = new ConcurrentDictionary<string, AssetCatalogEntry>(StringComparer.OrdinalIgnoreCase);
 
         foreach (var entry in entries)
         {
-            _byId[entry.AssetId] = entry;
-            _byDisplayName.TryAdd(entry.DisplayName, entry);  // First wins on collision
+            byId[entry.AssetId] = entry;
+            byDisplayName.TryAdd(entry.DisplayName, entry);  // First wins on collision
         }
 
+        _byId = byId;
+        _byDisplayName = byDisplayName;
         _all = entries.ToList();
         _lastScanTime = DateTime.UtcNow;
     }

@@ -105,7 +105,8 @@ public sealed class GlobalLibraryScanner
             // Filtrar separate-texture .png/.jpg de origen (assets gltf-sample-models,
             // donde la PBR suele ser textura SEPARADA con sufijo _basecolor/_normal/etc).
             // Mantener las que tienen sidecar .asset.json (teatro de títeres).
-            if (EsNombreDeTexturaDeOrigen(Path.GetFileNameWithoutExtension(filePath)) &&
+            if (ext.ToLowerInvariant() is ".png" or ".jpg" or ".jpeg" or ".webp" &&
+                EsNombreDeTexturaDeOrigen(Path.GetFileNameWithoutExtension(filePath)) &&
                 !File.Exists(filePath + ".asset.json"))
                 continue;
 

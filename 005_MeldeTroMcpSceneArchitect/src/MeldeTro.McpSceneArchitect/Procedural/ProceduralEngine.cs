@@ -66,7 +66,7 @@ public sealed class ProceduralEngine
     private List<ProceduralNode> ExpandScatter(StructureDefinition def)
     {
         var nodes = new List<ProceduralNode>();
-        var assets = def.AssetSet ?? new List<string> { "Nature Common Tree 1" };
+        var assets = def.AssetSet is { Count: > 0 } ? def.AssetSet : new List<string> { "Nature Common Tree 1" };
         var rng = new Random(def.Name.GetHashCode());
 
         // Compute area

@@ -184,7 +184,16 @@ internal sealed class WebViewMessageBridge
 
     private void OnWebMessageReceived(object? sender, CoreWebView2WebMessageReceivedEventArgs eventArgs)
     {
-        var envelope = JsonSerializer.Deserialize<BridgeMessageEnvelope>(eventArgs.WebMessageAsJson, JsonOptions);
+        BridgeMessageEnvelope? envelope;
+        try
+        {
+            envelope = JsonSerializer.Deserialize<BridgeMessageEnvelope>(eventArgs.WebMessageAsJson, JsonOptions);
+        }
+        catch (JsonException)
+        {
+            return;
+        }
+
         if (envelope is null)
         {
             return;
@@ -246,7 +255,21 @@ internal sealed class WebViewMessageBridge
             return;
         }
 
-        var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        FileStream stream;
+        try
+        {
+            stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            eventArgs.Response = _webView.CoreWebView2.Environment.CreateWebResourceResponse(
+                new MemoryStream(Encoding.UTF8.GetBytes(ex.Message)),
+                500,
+                "Internal Server Error",
+                BuildCorsHeaders("text/plain"));
+            return;
+        }
+
         eventArgs.Response = _webView.CoreWebView2.Environment.CreateWebResourceResponse(
             stream,
             200,

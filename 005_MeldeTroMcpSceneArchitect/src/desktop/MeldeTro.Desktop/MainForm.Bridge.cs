@@ -126,7 +126,9 @@ public partial class MainForm
                 return null;
             }
 
+            var errorTask = process.StandardError.ReadToEndAsync();
             await process.WaitForExitAsync();
+            await errorTask;
 
             if (process.ExitCode != 0 || !File.Exists(jsonPath))
             {
@@ -256,6 +258,7 @@ try {{
         {
             process = _ttsPreviewProcess;
             _ttsPreviewProcess = null;
+            _ttsPreviewRequest++;
         }
 
         if (process is null)

@@ -435,7 +435,7 @@ public partial class MainForm
                 }
               } |
               Sort-Object @{ Expression = { if ($_.locale -like 'es-*') { 0 } else { 1 } } }, locale, name
-            @($voices) | ConvertTo-Json -Compress -Depth 4
+            ConvertTo-Json -InputObject @($voices) -Compress -Depth 4
             """;
 
         var startInfo = CreatePowerShellStartInfo(script, true);

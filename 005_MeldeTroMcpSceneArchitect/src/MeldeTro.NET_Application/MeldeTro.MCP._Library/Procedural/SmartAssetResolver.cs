@@ -321,7 +321,7 @@ public sealed class SmartAssetResolver
         var lower = reference.ToLowerInvariant() + " " + translated;
 
         if (lower.Contains("wall") || lower.Contains("roof") || lower.Contains("floor")
-            || lower.Contains("door") || lower.Contains("window") || lower.Contains("overhang")
+            || (lower.Contains("door") && !lower.Contains("doorframe")) || lower.Contains("window") || lower.Contains("overhang")
             || lower.Contains("balcony") || lower.Contains("brick") || lower.Contains("plaster")
             || lower.Contains("uneven"))
             return "QuaterniusMedieval";
@@ -331,9 +331,11 @@ public sealed class SmartAssetResolver
             return "QuaterniusCity";
         if (lower.Contains("barrel") || lower.Contains("anvil") || lower.Contains("sword")
             || lower.Contains("chest") || lower.Contains("banner") || lower.Contains("shield")
-            || lower.Contains("weapon") || lower.Contains("book") || lower.Contains("shelf")
+            || lower.Contains("weapon") || (lower.Contains("book") && !lower.Contains("bookcase")) || lower.Contains("shelf")
             || lower.Contains("axe") || lower.Contains("bag") || lower.Contains("coffer"))
             return "QuaterniusFantasy";
+        if (lower.Contains("builder") && (lower.Contains("tree") || lower.Contains("bush")))
+            return "Builder/Vegetation";
         if (lower.Contains("tree") || lower.Contains("bush") || lower.Contains("rock")
             || lower.Contains("grass") || lower.Contains("flower") || lower.Contains("mushroom")
             || lower.Contains("nature") || lower.Contains("leaf") || lower.Contains("clover")
@@ -343,8 +345,6 @@ public sealed class SmartAssetResolver
             || lower.Contains("curtain") || lower.Contains("lamp") || lower.Contains("furniture")
             || lower.Contains("wardrobe") || lower.Contains("bookcase"))
             return "Builder/Interior";
-        if (lower.Contains("builder") && (lower.Contains("tree") || lower.Contains("bush")))
-            return "Builder/Vegetation";
         if (lower.Contains("stair") || lower.Contains("escalera"))
             return "QuaterniusMedieval"; // stairs are in medieval structures
         if (lower.Contains("fence") || lower.Contains("valla") || lower.Contains("verja"))

@@ -140,7 +140,7 @@ public static class WallGenerator
         for (int floor = 0; floor < floors; floor++)
         {
             double floorY = floor == 0 ? BaseHeight :
-                            floor == 1 ? Floor1Y : Floor2Y;
+                            floor == 1 ? Floor1Y : Floor2Y + (floor - 2) * (Floor2Y - Floor1Y);
 
             for (int i = 0; i < segmentCount; i++)
             {
@@ -181,14 +181,15 @@ public static class WallGenerator
         // ─── Add top overhang for the last floor ──────────────
         if (floors >= 1)
         {
-            double topY = floors switch { 1 => Floor1Y, 2 => Floor2Y, _ => TopY };
+            double topY = floors switch { 1 => Floor1Y, 2 => Floor2Y, _ => TopY + (floors - 3) * (Floor2Y - Floor1Y) };
             // Use half the segments for top overhang
             for (int i = 0; i < segmentCount; i++)
             {
                 if (i % 2 != 0) continue; // skip every other segment for top
                 double x = startX + ux * i * spacing;
                 double z = startZ + uz * i * spacing;
-                var overhangType = wallStyle == "brick"
+                var overhangType = string.Equals(wallStyle, "brick", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(wallStyle, "fortress", StringComparison.OrdinalIgnoreCase)
                     ? "Medieval Overhang Uneven Brick Short"
                     : "Medieval Overhang Plaster Short";
                 result.Add(new ProceduralNode(

@@ -150,6 +150,12 @@ public partial class MainForm : Form
 
     private async Task PlayVoiceManagerPreviewAsync(TtsPreviewCommandDto command, VoiceProviderType provider)
     {
+        int previewRequest;
+        lock (_ttsPreviewLock)
+        {
+            previewRequest = _ttsPreviewRequest;
+        }
+
         try
         {
             var manager = Program.VoiceManager;
@@ -177,6 +183,16 @@ public partial class MainForm : Form
                          $"Start-Sleep -Seconds {Math.Ceiling(result.DurationSeconds) + 2}\r\n" +
                          $"$player.Close()";
 
+            lock (_ttsPreviewLock)
+            {
+                // Se pidio parar (o otra vista previa) mientras se generaba el audio: no se reproduce.
+                if (previewRequest != _ttsPreviewRequest)
+                {
+                    TryDeleteFile(result.WavPath);
+                    return;
+                }
+            }
+
             var process = Process.Start(CreatePowerShellStartInfo(script, false));
             if (process is not null)
             {
@@ -196,6 +212,7 @@ public partial class MainForm : Form
                         }
                     }
                     TryDeleteFile(result.WavPath);
+                    process.Dispose();
                 });
             }
             else
