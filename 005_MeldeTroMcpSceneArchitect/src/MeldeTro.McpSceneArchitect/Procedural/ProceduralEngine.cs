@@ -165,7 +165,8 @@ public sealed class ProceduralEngine
                 scale, 1.0, scale));
 
             // Overhangs (trim) around all eaves
-            var bType = style == "brick"
+            var bType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(style, "fortress", StringComparison.OrdinalIgnoreCase)
                 ? "Medieval Overhang Uneven Brick Long"
                 : "Medieval Overhang Plaster Long";
             
@@ -281,7 +282,8 @@ public sealed class ProceduralEngine
         // Overhang between towers
         var roofY      = def.Height + 0;
         var overhangW  = radius * 2;
-        var overhangType = style == "brick"
+        var overhangType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(style, "fortress", StringComparison.OrdinalIgnoreCase)
             ? "Medieval Overhang Uneven Brick Long"
             : "Medieval Overhang Plaster Long";
         nodes.Add(new ProceduralNode(prefix + "_Overhang", overhangType,

@@ -101,7 +101,8 @@ public static class TowerGenerator
                 double midX = (cx + nx) / 2;
                 double midZ = (cz + nz) / 2;
                 double angle = Math.Atan2(nz - cz, nx - cx) * 180.0 / Math.PI;
-                var overhangType = wallStyle == "brick"
+                var overhangType = string.Equals(wallStyle, "brick", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(wallStyle, "fortress", StringComparison.OrdinalIgnoreCase)
                     ? "Medieval Overhang Uneven Brick Long"
                     : "Medieval Overhang Plaster Long";
                 nodes.Add(new ProceduralNode(
