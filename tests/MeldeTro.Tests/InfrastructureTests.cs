@@ -72,16 +72,7 @@ public sealed class InfrastructureTests : IDisposable
         Directory.CreateDirectory(Path.Combine(other, "textures"));
         var secondBuffer = new float[] { 0, 0, 0, 0, 1, 0, 1, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray();
         File.WriteAllBytes(Path.Combine(other, "tri.bin"), secondBuffer);
-        var json = System.Text.Encoding.ASCII.GetBytes(gltf.PadRight((gltf.Length + 3) / 4 * 4));
-        using (var writer = new BinaryWriter(File.Create(Path.Combine(other, "tri.glb"))))
-        {
-            writer.Write(0x46546C67);
-            writer.Write(2);
-            writer.Write(20 + json.Length);
-            writer.Write(json.Length);
-            writer.Write(0x4E4F534A);
-            writer.Write(json);
-        }
+        TemplateTests.WriteGlb(Path.Combine(other, "tri.glb"), gltf);
 
         await facade.ImportAssetAsync(project.ProjectId, Path.Combine(other, "tri.glb"), "props");
 

@@ -251,9 +251,8 @@ public sealed class TemplateTests : IDisposable
         page.Request("scene.inspector.get", new { projectId, pageId, panelId, nodeIds = Array.Empty<string>() })
             .Payload.GetProperty("nodes").EnumerateArray().Count(node => node.GetProperty("nodeType").GetString() == "Prop");
 
-    private static void WriteGlb(string path)
+    internal static void WriteGlb(string path, string text = "{\"asset\":{\"version\":\"2.0\"},\"scenes\":[{\"nodes\":[0]}],\"scene\":0,\"nodes\":[{\"name\":\"n\"}]}")
     {
-        var text = "{\"asset\":{\"version\":\"2.0\"},\"scenes\":[{\"nodes\":[0]}],\"scene\":0,\"nodes\":[{\"name\":\"n\"}]}";
         var json = Encoding.ASCII.GetBytes(text.PadRight((text.Length + 3) / 4 * 4));
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         using var writer = new BinaryWriter(File.Create(path));
