@@ -388,7 +388,7 @@ public static class SceneCloneExtensions
             source.ExpressionIntensity,
             source.ExpressionTransitionSeconds,
             source.FacialKeyframes.Select(kf => new FacialKeyframeData(kf.TimeOffset, kf.Weights.ToDictionary(w => w.Key, w => w.Value))).ToList(),
-            source.CameraRigShots.Select(shot => new MeldeTro.Domain.Scenes.CameraRigShot(
+            source.CameraRigShots.Select(shot => new CameraRigShot(
                 shot.ShotId,
                 shot.Name,
                 shot.StartNormalized,
