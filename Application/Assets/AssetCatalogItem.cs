@@ -32,5 +32,5 @@ public sealed record SpriteSheetDocument(
     int BorderCropY,
     bool PixelArt,
     string DefaultAnimation,
-    IReadOnlyList<MeldeTro.Application.Assets.SpriteSheetAnimationDocument> Animations,
-    MeldeTro.Application.Assets.SpriteStateMachineDocument? StateMachine = null);
+    IReadOnlyList<SpriteSheetAnimationDocument> Animations,
+    SpriteStateMachineDocument? StateMachine = null);

@@ -33,7 +33,7 @@ public sealed record ImportedAssetDocument(
     string ThumbnailPath);
 
 public sealed record ScenePackageImportDocument(
-    MeldeTro.Domain.Common.Identifiers.PanelId PanelId,
+    PanelId PanelId,
     int InstalledAssetCount,
     int ReusedAssetCount,
     int RenamedAssetCount,

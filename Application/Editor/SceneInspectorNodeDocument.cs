@@ -31,7 +31,7 @@ public sealed record SceneInspectorNodeDocument(
     CutawaySettings? Cutaway = null,
     ObjectPath? ObjectPath = null,
     IReadOnlyList<ProximitySensor>? ProximitySensors = null,
-    MeldeTro.Domain.Scenes.SceneNodeMaterial? Material = null,
+    SceneNodeMaterial? Material = null,
     string? SubSceneSourceSceneId = null,
     string? SubSceneSourcePanelId = null,
     string? SubSceneSourceName = null,
