@@ -7,5 +7,5 @@ public sealed record SceneFormSlotRemoveCommandDto(
     string PanelId,
     string SlotId);
 
-/// <summary>Response body when a <see cref="FormSlotDto"/> is created by the desktop backend (SceneForms v1).</summary>
+/// <summary>Response body when a <see cref="FormSlotDto"/> is created by the desktop backend.</summary>
 public sealed record SceneFormSlotCreateResponseDto(FormSlotDto Slot);

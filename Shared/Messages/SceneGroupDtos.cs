@@ -1,6 +1,6 @@
 namespace MeldeTro.Shared.Messages;
 
-/// <summary>One user-defined group of scene member nodes; shared between the desktop backend and the Android controller (SceneGroups v1). Collapse state, focus, and selection do not travel with this type.</summary>
+/// <summary>One user-defined group of scene member nodes; shared between the desktop backend and the Android controller. Collapse state, focus, and selection do not travel with this type.</summary>
 public sealed record SceneGroupDto(
     string GroupId,
     string Name,
@@ -8,7 +8,7 @@ public sealed record SceneGroupDto(
     Vector3Dto? Pivot = null,
     ObjectPathDto? ObjectPath = null);
 
-/// <summary>Create a new scene group from a user selection (SceneGroups v1).</summary>
+/// <summary>Create a new scene group from a user selection.</summary>
 public sealed record SceneGroupCreateCommandDto(
     string ProjectId,
     string PageId,
@@ -16,17 +16,17 @@ public sealed record SceneGroupCreateCommandDto(
     string Name,
     IReadOnlyList<string> NodeIds);
 
-/// <summary>Response body when a <see cref="SceneGroupDto"/> is created by the desktop backend (SceneGroups v1).</summary>
+/// <summary>Response body when a <see cref="SceneGroupDto"/> is created by the desktop backend.</summary>
 public sealed record SceneGroupCreateResponseDto(SceneGroupDto Group);
 
-/// <summary>Dissolve an existing scene group (remove the group record only; members stay as top-level nodes). Missing Id acks ok with no change (SceneGroups v1).</summary>
+/// <summary>Dissolve an existing scene group (remove the group record only; members stay as top-level nodes). Missing Id acks ok with no change.</summary>
 public sealed record SceneGroupDissolveCommandDto(
     string ProjectId,
     string PageId,
     string PanelId,
     string GroupId);
 
-/// <summary>Rename an existing scene group (SceneGroups v1).</summary>
+/// <summary>Rename an existing scene group.</summary>
 public sealed record SceneGroupRenameCommandDto(
     string ProjectId,
     string PageId,
