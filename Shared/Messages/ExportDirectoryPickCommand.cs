@@ -1,7 +1,7 @@
 namespace MeldeTro.Shared.Messages;
 
 /// <summary>
-/// Fordert einen Folder-Picker aus der Blazor-WebView-Schicht an.
+/// Fordert einen Folder-Picker aus der WebView-Schicht an.
 /// </summary>
 public sealed record ExportDirectoryPickCommandDto(
     string? InitialPath = null,

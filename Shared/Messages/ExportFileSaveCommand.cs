@@ -1,7 +1,7 @@
 namespace MeldeTro.Shared.Messages;
 
 /// <summary>
-/// Fordert einen Datei-Speichern-Dialog aus der Blazor-WebView-Schicht an.
+/// Fordert einen Datei-Speichern-Dialog aus der WebView-Schicht an.
 /// </summary>
 public sealed record ExportFileSaveCommandDto(
     string? InitialPath = null,

@@ -48,7 +48,7 @@ public sealed record NodeObjectPathOverrideDto(
     ObjectPathDto ObjectPath);
 
 /// <summary>
-/// Override de sensores de um nó ImageSearch (para salvar persistência).
+/// Override de sensores de um nó (para salvar persistência).
 /// </summary>
 public sealed record NodeSensorOverrideDto(
     string PageId,

@@ -1,6 +1,6 @@
 namespace MeldeTro.Shared.Messages;
 
-/// <summary>Capture BD nommée (« Librairie story-board »), persistée dans <c>structure.json</c> sous <c>sceneComicDraftLibrary</c>.</summary>
+/// <summary>Capture BD nommée (« Librairie story-board »), persistée dans <c>scene-comic-draft-library.json</c>.</summary>
 public sealed record SceneComicDraftLibraryEntryDto(
     string Name,
     string SavedAtIso,

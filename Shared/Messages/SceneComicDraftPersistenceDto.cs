@@ -1,6 +1,6 @@
 namespace MeldeTro.Shared.Messages;
 
-/// <summary>Brouillon BD liste + rails persisté dans <c>structure.json</c> sous <c>sceneComicDraft</c>.</summary>
+/// <summary>Brouillon BD liste + rails persisté dans <c>scene-comic-draft.json</c>.</summary>
 /// <param name="PagePanelBoundsDraftByPanelId">Brouillon de rectangles éditorial (id planche → id case). Absent sur les anciens JSON.</param>
 /// <param name="ComicPanelEditorialByPanelId">Overlay éditorial par case (texte, dialogues, SFX). Absent sur les anciens JSON.</param>
 /// <param name="ComicPanelFramingByPanelId">Overlay de recadrage case (zoom / décalage) hors <c>panel</c> planche. Absent sur les anciens JSON.</param>

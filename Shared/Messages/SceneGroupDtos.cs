@@ -1,6 +1,6 @@
 namespace MeldeTro.Shared.Messages;
 
-/// <summary>One user-defined group of scene member nodes; shared between the desktop backend and the Android controller. Collapse state, focus, and selection do not travel with this type.</summary>
+/// <summary>One user-defined group of scene member nodes; shared between the desktop backend and the web page. Collapse state, focus, and selection do not travel with this type.</summary>
 public sealed record SceneGroupDto(
     string GroupId,
     string Name,
