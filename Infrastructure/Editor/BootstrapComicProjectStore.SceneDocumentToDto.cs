@@ -8,7 +8,6 @@ using MeldeTro.Domain.Common.Mathematics;
 using MeldeTro.Domain.Poses;
 using MeldeTro.Domain.Projects;
 using MeldeTro.Domain.Scenes;
-using LegacyDomain = MeldeTro.Domain;
 using MeldeTro.Shared.Messages;
 
 namespace MeldeTro.Infrastructure.Editor;
