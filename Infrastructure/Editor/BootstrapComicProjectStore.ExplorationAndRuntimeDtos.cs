@@ -6,13 +6,6 @@ using MeldeTro.Shared;
 
 namespace MeldeTro.Infrastructure.Editor;
 
-/// <summary>
-/// Stores authored editor projects as real portal-driven canvas graphs with named, reusable primitive assets.
-///
-/// The editor still rebuilds a Three.js scene from a serializable canvas DTO, so the store deliberately emits a
-/// real canvas document instead of stable leaf exports. This preserves parent-child authoring, keeps each canvas
-/// branch addressable by id, and makes imported/saved comics behave like the same structure the live editor uses.
-/// </summary>
 internal static partial class BootstrapComicProjectStore
 {
     private sealed record PlayerDefinitionDto(
