@@ -199,7 +199,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
         RefreshAssetCatalog(session);
 
         var sceneJson = await ExportPanelSceneJsonAsync(projectId, pageId, panelId, cancellationToken);
-        var globalProjectItems = FilesystemAssetCatalogDiscovery.Discover(
+        var globalCatalog = FilesystemAssetCatalogDiscovery.Discover(
             globalLibraryRootDirectory,
             "global.model-library",
             "https://global-library.meldetro.local");
@@ -217,7 +217,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
             session.RootDirectory,
             session.AssetCatalog,
             globalLibraryRootDirectory,
-            globalProjectItems,
+            globalCatalog,
             outputPath);
     }
 
