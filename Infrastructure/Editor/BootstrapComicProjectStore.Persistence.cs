@@ -8,7 +8,7 @@ namespace MeldeTro.Infrastructure.Editor;
 
 internal static partial class BootstrapComicProjectStore
 {
-    private const string ManifestFileName = "meldetro.json";
+    internal const string ManifestFileName = "meldetro.json";
     private const string PageDocumentFileName = "page.json";
     private const string CurrentFormatVersion = "1.0";
 

@@ -354,7 +354,7 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
     private static string ResolveSaveAsRoot(SessionState session, string destinationDirectory)
     {
         var fullDestination = Path.GetFullPath(destinationDirectory);
-        if (File.Exists(Path.Combine(fullDestination, "meldetro.json")))
+        if (File.Exists(Path.Combine(fullDestination, BootstrapComicProjectStore.ManifestFileName)))
         {
             return fullDestination;
         }
