@@ -312,15 +312,15 @@ public sealed partial class BootstrapEditorSessionFacade : IEditorSessionFacade
         {
             try
             {
-                Console.WriteLine($"[EW-141] ApplyExpressionAsync storage verification — NodeId: {nodeId}");
-                Console.WriteLine($"[EW-141]   Requested ExpressionKey: '{expressionKey ?? "<null>"}'");
-                Console.WriteLine($"[EW-141]   ExpressionKey in session scene: '{appliedNode?.ExpressionKey ?? "<null>"}'");
-                Console.WriteLine($"[EW-141]   Asset path assigned: '{appliedNode?.AssetReference?.AssetId.ToString() ?? "<null>"}'");
-                Console.WriteLine($"[EW-141]   ExpressionBlendWeight: {appliedNode?.ExpressionBlendWeight}");
+                Console.WriteLine($"ApplyExpressionAsync storage verification — NodeId: {nodeId}");
+                Console.WriteLine($"  Requested ExpressionKey: '{expressionKey ?? "<null>"}'");
+                Console.WriteLine($"  ExpressionKey in session scene: '{appliedNode?.ExpressionKey ?? "<null>"}'");
+                Console.WriteLine($"  Asset path assigned: '{appliedNode?.AssetReference?.AssetId.ToString() ?? "<null>"}'");
+                Console.WriteLine($"  ExpressionBlendWeight: {appliedNode?.ExpressionBlendWeight}");
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"[EW-141]   Verify failed: {ex.Message}");
+                Console.WriteLine($"  Verify failed: {ex.Message}");
             }
         });
 
