@@ -33,9 +33,6 @@ namespace MeldeTro;
 
 public partial class MainForm : Form
 {
-        /// <summary>
-    /// Handles project avatar config update async.
-    /// </summary>
     private async Task HandleProjectAvatarConfigUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var cmd = GetRequiredPayload<ProjectAvatarConfigUpdateCommandDto>(envelope);
@@ -48,9 +45,6 @@ public partial class MainForm : Form
             correlationId: envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles project avatar export start async.
-    /// </summary>
     private async Task HandleProjectAvatarExportStartAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<ProjectAvatarExportCommandDto>(envelope);
@@ -199,9 +193,6 @@ public partial class MainForm : Form
         return string.IsNullOrEmpty(ext) ? ".vrma" : ext;
     }
 
-        /// <summary>
-    /// Handles scene light settings update async.
-    /// </summary>
     private async Task HandleSceneLightSettingsUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneLightSettingsUpdateCommandDto>(envelope);
@@ -236,9 +227,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene virtual camera settings update async.
-    /// </summary>
     private async Task HandleSceneVirtualCameraSettingsUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneNodeVirtualCameraUpdateCommandDto>(envelope);
@@ -271,9 +259,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene node emitter update async.
-    /// </summary>
     private async Task HandleSceneNodeEmitterUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneNodeEmitterUpdateCommandDto>(envelope);
@@ -318,9 +303,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene node water surface update async.
-    /// </summary>
     private async Task HandleSceneNodeWaterSurfaceUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneNodeWaterSurfaceUpdateCommandDto>(envelope);
@@ -354,9 +336,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene node audio emitter update async.
-    /// </summary>
     private async Task HandleSceneNodeAudioEmitterUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneNodeAudioEmitterUpdateCommandDto>(envelope);
@@ -393,9 +372,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene node sprite2d update async.
-    /// </summary>
     private async Task HandleSceneNodeSprite2DUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneNodeSprite2DUpdateCommandDto>(envelope);
@@ -428,9 +404,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene node exploration starter point update async.
-    /// </summary>
     private async Task HandleSceneNodeExplorationStarterPointUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneNodeExplorationStarterPointUpdateCommandDto>(envelope);
@@ -470,9 +443,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene composition update async.
-    /// </summary>
     private async Task HandleSceneCompositionUpdateAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneCompositionUpdateCommandDto>(envelope);
@@ -564,9 +534,6 @@ public partial class MainForm : Form
             envelope.MessageId);
     }
 
-        /// <summary>
-    /// Handles scene character pose apply async.
-    /// </summary>
     private async Task HandleSceneCharacterPoseApplyAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<SceneCharacterPoseApplyCommandDto>(envelope);
