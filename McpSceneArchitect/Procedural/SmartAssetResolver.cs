@@ -7,7 +7,7 @@ namespace MeldeTro.McpSceneArchitect.Procedural;
 /// "cliff.narrow.optimized") to real catalog entries with tiered matching:
 /// 1. Exact match → use as-is
 /// 2. Suffix stripped → "wall.optimized" → "wall" → retry
-/// 3. Fuzzy match → use catalog FileSearch to find closest match
+/// 3. Fuzzy match → use catalog FuzzySearch to find closest match
 /// 4. Category fallback → pick best entry from the right collection
 /// </summary>
 public sealed class SmartAssetResolver
@@ -74,7 +74,7 @@ public sealed class SmartAssetResolver
                 return new ResolutionResult(trimmed, Confidence.StrippedSuffix, assetReference);
         }
 
-        // --- TIER 3: Fuzzy search via catalog FileSearch ---
+        // --- TIER 3: Fuzzy search via catalog FuzzySearch ---
         var hits = SearchExcluding(assetReference, 3);
         if (hits.Count > 0 && hits[0].DisplayName.Contains(assetReference, StringComparison.OrdinalIgnoreCase))
             return new ResolutionResult(hits[0], Confidence.Fuzzy, assetReference);
