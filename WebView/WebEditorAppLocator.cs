@@ -149,7 +149,7 @@ internal static class WebEditorAppLocator
 
     public static string BuildMissingAppHtml()
     {
-        var distFolderPath = GetDistIndexPath();
+        var distIndexPath = GetDistIndexPath();
 
         return $$"""
         <!DOCTYPE html>
@@ -191,7 +191,7 @@ internal static class WebEditorAppLocator
             <h1>MeldeTro</h1>
             <p>No se encontro la build del editor web.</p>
             <p>Compila <strong>MeldeTro.Web</strong> antes de iniciar el host nativo.</p>
-            <code>{{distFolderPath}}</code>
+            <code>{{distIndexPath}}</code>
           </main>
         </body>
         </html>

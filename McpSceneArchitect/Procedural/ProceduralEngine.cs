@@ -165,15 +165,15 @@ public sealed class ProceduralEngine
                 scale, 1.0, scale));
 
             // Overhangs (trim) around all eaves
-            var bType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
+            var overhangType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
                 || string.Equals(style, "fortress", StringComparison.OrdinalIgnoreCase)
                 ? "Medieval Overhang Uneven Brick Long"
                 : "Medieval Overhang Plaster Long";
             
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Front", bType, cx, roofY, minZ, 0, 1.0, 1.0, 1.0));
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Back", bType, cx, roofY, maxZ, 180, 1.0, 1.0, 1.0));
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Left", bType, minX, roofY, cz, 270, 1.0, 1.0, 1.0));
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Right", bType, maxX, roofY, cz, 90, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Front", overhangType, cx, roofY, minZ, 0, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Back", overhangType, cx, roofY, maxZ, 180, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Left", overhangType, minX, roofY, cz, 270, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Right", overhangType, maxX, roofY, cz, 90, 1.0, 1.0, 1.0));
         }
 
         // Floor, slightly below ground, covering the footprint
@@ -223,12 +223,12 @@ public sealed class ProceduralEngine
                 x, 0.5, z, rotY, 1.5, 1.0, step));
         }
 
-        var cardinal = style == "stone" ? "Medieval Wall Plaster Straight" : "Medieval Wall Plaster Straight";
+        var pillarAsset = style == "stone" ? "Medieval Wall Plaster Straight" : "Medieval Wall Plaster Straight";
         // Pillars at start and end
         nodes.Add(new ProceduralNode(prefix + "_Pillar_Start",
-            cardinal, runsX ? minX : cx, 0, runsX ? cz : minZ, rotY, 1.5, 1.5, 1.5));
+            pillarAsset, runsX ? minX : cx, 0, runsX ? cz : minZ, rotY, 1.5, 1.5, 1.5));
         nodes.Add(new ProceduralNode(prefix + "_Pillar_End",
-            cardinal, runsX ? maxX : cx, 0, runsX ? cz : maxZ, rotY, 1.5, 1.5, 1.5));
+            pillarAsset, runsX ? maxX : cx, 0, runsX ? cz : maxZ, rotY, 1.5, 1.5, 1.5));
 
         // Railings: metal fence pairs along the length
         for (int s = 0; s < segments; s += 2) // every other segment
