@@ -46,15 +46,13 @@ public static class FuzzySearch
         var queryLower = query.ToLowerInvariant();
         var queryTerms = SplitIntoWords(queryLower);
 
-        var scored = entries
+        return entries
             .Select(entry => (Entry: entry, Score: ComputeScore(entry, queryLower, queryTerms)))
             .Where(x => x.Score > 0)
             .OrderByDescending(x => x.Score)
             .Take(maxResults)
             .Select(x => x.Entry)
             .ToList();
-
-        return scored;
     }
 
     /// <summary>Split a string into lowercase words (by spaces, hyphens, underscores, CamelCase and letter/digit boundaries).</summary>

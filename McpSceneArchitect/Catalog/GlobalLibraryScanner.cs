@@ -133,16 +133,14 @@ public sealed class GlobalLibraryScanner
     {
         if (filePath.EndsWith(".optimized.glb", StringComparison.OrdinalIgnoreCase))
         {
-            var full = filePath;
             var suffixLen = ".optimized.glb".Length;
-            originalStem = full[..^suffixLen];
+            originalStem = filePath[..^suffixLen];
             return true;
         }
         if (filePath.EndsWith(".optimized.gltf", StringComparison.OrdinalIgnoreCase))
         {
-            var full = filePath;
             var suffixLen = ".optimized.gltf".Length;
-            originalStem = full[..^suffixLen];
+            originalStem = filePath[..^suffixLen];
             return true;
         }
         originalStem = string.Empty;
@@ -153,18 +151,16 @@ public sealed class GlobalLibraryScanner
     {
         if (filePath.EndsWith(".optimized.glb", StringComparison.OrdinalIgnoreCase))
         {
-            var full = filePath;
             var suffixLen = ".optimized.glb".Length;
-            var baseGltf = full[..^suffixLen] + ".gltf";
-            var baseGlb = full[..^suffixLen] + ".glb";
+            var baseGltf = filePath[..^suffixLen] + ".gltf";
+            var baseGlb = filePath[..^suffixLen] + ".glb";
             return File.Exists(baseGltf) || File.Exists(baseGlb);
         }
         if (filePath.EndsWith(".optimized.gltf", StringComparison.OrdinalIgnoreCase))
         {
-            var full = filePath;
             var suffixLen = ".optimized.gltf".Length;
-            var baseGltf = full[..^suffixLen] + ".gltf";
-            var baseGlb = full[..^suffixLen] + ".glb";
+            var baseGltf = filePath[..^suffixLen] + ".gltf";
+            var baseGlb = filePath[..^suffixLen] + ".glb";
             return File.Exists(baseGltf) || File.Exists(baseGlb);
         }
         return false;

@@ -268,26 +268,23 @@ public sealed class ProceduralEngine
         nodes.AddRange(TowerGenerator.GenerateTower(tower2X, cz, radius, def.Height, style, def.HasRoof, null, true, prefix + "_TowerR"));
 
         // Stacked passage blocks between them (door arch at ground level)
-        var archNodes = new List<ProceduralNode>();
-        var archCenterX = cx;
         for (int i = 0; i < def.Height; i++)
         {
             var archType = i == 0 ? "Medieval Wall Plaster Door Round" : "Medieval Wall Plaster Straight";
-            archNodes.Add(new ProceduralNode($"{prefix}_Arch_F{i}",
+            nodes.Add(new ProceduralNode($"{prefix}_Arch_F{i}",
                 archType,
-                archCenterX, i + 0, cz, 0, 1, 1, 1));
+                cx, i, cz, 0, 1, 1, 1));
         }
-        nodes.AddRange(archNodes);
 
         // Overhang between towers
-        var roofY      = def.Height + 0;
+        var roofY      = def.Height;
         var overhangW  = radius * 2;
         var overhangType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
             || string.Equals(style, "fortress", StringComparison.OrdinalIgnoreCase)
             ? "Medieval Overhang Uneven Brick Long"
             : "Medieval Overhang Plaster Long";
         nodes.Add(new ProceduralNode(prefix + "_Overhang", overhangType,
-            archCenterX, roofY, cz, 0, overhangW / 2, 1, 1));
+            cx, roofY, cz, 0, overhangW / 2, 1, 1));
 
         return nodes;
     }

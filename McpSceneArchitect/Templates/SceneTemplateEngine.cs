@@ -39,24 +39,23 @@ public static class SceneTemplateEngine
     public static List<StructureDefinition> Generate(string templateId, string? style = null, double scale = 1.0)
     {
         var s = style ?? "plaster";
-        var sc = scale;
 
         return templateId.ToLowerInvariant() switch
         {
-            "medieval_castle" => GenerateMedievalCastle(s, sc),
-            "village_square" => GenerateVillageSquare(s, sc),
-            "tavern_interior" => GenerateTavernInterior(s, sc),
-            "forest_clearing" => GenerateForestClearing(sc),
-            "throne_room" => GenerateThroneRoom(s, sc),
-            "market_street" => GenerateMarketStreet(s, sc),
-            "siege_camp" => GenerateSiegeCamp(s, sc),
-            "garden_courtyard" => GenerateGardenCourtyard(s, sc),
-            "watchtower" => GenerateWatchtower(s, sc),
-            "bridge_crossing" => GenerateBridgeCrossing(s, sc),
-            "level_castle_valley" => GenerateLevelCastleValley(s, sc),
-            "level_forest_outpost" => GenerateLevelForestOutpost(s, sc),
-            "level_market_town" => GenerateLevelMarketTown(s, sc),
-            "level_siege_field" => GenerateLevelSiegeField(s, sc),
+            "medieval_castle" => GenerateMedievalCastle(s, scale),
+            "village_square" => GenerateVillageSquare(s, scale),
+            "tavern_interior" => GenerateTavernInterior(s, scale),
+            "forest_clearing" => GenerateForestClearing(scale),
+            "throne_room" => GenerateThroneRoom(s, scale),
+            "market_street" => GenerateMarketStreet(s, scale),
+            "siege_camp" => GenerateSiegeCamp(s, scale),
+            "garden_courtyard" => GenerateGardenCourtyard(s, scale),
+            "watchtower" => GenerateWatchtower(s, scale),
+            "bridge_crossing" => GenerateBridgeCrossing(s, scale),
+            "level_castle_valley" => GenerateLevelCastleValley(s, scale),
+            "level_forest_outpost" => GenerateLevelForestOutpost(s, scale),
+            "level_market_town" => GenerateLevelMarketTown(s, scale),
+            "level_siege_field" => GenerateLevelSiegeField(s, scale),
             _ => throw new ArgumentException($"Unknown template: {templateId}. Use list_templates to see available templates.")
         };
     }
