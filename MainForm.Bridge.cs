@@ -15,6 +15,7 @@ using MeldeTro.Application.Scenes;
 using MeldeTro.Application.Voice;
 using MeldeTro.Forms;
 using MeldeTro.Shared.Messages;
+using MeldeTro.WebView;
 
 namespace MeldeTro;
 
@@ -349,7 +350,7 @@ try {{
 
         CancelAllPendingExportSessions();
         var project = await _editorSessionFacade.CreateProjectAsync(dialog.ProjectName, dialog.Author, dialog.DestinationDirectory);
-        _bridge.MapLocalFolder("project-content.meldetro.local", project.RootDirectory);
+        _bridge.MapLocalFolder(WebEditorAppLocator.ProjectContentHostName, project.RootDirectory);
         _activeProject = project;
         _activeSceneComicDraft = LoadSceneComicDraftSidecar(project.RootDirectory);
         _activeSceneComicDraftLibrary = LoadSceneComicDraftLibrarySidecar(project.RootDirectory);
@@ -381,7 +382,7 @@ try {{
     {
         CancelAllPendingExportSessions();
         var project = await _editorSessionFacade.OpenProjectAsync(projectPath);
-        _bridge.MapLocalFolder("project-content.meldetro.local", project.RootDirectory);
+        _bridge.MapLocalFolder(WebEditorAppLocator.ProjectContentHostName, project.RootDirectory);
         _activeProject = project;
         _activeSceneComicDraft = LoadSceneComicDraftSidecar(project.RootDirectory);
         _activeSceneComicDraftLibrary = LoadSceneComicDraftLibrarySidecar(project.RootDirectory);

@@ -465,7 +465,7 @@ public partial class MainForm : Form
                 _pendingExportSessions.Remove(session.JobId);
                 TryDeleteFile(session.OutputPath);
             }
-            await _bridge.SendErrorAsync("export.failed", "validation_error", exception.Message, envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, exception.Message, envelope.MessageId);
         }
     }
 }

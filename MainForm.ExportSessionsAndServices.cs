@@ -58,7 +58,7 @@ public partial class MainForm : Form
         });
         if (!_pendingExportSessions.TryGetValue(command.JobId, out var session))
         {
-            await _bridge.SendErrorAsync("export.failed", "validation_error", "La sesion de exportacion no existe o ya fue cerrada.", envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, "La sesion de exportacion no existe o ya fue cerrada.", envelope.MessageId);
             return;
         }
 
@@ -130,7 +130,7 @@ public partial class MainForm : Form
             session.Stream.Dispose();
             _pendingExportSessions.Remove(session.JobId);
             TryDeleteFile(session.OutputPath);
-            await _bridge.SendErrorAsync("export.failed", "validation_error", ex.Message, envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, ex.Message, envelope.MessageId);
         }
     }
 
@@ -285,7 +285,7 @@ public partial class MainForm : Form
         }
         catch (Exception ex)
         {
-            await _bridge.SendErrorAsync("export.failed", "validation_error", ex.Message, envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, ex.Message, envelope.MessageId);
         }
     }
 

@@ -381,7 +381,7 @@ public partial class MainForm : Form
         {
             CancelAllPendingExportSessions();
             project = await _editorSessionFacade.CreateProjectAsync(projectName, string.Empty, destinationDirectory, CancellationToken.None);
-            _bridge.MapLocalFolder("project-content.meldetro.local", project.RootDirectory);
+            _bridge.MapLocalFolder(WebEditorAppLocator.ProjectContentHostName, project.RootDirectory);
             _activeProject = project;
             _activeSceneComicDraft = LoadSceneComicDraftSidecar(project.RootDirectory);
             _activeSceneComicDraftLibrary = LoadSceneComicDraftLibrarySidecar(project.RootDirectory);
