@@ -14,7 +14,7 @@ namespace MeldeTro;
 
 public partial class MainForm : Form
 {
-    private async Task HandleExportCancelAsync(Shared.Messages.BridgeMessageEnvelope envelope)
+    private async Task HandleExportCancelAsync(BridgeMessageEnvelope envelope)
     {
         var payload = GetRequiredPayload<ExportCancelCommandDto>(envelope);
 
@@ -28,7 +28,7 @@ public partial class MainForm : Form
             correlationId: envelope.MessageId);
     }
 
-    private async Task HandleExportChunkAsync(Shared.Messages.BridgeMessageEnvelope envelope)
+    private async Task HandleExportChunkAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<ExportChunkCommandDto>(envelope);
         _ = Task.Run(async () =>
@@ -134,7 +134,7 @@ public partial class MainForm : Form
         }
     }
 
-    private async Task HandleWebPlayerExportStartAsync(Shared.Messages.BridgeMessageEnvelope envelope)
+    private async Task HandleWebPlayerExportStartAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<WebPlayerExportStartCommandDto>(envelope);
         var jobId = Guid.NewGuid();
