@@ -73,7 +73,7 @@ public partial class MainForm : Form
         var payload = new HostReadyEventDto(
             "Designer 3D",
             "0.1.0-dev",
-            "1.0",
+            BridgeProtocolVersions.V1,
             new[]
             {
                 "web.ready",

@@ -155,7 +155,7 @@ internal sealed class WebViewMessageBridge
         {
             MessageId = Guid.NewGuid().ToString("D"),
             CorrelationId = correlationId,
-            ProtocolVersion = "1.0",
+            ProtocolVersion = BridgeProtocolVersions.V1,
             Source = BridgeEndpoint.Host,
             Target = BridgeEndpoint.Web,
             Kind = kind,
