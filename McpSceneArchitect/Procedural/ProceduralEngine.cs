@@ -165,15 +165,15 @@ public sealed class ProceduralEngine
                 scale, 1.0, scale));
 
             // Overhangs (trim) around all eaves
-            var bType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
+            var overhangType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
                 || string.Equals(style, "fortress", StringComparison.OrdinalIgnoreCase)
                 ? "Medieval Overhang Uneven Brick Long"
                 : "Medieval Overhang Plaster Long";
             
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Front", bType, cx, roofY, minZ, 0, 1.0, 1.0, 1.0));
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Back", bType, cx, roofY, maxZ, 180, 1.0, 1.0, 1.0));
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Left", bType, minX, roofY, cz, 270, 1.0, 1.0, 1.0));
-            nodes.Add(new ProceduralNode(prefix + "_Overhang_Right", bType, maxX, roofY, cz, 90, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Front", overhangType, cx, roofY, minZ, 0, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Back", overhangType, cx, roofY, maxZ, 180, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Left", overhangType, minX, roofY, cz, 270, 1.0, 1.0, 1.0));
+            nodes.Add(new ProceduralNode(prefix + "_Overhang_Right", overhangType, maxX, roofY, cz, 90, 1.0, 1.0, 1.0));
         }
 
         // Floor, slightly below ground, covering the footprint
@@ -223,12 +223,12 @@ public sealed class ProceduralEngine
                 x, 0.5, z, rotY, 1.5, 1.0, step));
         }
 
-        var cardinal = style == "stone" ? "Medieval Wall Plaster Straight" : "Medieval Wall Plaster Straight";
+        var pillarAsset = style == "stone" ? "Medieval Wall Plaster Straight" : "Medieval Wall Plaster Straight";
         // Pillars at start and end
         nodes.Add(new ProceduralNode(prefix + "_Pillar_Start",
-            cardinal, runsX ? minX : cx, 0, runsX ? cz : minZ, rotY, 1.5, 1.5, 1.5));
+            pillarAsset, runsX ? minX : cx, 0, runsX ? cz : minZ, rotY, 1.5, 1.5, 1.5));
         nodes.Add(new ProceduralNode(prefix + "_Pillar_End",
-            cardinal, runsX ? maxX : cx, 0, runsX ? cz : maxZ, rotY, 1.5, 1.5, 1.5));
+            pillarAsset, runsX ? maxX : cx, 0, runsX ? cz : maxZ, rotY, 1.5, 1.5, 1.5));
 
         // Railings: metal fence pairs along the length
         for (int s = 0; s < segments; s += 2) // every other segment
@@ -268,26 +268,23 @@ public sealed class ProceduralEngine
         nodes.AddRange(TowerGenerator.GenerateTower(tower2X, cz, radius, def.Height, style, def.HasRoof, null, true, prefix + "_TowerR"));
 
         // Stacked passage blocks between them (door arch at ground level)
-        var archNodes = new List<ProceduralNode>();
-        var archCenterX = cx;
         for (int i = 0; i < def.Height; i++)
         {
             var archType = i == 0 ? "Medieval Wall Plaster Door Round" : "Medieval Wall Plaster Straight";
-            archNodes.Add(new ProceduralNode($"{prefix}_Arch_F{i}",
+            nodes.Add(new ProceduralNode($"{prefix}_Arch_F{i}",
                 archType,
-                archCenterX, i + 0, cz, 0, 1, 1, 1));
+                cx, i, cz, 0, 1, 1, 1));
         }
-        nodes.AddRange(archNodes);
 
         // Overhang between towers
-        var roofY      = def.Height + 0;
+        var roofY      = def.Height;
         var overhangW  = radius * 2;
         var overhangType = string.Equals(style, "brick", StringComparison.OrdinalIgnoreCase)
             || string.Equals(style, "fortress", StringComparison.OrdinalIgnoreCase)
             ? "Medieval Overhang Uneven Brick Long"
             : "Medieval Overhang Plaster Long";
         nodes.Add(new ProceduralNode(prefix + "_Overhang", overhangType,
-            archCenterX, roofY, cz, 0, overhangW / 2, 1, 1));
+            cx, roofY, cz, 0, overhangW / 2, 1, 1));
 
         return nodes;
     }

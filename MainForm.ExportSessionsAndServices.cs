@@ -14,7 +14,7 @@ namespace MeldeTro;
 
 public partial class MainForm : Form
 {
-    private async Task HandleExportCancelAsync(Shared.Messages.BridgeMessageEnvelope envelope)
+    private async Task HandleExportCancelAsync(BridgeMessageEnvelope envelope)
     {
         var payload = GetRequiredPayload<ExportCancelCommandDto>(envelope);
 
@@ -28,7 +28,7 @@ public partial class MainForm : Form
             correlationId: envelope.MessageId);
     }
 
-    private async Task HandleExportChunkAsync(Shared.Messages.BridgeMessageEnvelope envelope)
+    private async Task HandleExportChunkAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<ExportChunkCommandDto>(envelope);
         _ = Task.Run(async () =>
@@ -58,7 +58,7 @@ public partial class MainForm : Form
         });
         if (!_pendingExportSessions.TryGetValue(command.JobId, out var session))
         {
-            await _bridge.SendErrorAsync("export.failed", "validation_error", "La sesion de exportacion no existe o ya fue cerrada.", envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, "La sesion de exportacion no existe o ya fue cerrada.", envelope.MessageId);
             return;
         }
 
@@ -130,11 +130,11 @@ public partial class MainForm : Form
             session.Stream.Dispose();
             _pendingExportSessions.Remove(session.JobId);
             TryDeleteFile(session.OutputPath);
-            await _bridge.SendErrorAsync("export.failed", "validation_error", ex.Message, envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, ex.Message, envelope.MessageId);
         }
     }
 
-    private async Task HandleWebPlayerExportStartAsync(Shared.Messages.BridgeMessageEnvelope envelope)
+    private async Task HandleWebPlayerExportStartAsync(BridgeMessageEnvelope envelope)
     {
         var command = GetRequiredPayload<WebPlayerExportStartCommandDto>(envelope);
         var jobId = Guid.NewGuid();
@@ -285,7 +285,7 @@ public partial class MainForm : Form
         }
         catch (Exception ex)
         {
-            await _bridge.SendErrorAsync("export.failed", "validation_error", ex.Message, envelope.MessageId);
+            await _bridge.SendErrorAsync(BridgeMessageNames.ExportFailed, BridgeErrorCodes.ValidationError, ex.Message, envelope.MessageId);
         }
     }
 
